@@ -1,0 +1,16 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty behaviour with no code of its own.
+/// </summary>
+public class Cutscene : MonoBehaviour {
+    // Use this for initialization
+    void Start () {
+	
+	}
+	
+	// Update is called once per frame
+	void Update () {
+	
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty base type shared by interface scripts.
+/// </summary>
+public class InterfaceBase : MonoBehaviour
+{
+
+}

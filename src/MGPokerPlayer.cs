@@ -1,0 +1,7 @@
+/// <summary>
+/// Adds nothing to MGPokerCompetitor; it is the player side.
+/// </summary>
+public class MGPokerPlayer : MGPokerCompetitor
+{
+    
+}

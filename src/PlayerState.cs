@@ -1,0 +1,43 @@
+/// <summary>
+/// Inactive is 0, so an unassigned PlayerState reads as Inactive. IClickable.GetState returns one
+/// of these.
+/// </summary>
+public enum PlayerState : int
+{
+	Inactive = 0,
+	Initialize = 1,
+	Idle = 2,
+	Move = 3,
+	ShowSlotMenu = 4,
+	ChooseCarForTicket = 5,
+	ChooseCarForTow = 6,
+	ChooseCarForReport = 7,
+	FillOutTicket = 8,
+	SearchCar = 9,
+	CheckPlates = 10,
+	CheckTires = 11,
+	CheckTiresReturn = 12,
+	CheckMeter = 13,
+	CheckLights = 14,
+	PlaceTicket = 15,
+	Talk = 16,
+	EventRadioCalled = 17,
+	NonEventRadioCalled = 18,
+	Approach = 19,
+	Dispute = 20,
+	WaitForEnemy = 21,
+	Arrest = 22,
+	WaitForPoliceman = 23,
+	Intercom = 24,
+	Interior = 25,
+	Winded = 26,
+	Teleport = 27,
+	Aim = 28,
+	Shoot = 29,
+	Reload = 30,
+	Terminated = 31,
+	Die = 32,
+	Dead = 33,
+	AlleyDead = 34,
+	Item = 35,
+}

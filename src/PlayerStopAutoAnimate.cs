@@ -1,0 +1,15 @@
+using System;
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
+
+[TaskCategory("Beat Cop")]
+public class PlayerStopAutoAnimate : Action
+{
+    public bool stopAutoAnimate;
+
+    public override TaskStatus OnUpdate()
+    {
+        Game.Instance.PC.stopAutoAnimate = stopAutoAnimate;
+        return TaskStatus.Success;
+    }
+}

@@ -1,0 +1,15 @@
+using PoliceChase;
+using Story;
+using UnityEngine;
+using WalkersNPC;
+
+/// <summary>
+/// A class rather than a struct like the other save records, so copies share one instance.
+/// </summary>
+public class WalkerToSave
+{
+    public EventToSave ETS;
+    public Vector3 position;
+    public float stayDuration;
+    public WalkerNPCStates state;
+}
