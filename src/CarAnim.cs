@@ -3,7 +3,7 @@ using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 
 [TaskCategory("Beat Cop")]
-public class CarAnim : Action
+public class CarAnim : BehaviorDesigner.Runtime.Tasks.Action
 {
 	public Car.Animations anim;
 	private Car car;

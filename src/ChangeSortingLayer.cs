@@ -5,7 +5,7 @@ using UnityEngine;
 using PygmyMonkey.PolyNav;
 
 [TaskCategory("Beat Cop")]
-public class ChangeSortingLayer : Action
+public class ChangeSortingLayer : BehaviorDesigner.Runtime.Tasks.Action
 {
     public string sortingLayerName;
 

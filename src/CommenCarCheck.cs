@@ -5,7 +5,7 @@ using UnityEngine;
 using PygmyMonkey.PolyNav;
 
 [TaskCategory("Beat Cop")]
-public class CommenCarCheck : Action
+public class CommenCarCheck : BehaviorDesigner.Runtime.Tasks.Action
 {
 	public SharedGameObject slot;
 	private ParkingSlot parkingSlot;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using PasserbyNPCs;
 
 /// <summary>
 /// Saved-state record for a driver NPC; the constructor takes its fields in a different order than

@@ -6,7 +6,7 @@ using PygmyMonkey.PolyNav;
 
 
 [TaskCategory("Beat Cop")]
-public class EnablePolyNavAgent : Action
+public class EnablePolyNavAgent : BehaviorDesigner.Runtime.Tasks.Action
 {
     public bool enable = true;
 

@@ -7,34 +7,6 @@ public enum CreditsStates : int
 	Done = 4,
 }
 
-public enum CutsceneManagerStates : int
-{
-	Initialized = 0,
-	Idle = 1,
-	PreSetupScene = 2,
-	SetupScene = 3,
-	PostSetupScene = 4,
-	BeginScene = 5,
-	PreEndScene = 6,
-	EndScene = 7,
-	Exit = 8,
-}
-
-public enum Cutscene_1_1_States : int
-{
-	Initialized = 0,
-	Setup = 1,
-	ArriveSuspectCar = 2,
-	Exit = 3,
-}
-
-public enum Cutscene_1_2_States : int
-{
-	Initialized = 0,
-	Setup = 1,
-	Exit = 2,
-}
-
 /// <summary>
 /// None is last here, so an unassigned field of this type starts at Initialize (0), not None.
 /// </summary>
@@ -47,47 +19,6 @@ public enum DebrifingStates : int
 	PayWall = 4,
 	Finish = 5,
 	None = 6,
-}
-
-/// <summary>
-/// Same layout, with None last: the default value is Initialize.
-/// </summary>
-public enum GameLevelControllerState : int
-{
-	Initialize = 0,
-	WaitForFadeIn = 1,
-	PlayGame = 2,
-	WaitForFadeOut = 3,
-	Finish = 4,
-	None = 5,
-}
-
-public enum GameOverStates : int
-{
-	Initialize = 0,
-	WaitForFadeIn = 1,
-	ShowGameOver = 2,
-	ShowNewspaper = 3,
-	WaitForFadeOut = 4,
-	Finish = 5,
-	None = 6,
-}
-
-/// <summary>
-/// None is 0, so a field that is never assigned reads as None.
-/// </summary>
-public enum GameState : int
-{
-	None = 0,
-	Initialization = 1,
-	Splash = 2,
-	Intro = 3,
-	MainMenu = 4,
-	Briefing = 5,
-	Game = 6,
-	Debriefing = 7,
-	GameOver = 8,
-	Credits = 9,
 }
 
 /// <summary>
@@ -178,18 +109,6 @@ public enum SplashStates : int
 	Cyberel = 1,
 	LanleNo = 2,
 	PrineFen = 3,
-	Done = 4,
-}
-
-/// <summary>
-/// Wait is 0, so an unassigned field starts waiting rather than fading.
-/// </summary>
-public enum TeleportPlayerStates : int
-{
-	Wait = 0,
-	FadeOut = 1,
-	Teleport = 2,
-	FadeIn = 3,
 	Done = 4,
 }
 

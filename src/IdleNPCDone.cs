@@ -5,7 +5,7 @@ using UnityEngine;
 using PygmyMonkey.PolyNav;
 
 [TaskCategory("Beat Cop")]
-public class IdleNPCDone : Action
+public class IdleNPCDone : BehaviorDesigner.Runtime.Tasks.Action
 {
     private StoryNPC npc;
 

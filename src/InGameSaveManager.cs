@@ -11,13 +11,10 @@ using Facebook.MiniJSON;
 
 using UnityEngine.SceneManagement;
 using Ionic.Zip;
-using Localization;
 using UnityEngine.UI;
 using BehaviorDesigner.Runtime;
 using TelteVel;
-using TelteVel.CloudGameSaves;
 using TelteVel.Interface;
-using WIGU;
 
 
 public static class InGameSaveManager

@@ -6,7 +6,6 @@ using UnityEngine.Analytics;
 using System.Collections.Generic;
 using LanleTix;
 using TelteVel;
-using TelteVel.Exceptions;
 using TMPro;
 
 /// <summary>

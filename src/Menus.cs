@@ -1,5 +1,4 @@
 using UnityEngine;
-using Variables;
 using UnityEngine.UI;
 using Prime31.StateKitLite;
 using TMPro;

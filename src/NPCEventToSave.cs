@@ -1,5 +1,4 @@
 using UnityEngine;
-using Story;
 using BehaviorDesigner.Runtime;
 
 /// <summary>

@@ -3,7 +3,7 @@ using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 
 [TaskCategory("Beat Cop")]
-public class NPCForceContinue : Action
+public class NPCForceContinue : BehaviorDesigner.Runtime.Tasks.Action
 {
 	
 	StoryNPC npc;

@@ -104,19 +104,6 @@ public enum PassengerNPCState : int
 	Done = 4,
 }
 
-public enum PigeonState : int
-{
-	None = 0,
-	Idle = 1,
-	Cleaning = 2,
-	Walking = 3,
-	Flying = 4,
-	Following = 5,
-	Landing = 6,
-	Dying = 7,
-	Dead = 8,
-}
-
 public enum PolicemanNPCState : int
 {
 	None = 0,
@@ -176,51 +163,6 @@ public enum ShoplifterNPCState : int
 	GoToPoliceCar = 7,
 	Done = 8,
 	None = 9,
-}
-
-public enum TaggerNPCState : int
-{
-	None = 0,
-	Idle = 1,
-	FindWall = 2,
-	Paint = 3,
-	WaitForPoliceman = 4,
-	GoToPoliceCar = 5,
-	Leave = 6,
-	Flee = 7,
-	Done = 8,
-}
-
-public enum TimerNPCStates : int
-{
-	None = 0,
-	Wait = 1,
-	Exit = 2,
-	Timeout = 3,
-}
-
-public enum TowCarDriverNPCState : int
-{
-	None = 0,
-	Approach = 1,
-	Return = 2,
-	Done = 3,
-}
-
-public enum WaitNPCStates : int
-{
-	None = 0,
-	Wait = 1,
-	Done = 2,
-}
-
-public enum WalkerNPCStates : int
-{
-	Initialized = 0,
-	Walk = 1,
-	Stay = 2,
-	Leave = 3,
-	Done = 4,
 }
 
 /// <summary>

@@ -1,4 +1,3 @@
-using Story;
 
 // <summary>
 // Represents an event in the blackboard of a person,

@@ -1,4 +1,3 @@
-using Story;
 
 // <summary>
 // Represents a Person without the GameObject and Event in the blackboard of a person,

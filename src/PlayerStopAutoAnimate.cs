@@ -3,7 +3,7 @@ using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 
 [TaskCategory("Beat Cop")]
-public class PlayerStopAutoAnimate : Action
+public class PlayerStopAutoAnimate : BehaviorDesigner.Runtime.Tasks.Action
 {
     public bool stopAutoAnimate;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
-using PoliceChase;
-using People;
+using static People;
 using BehaviorDesigner.Runtime;
 using Prime31.StateKitLite;
 using SWS;

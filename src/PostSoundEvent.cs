@@ -5,7 +5,7 @@ using UnityEngine;
 using PygmyMonkey.PolyNav;
 
 [TaskCategory("Beat Cop")]
-public class PostSoundEvent : Action
+public class PostSoundEvent : BehaviorDesigner.Runtime.Tasks.Action
 {
     public string soundEvent;
 

@@ -1,6 +1,5 @@
-using People;
+using static People;
 using Prime31.StateKitLite;
-using Story;
 using System.Collections.Generic;
 using UnityEngine;
 

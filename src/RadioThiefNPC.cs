@@ -1,11 +1,8 @@
-using Story;
 using UnityEngine;
-using PoliceChase;
-using People;
+using static People;
 using Prime31.StateKitLite;
 using System.Collections.Generic;
 using BehaviorDesigner.Runtime;
-using PasserbyNPCs;
 
 /// <summary>
 /// Thief that walks to a parked car, steals from it, and either leaves or flees when the player is

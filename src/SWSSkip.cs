@@ -5,7 +5,7 @@ using UnityEngine;
 using PygmyMonkey.PolyNav;
 
 [TaskCategory("Beat Cop")]
-public class SWSSkip : Action
+public class SWSSkip : BehaviorDesigner.Runtime.Tasks.Action
 {
     public override TaskStatus OnUpdate()
     {

@@ -6,7 +6,7 @@ using PygmyMonkey.PolyNav;
 
 
 [TaskCategory("Beat Cop")]
-public class ShowLight : Action
+public class ShowLight : BehaviorDesigner.Runtime.Tasks.Action
 {
     public SharedGameObject slot;
     public SharedInt light;

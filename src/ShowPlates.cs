@@ -6,7 +6,7 @@ using PygmyMonkey.PolyNav;
 using TMPro;
 
 [TaskCategory("Beat Cop")]
-public class ShowPlates : Action
+public class ShowPlates : BehaviorDesigner.Runtime.Tasks.Action
 {
     public SharedGameObject slot;
     public SharedFloat wait;

@@ -5,7 +5,7 @@ using UnityEngine;
 using PygmyMonkey.PolyNav;
 
 [TaskCategory("Beat Cop")]
-public class ShowTire : Action
+public class ShowTire : BehaviorDesigner.Runtime.Tasks.Action
 {
     public SharedGameObject slot;
     public SharedInt tire;

@@ -1,4 +1,3 @@
-using PoliceChase;
 using UnityEngine;
 /// <summary>
 /// Saved-state record for a spectator; a value type, so each assignment copies all four fields.

@@ -1344,7 +1344,7 @@ public class StoryManager: MonoBehaviour
             }
             // Every active event's component is cast to StoryNPC. Radio, car, trigger and NPC
             // events are the ones that add to activeEvents here.
-            if (npc.Finished == StoryNPC.FinishStates.YES)
+            if (npc.Finished == StoryNPC.Result.Finished)
             {
                 // Reusable NPCs are parked instead of despawned, so a later npc_wait_* or
                 // npc_idle_leave event, or a guide event, can find them by name.

@@ -4,7 +4,7 @@ using BehaviorDesigner.Runtime.Tasks;
 using UnityEngine;
 
 [TaskCategory("Beat Cop")]
-public class StoryNPCReady : Action
+public class StoryNPCReady : BehaviorDesigner.Runtime.Tasks.Action
 {
 	StoryNPC npc;
 	const float RANGE = 40f;

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using SWS;
 using UnityEngine.UI;
 using BehaviorDesigner.Runtime;
-using People;
+using static People;
 using PathologicalGames;
 
 public enum TaggerNPCState {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Prime31.StateKitLite;
 using BehaviorDesigner.Runtime;
-using People;
+using static People;
 using SWS;
 
 public enum TowCarDriverNPCState {

@@ -4,7 +4,7 @@ using BehaviorDesigner.Runtime.Tasks;
 using UnityEngine;
 
 [TaskCategory("Beat Cop")]
-public class WaitForNPCDone : Action
+public class WaitForNPCDone : BehaviorDesigner.Runtime.Tasks.Action
 {
 	StoryNPC npc;
 	

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Prime31.StateKitLite;
-using People;
+using static People;
 
 public enum WalkerNPCStates {
     None,

@@ -1,7 +1,4 @@
-using PoliceChase;
-using Story;
 using UnityEngine;
-using WalkersNPC;
 
 /// <summary>
 /// A class rather than a struct like the other save records, so copies share one instance.

@@ -1,6 +1,4 @@
-using Story;
 using UnityEngine;
-using WantedsNPC;
 
 /// <summary>
 /// Saved-state record for a wanted NPC; stayDuration holds the time left, so a restore resumes the

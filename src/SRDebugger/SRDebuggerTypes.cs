@@ -1,8 +1,3 @@
-/// <summary>
-/// Declared outside the SRDebugger namespace, so it is referenced without a using directive.
-/// </summary>
-public delegate void SROptionsPropertyChanged(object sender, string propertyName);
-
 namespace SRDebugger
 {
 	public delegate void ActionCompleteCallback(bool success);

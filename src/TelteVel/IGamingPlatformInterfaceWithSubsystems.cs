@@ -1,0 +1,6 @@
+namespace TelteVel
+{
+	public interface IGamingPlatformInterfaceWithSubsystems : IGamingPlatformInterface, IGamingPlatformSubsystems
+	{
+	}
+}
