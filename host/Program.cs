@@ -11,19 +11,25 @@ using UnityEngine;
 
 public static class Program
 {
-	// Scene name -> the root components that scene holds (from the classes the code ties to each scene).
+	// Scene name -> the root objects of that scene, each "TypeA,TypeB" (from the classes the code ties to each scene).
 	// "Owner.field=TypeA,TypeB" puts those components on the placeholder object of that field.
 	public static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]>()
 	{
-		{ "start", new[] { "Game", "GameScenesManager", "ScreenFader", "GameCamera", "Strings", "Menus", "CustomCursor", "Notebook", "Belt", "LoadGameMenu", "Conversations", "GUIHelpers", "ExBTrees", "TextEmitter", "Player", "PoolCleaner" } },
-		{ "splash", new[] { "GameRestarter", "SplashScreens" } },
-		{ "menu", new[] { "GameRestarter", "MainMenu", "MainMenu.profilePanel=ProfileChooser", "MainMenu.DemoCanvas=DemoCanvasController" } },
-		{ "intro", new[] { "GameRestarter", "Intro" } },
-		{ "precinct", new[] { "GameRestarter", "Precinct" } },
-		{ "game", new[] { "GameRestarter", "GameLevelController", "TrafficManager", "CarManager", "StoryManager", "Story", "People", "SpawnPointsPool", "CrowdGenerator", "InteriorsManager", "PropMaster", "ParkingSlotManager" } },
-		{ "debrief", new[] { "GameRestarter", "Debrief", "DebriefAnimated", "EndDebrief" } },
-		{ "gameover", new[] { "GameRestarter", "GameOver" } },
-		{ "credits", new[] { "GameRestarter", "Credits" } },
+		{ "start", new[] { "Game,GameScenesManager,ScreenFader,Strings,Conversations,ExBTrees,PoolCleaner,CustomCursor",
+			"GameCamera,Camera,ShadowEffect,ColorCorrectionController,ProCamera2D,ProCamera2DForwardFocus,ProCamera2DCameraWindow,ProCamera2DNumericBoundaries,ProCamera2DShake,Persistent",
+			"Player,PolyNavAgent,MoveVector,BehaviorTree,splineMove,Persistent",
+			"Replay,Persistent", "ConfirmationWindow,Persistent", "RewindTimeMenu,Persistent", "CarLights,Persistent", "EventSystem,Persistent",
+			"Menus,Persistent", "Notebook,Persistent", "LoadGameMenu,Persistent", "Belt", "GUIHelpers,Persistent", "TextEmitter,Persistent",
+			"Menus.optionsMenu=OptionsMenu", "Menus.topMenu=Button,TopMenu", "TopMenu.achievementsButton>TextMeshProUGUI",
+			"Player.avatar=Animator", "TextEmitter.carrier=Inactive,Rigidbody2D,FlyingText", "TextEmitter.content=Inactive,Image", "TextEmitter.content>TextMeshProUGUI" } },
+		{ "splash", new[] { "GameRestarter,SplashScreens,VideoPlayer" } },
+		{ "menu", new[] { "GameRestarter,MainMenu", "DisplayVersion", "MainMenu.profilePanel=ProfileChooser", "MainMenu.DemoCanvas=DemoCanvasController" } },
+		{ "intro", new[] { "GameRestarter,Intro" } },
+		{ "precinct", new[] { "GameRestarter,Precinct" } },
+		{ "game", new[] { "GameRestarter,GameLevelController,TrafficManager,CarManager,StoryManager,Story,People,SpawnPointsPool,CrowdGenerator,InteriorsManager,PropMaster,ParkingSlotManager,GarbageManager,AnimalManager" } },
+		{ "debrief", new[] { "GameRestarter,Debrief,DebriefAnimated,EndDebrief" } },
+		{ "gameover", new[] { "GameRestarter,GameOver" } },
+		{ "credits", new[] { "GameRestarter,Credits" } },
 	};
 
 	static readonly Assembly game = typeof(GameScenesManager).Assembly;
@@ -38,12 +44,9 @@ public static class Program
 			if (args[i] == "--data" && i + 1 < args.Length) Engine.DataPath = Path.GetFullPath(args[++i]);
 			else if (args[i] == "--script" && i + 1 < args.Length) script = args[++i];
 			else if (args[i] == "--frames" && i + 1 < args.Length) maxFrames = int.Parse(args[++i]);
-			else { Console.Error.WriteLine("usage: Host [--data DIR] [--script FILE] [--frames N]"); return 2; }
+			else if (args[i] == "--settings" && i + 1 < args.Length) GameSettings.Load(File.ReadAllText(args[++i]));
+			else { Console.Error.WriteLine("usage: Host [--data DIR] [--settings FILE] [--script FILE] [--frames N]"); return 2; }
 		}
-		Directory.CreateDirectory(Engine.DataPath);
-		Engine.SceneComponents = SceneTypes;
-		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => FillPlaceholders(scene.name);
-
 		var commands = new Queue<string>();
 		bool inputDone = false;
 		if (script != null)
@@ -63,7 +66,7 @@ public static class Program
 			reader.Start();
 		}
 
-		UnityEngine.SceneManagement.SceneManager.LoadScene("start");
+		Start(Engine.DataPath);
 		while (!Engine.QuitRequested && (maxFrames < 0 || Time.frameCount < maxFrames))
 		{
 			string command = null;
@@ -89,6 +92,16 @@ public static class Program
 		}
 		Console.WriteLine("[Host] Stopped at frame " + Time.frameCount);
 		return 0;
+	}
+
+	// The engine's start: the data folder, the scene table, then the start scene.
+	public static void Start(string dataPath)
+	{
+		Engine.DataPath = dataPath;
+		Directory.CreateDirectory(dataPath);
+		Engine.SceneComponents = SceneTypes;
+		Engine.SceneWired = FillPlaceholders;
+		UnityEngine.SceneManagement.SceneManager.LoadScene("start");
 	}
 
 	static bool Run(string command, int maxFrames)
@@ -138,27 +151,48 @@ public static class Program
 		method.Invoke(instance, values);
 	}
 
-	static Type[] SceneTypes(string scene)
+	static Type[][] SceneTypes(string scene)
 	{
 		string[] entries;
-		if (!Scenes.TryGetValue(scene, out entries)) return new Type[0];
-		return entries.Where(e => !e.Contains("=")).Select(e => game.GetType(e, true)).ToArray();
+		if (!Scenes.TryGetValue(scene, out entries)) return new Type[0][];
+		return entries.Where(e => !e.Contains("=") && !e.Contains(">")).Select(e => e.Split(',').Select(Find).ToArray()).ToArray();
 	}
 
-	// The scene file would have put these components on the objects the inspector points at.
+	static readonly string[] namespaces = { "", "UnityEngine.", "UnityEngine.UI.", "UnityEngine.EventSystems.", "UnityEngine.Video.", "TMPro.", "Com.LuisPedroFonseca.ProCamera2D.", "BehaviorDesigner.Runtime.", "SWS." };
+
+	static Type Find(string name)
+	{
+		Type type = namespaces.Select(ns => game.GetType(ns + name)).FirstOrDefault(t => t != null);
+		if (type == null) throw new TypeLoadException("no type " + name);
+		return type;
+	}
+
+	// The scene file would have put these components on the objects the inspector points at ("=": on that object,
+	// ">": on a new child of it; "Inactive": a prefab kept switched off).
 	static void FillPlaceholders(string scene)
 	{
 		string[] entries;
 		if (!Scenes.TryGetValue(scene, out entries)) return;
-		foreach (string entry in entries.Where(e => e.Contains("=")))
+		foreach (string entry in entries.Where(e => e.Contains("=") || e.Contains(">")))
 		{
-			string[] sides = entry.Split('=');
+			bool child = !entry.Contains("=");
+			string[] sides = entry.Split('=', '>');
 			string[] owner = sides[0].Split('.');
-			UnityEngine.Object live = UnityEngine.Object.FindObjectOfType(game.GetType(owner[0], true));
-			GameObject holder = live == null ? null : game.GetType(owner[0]).GetField(owner[1]).GetValue(live) as GameObject;
-			if (holder == null) continue;
+			Type ownerType = Find(owner[0]);
+			UnityEngine.Object live = UnityEngine.Object.FindObjectOfType(ownerType);
+			FieldInfo field = ownerType.GetField(owner[1], BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+			object value = live == null ? null : field.GetValue(live);
+			GameObject holder = value is Component ? ((Component)value).gameObject : value as GameObject;
+			if (holder == null) { Console.Error.WriteLine("[Host] No placeholder for " + sides[0]); continue; }
+			if (child)
+			{
+				GameObject made = new GameObject(sides[1]);
+				made.transform.SetParent(holder.transform);
+				holder = made;
+			}
 			foreach (string typeName in sides[1].Split(','))
-				Engine.Wire(holder.AddComponent(game.GetType(typeName, true)));
+				if (typeName == "Inactive") holder.SetActive(false);
+				else Engine.Wire(holder.GetComponent(Find(typeName)) ?? holder.AddComponent(Find(typeName)));
 		}
 	}
 }

@@ -78,8 +78,6 @@ public class Game : MonoBehaviour
 
 	private float dayEnd;
 	private float elapsed;
-	private bool timePaused;
-	private float timeScale = 1f;
 	private float timeScaleBeforePause = 1f;
 	private readonly List<Behavior> disabledBehaviors = new List<Behavior>();
 
@@ -89,16 +87,8 @@ public class Game : MonoBehaviour
 		set { sceneManager.ChangeState(value); }
 	}
 
-	public float TimeScale
-	{
-		get { return timeScale; }
-		set { timeScale = value; }
-	}
-
-	public bool TimePaused
-	{
-		get { return timePaused; }
-	}
+	public float TimeScale { get; set; } = 1f;
+	public bool TimePaused { get; private set; }
 
 	// The clock itself, as the in-day save stores and restores it.
 	public float GameTimeToSave
@@ -157,15 +147,15 @@ public class Game : MonoBehaviour
 
 	private void Update()
 	{
-		if (!timePaused && elapsed < dayEnd)
+		if (!TimePaused && elapsed < dayEnd)
 		{
-			elapsed = Mathf.Min(dayEnd, elapsed + Time.deltaTime * timeScale * CLOCK_MINUTES_PER_SECOND);
+			elapsed = Mathf.Min(dayEnd, elapsed + Time.deltaTime * TimeScale * CLOCK_MINUTES_PER_SECOND);
 		}
 
 		// Globals.Sleep is a hold in milliseconds (conversations and interiors wait for 0).
 		if (Globals.Sleep > 0)
 		{
-			Globals.Sleep = Mathf.Max(0, Globals.Sleep - Mathf.CeilToInt(Time.deltaTime * 1000f));
+			Globals.Sleep = Mathf.Max(0, Globals.Sleep - Mathf.RoundToInt(Time.deltaTime * 1000f));
 		}
 	}
 
@@ -185,11 +175,12 @@ public class Game : MonoBehaviour
 
 	private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
 	{
-		storyManager = FindObjectOfType<StoryManager>();
-		trafficManager = FindObjectOfType<TrafficManager>();
-		people = FindObjectOfType<People>();
-		crowdGenerator = FindObjectOfType<CrowdGenerator>();
-		intercomGUI = FindObjectOfType<IntercomGUI>();
+		// Those of the previous scene are destroyed (null) by now.
+		if (storyManager == null) storyManager = FindObjectOfType<StoryManager>();
+		if (trafficManager == null) trafficManager = FindObjectOfType<TrafficManager>();
+		if (people == null) people = FindObjectOfType<People>();
+		if (crowdGenerator == null) crowdGenerator = FindObjectOfType<CrowdGenerator>();
+		if (intercomGUI == null) intercomGUI = FindObjectOfType<IntercomGUI>();
 		highlightedActors.Clear();
 		outline.outlineRenderers.Clear();
 		disabledBehaviors.Clear();
@@ -276,7 +267,7 @@ public class Game : MonoBehaviour
 
 	public void PauseTime(bool pause)
 	{
-		timePaused = pause;
+		TimePaused = pause;
 	}
 
 	// Pauses the whole game (time scale 0), or with timeOnly just the clock.

@@ -83,11 +83,13 @@ namespace UnityEngine
 				e = e.InnerException;
 			}
 			string at = string.Empty;
-			StackFrame[] frames = new StackTrace(e, false).GetFrames();
+			StackFrame[] frames = new StackTrace(e, true).GetFrames();
 			if (frames != null && frames.Length > 0 && frames[0].GetMethod() != null)
 			{
 				var m = frames[0].GetMethod();
-				at = " (at " + (m.DeclaringType == null ? string.Empty : m.DeclaringType.FullName + ".") + m.Name + ")";
+				string file = frames[0].GetFileName();
+				at = " (at " + (m.DeclaringType == null ? string.Empty : m.DeclaringType.FullName + ".") + m.Name
+					+ (file == null ? string.Empty : " " + System.IO.Path.GetFileName(file) + ":" + frames[0].GetFileLineNumber()) + ")";
 			}
 			Err(e.GetType().FullName + ": " + e.Message + at);
 		}

@@ -11,7 +11,8 @@ namespace UnityEngine
 {
 	public static class Engine
 	{
-		public static Func<string, Type[]> SceneComponents;
+		public static Func<string, Type[][]> SceneComponents;
+		public static Action<string> SceneWired;    // after a scene's wiring, before its Awake: the host completes the placeholders
 		public static string DataPath = Path.GetFullPath("userdata");
 		public static string ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
 		public static bool QuitRequested;
@@ -44,6 +45,7 @@ namespace UnityEngine
 		private static readonly List<DelayedDestroy> delayedDestroys = new List<DelayedDestroy>();
 		private static readonly Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
 		private static readonly Dictionary<Type, Type[]> requiredCache = new Dictionary<Type, Type[]>();
+		private static readonly HashSet<GameObject> buildingRoots = new HashSet<GameObject>();
 		private static string pendingScene;
 		private static bool inFrame;
 		private static bool quitSent;
@@ -155,7 +157,7 @@ namespace UnityEngine
 
 		public static GameObject CreateSceneObject(string name, params Type[] components)
 		{
-			return BuildRoot(name, components ?? new Type[0]);
+			return BuildRoots(name, new[] { components ?? new Type[0] });
 		}
 
 		public static void PressKey(KeyCode k)
@@ -394,7 +396,7 @@ namespace UnityEngine
 				Transform p = g.transformComponent.parentTransform;
 				if (p == null)
 				{
-					return ReferenceEquals(g, building) || (!g.isAsset && !g.limbo);
+					return ReferenceEquals(g, building) || buildingRoots.Contains(g) || (!g.isAsset && !g.limbo);
 				}
 				g = p.owner;
 			}
@@ -1263,9 +1265,16 @@ namespace UnityEngine
 			return n;
 		}
 
+		// Outside libraries whose components live in the global namespace, like the game's own.
+		private static readonly string[] outsideGlobalTypes = { "PolyNav2D", "PolyNavAgent", "PolyNavObstacle", "Go", "AndroidRateUsPopUp" };
+
 		private static bool IsGameOwn(Type t)
 		{
 			string ns = t.Namespace;
+			if (Array.IndexOf(outsideGlobalTypes, t.Name) >= 0)
+			{
+				return false;
+			}
 			return string.IsNullOrEmpty(ns) || ns.StartsWith("BeatCop") || ns.StartsWith("ColliderView") || ns.StartsWith("TelteVel") || ns.StartsWith("LanleTix");
 		}
 
@@ -1423,31 +1432,53 @@ namespace UnityEngine
 			}
 			Compact();
 			SceneManager.MakeActive(name);
-			Type[] types = SceneComponents == null ? null : SceneComponents(name);
-			BuildRoot(name, types ?? new Type[0]);
+			Type[][] roots = SceneComponents == null ? null : SceneComponents(name);
+			BuildRoots(name, roots ?? new Type[0][]);
 			SceneManager.RaiseLoaded();
 		}
 
-		private static GameObject BuildRoot(string name, Type[] types)
+		// Each array is one root object of the scene (named after the scene, then after its first component). All roots
+		// are built inactive, then wired, then switched on, so references between them are set before Awake.
+		private static GameObject BuildRoots(string name, Type[][] roots)
 		{
-			GameObject root = new GameObject(name, typeof(Transform), true);
-			foreach (Type t in types)
+			List<GameObject> built = new List<GameObject>();
+			foreach (Type[] types in roots)
 			{
-				AddComponent(root, t);
-			}
-			foreach (Component c in root.components.ToArray())
-			{
-				if (!(c is Transform))
+				GameObject root = new GameObject(built.Count == 0 || types.Length == 0 ? name : types[0].Name, typeof(Transform), true);
+				built.Add(root);
+				buildingRoots.Add(root);
+				foreach (Type t in types)
 				{
-					Wire(c, root);
+					AddComponent(root, t);
 				}
 			}
-			root.limbo = false;
-			if (root.activeInHierarchy)
+			foreach (GameObject root in built)
 			{
-				ActivateTree(root);
+				foreach (Component c in root.components.ToArray())
+				{
+					if (!(c is Transform))
+					{
+						Wire(c, root);
+					}
+				}
 			}
-			return root;
+			if (SceneWired != null)
+			{
+				SceneWired(name);
+			}
+			buildingRoots.Clear();
+			foreach (GameObject root in built)
+			{
+				root.limbo = false;
+			}
+			foreach (GameObject root in built)
+			{
+				if (root.activeInHierarchy)
+				{
+					ActivateTree(root);
+				}
+			}
+			return built.Count > 0 ? built[0] : null;
 		}
 
 		public static void Wire(Component component)

@@ -13,6 +13,7 @@ namespace UnityEngine.UI
 		MaxUpdateValue = 5,
 	}
 
+	[RequireComponent(typeof(RectTransform))]
 	public abstract class Graphic : UIBehaviour
 	{
 		public virtual Color color { get; set; } = Color.white;

@@ -26,6 +26,7 @@ namespace UnityEngine.UI
 		public Sprite pressedSprite { get; set; }
 	}
 
+	[RequireComponent(typeof(RectTransform))]
 	public class Selectable : UIBehaviour
 	{
 		public enum Transition
