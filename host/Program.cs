@@ -11,23 +11,36 @@ using UnityEngine;
 
 public static class Program
 {
-	// Scene name -> the root objects of that scene, each "TypeA,TypeB" (from the classes the code ties to each scene).
-	// "Owner.field=TypeA,TypeB" puts those components on the placeholder object of that field.
+	// Scene name -> the root objects of that scene, each "TypeA,TypeB" (from the classes the code ties to each scene),
+	// and the placeholders completed as FillPlaceholders says.
 	public static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]>()
 	{
 		{ "start", new[] { "Game,GameScenesManager,ScreenFader,Strings,Conversations,ExBTrees,PoolCleaner,CustomCursor",
 			"GameCamera,Camera,ShadowEffect,ColorCorrectionController,ProCamera2D,ProCamera2DForwardFocus,ProCamera2DCameraWindow,ProCamera2DNumericBoundaries,ProCamera2DShake,Persistent",
 			"Player,PolyNavAgent,MoveVector,BehaviorTree,splineMove,Persistent",
 			"Replay,Persistent", "ConfirmationWindow,Persistent", "RewindTimeMenu,Persistent", "CarLights,Persistent", "EventSystem,Persistent",
-			"Menus,Persistent", "Notebook,Persistent", "LoadGameMenu,Persistent", "Belt", "GUIHelpers,Persistent", "TextEmitter,Persistent",
+			"IntercomGUI,Persistent", "BCAchievements,Persistent", "Menus,Persistent", "Notebook,Persistent", "LoadGameMenu,Persistent", "Belt", "GUIHelpers,Persistent", "TextEmitter,Persistent",
 			"Menus.optionsMenu=OptionsMenu", "Menus.topMenu=Button,TopMenu", "TopMenu.achievementsButton>TextMeshProUGUI",
-			"Player.avatar=Animator", "TextEmitter.carrier=Inactive,Rigidbody2D,FlyingText", "TextEmitter.content=Inactive,Image", "TextEmitter.content>TextMeshProUGUI" } },
+			"Player.avatar=Animator,Actor", "Player.slotMenu>RectTransform", "TextEmitter.carrier=Inactive,Rigidbody2D,FlyingText", "TextEmitter.content=Inactive,Image", "TextEmitter.content>TextMeshProUGUI",
+			"ExBTrees.externalTrees[empty,npc_radio,npc_car,npc_goto_wait_leave,npc_goto_wait_stay,npc_goto_spawn_wait_stay,npc_goto_leave,npc_goto_despawn,npc_idle_leave,npc_goto_repeat_leave,"
+				+ "player_check_lights,player_check_plates,player_check_tires,player_check_tires_return,player_place_ticket,player_search_car,driver_approach,driver_leave,driver_return,"
+				+ "fireman_approach,fireman_return,garbageman_approach,garbageman_leave,garbageman_throw,policeman_arrest_begin,policeman_arrest_return,prisoner_arrest_return,towdriver_approach,towdriver_return]=ExternalBehaviorTree",
+			"Bubbles/SpeechBubble,SpeechBubbleMiddle,KellyBubble,OptionsBubble,PhoneBubble,RadioBubble,ThoughtBubble=Bubble",
+			"Entries/NotebookEntry,NotebookSeparator,NotebookTires,NotebookSuspect0,NotebookSuspect1,NotebookSuspect2,NotebookSuspect3=RectTransform,Image",
+			"Entries/NotebookEntry,NotebookSeparator,NotebookTires,NotebookSuspect0,NotebookSuspect1,NotebookSuspect2,NotebookSuspect3>TextMeshProUGUI",
+			"Debrief/Comment=TextMeshProUGUI", "Debrief/DebriefBubble=BubbleFX", "Timers/StoryTimer=SpriteRenderer", "Shadows/people_shadow=SpriteRenderer",
+			"Markers/offscreen_left,offscreen_right,marker_npc=SpriteRenderer",
+			"People/man,woman,kid,fireman,garbageman,policewoman1=SpriteRenderer,Animator,Actor,-PolyNavAgent,-BehaviorTree,-StoryNPC,-PassingNPC,-SpectatorNPC" } },
 		{ "splash", new[] { "GameRestarter,SplashScreens,VideoPlayer" } },
 		{ "menu", new[] { "GameRestarter,MainMenu", "DisplayVersion", "MainMenu.profilePanel=ProfileChooser", "MainMenu.DemoCanvas=DemoCanvasController" } },
-		{ "intro", new[] { "GameRestarter,Intro" } },
-		{ "precinct", new[] { "GameRestarter,Precinct" } },
-		{ "game", new[] { "GameRestarter,GameLevelController,TrafficManager,CarManager,StoryManager,Story,People,SpawnPointsPool,CrowdGenerator,InteriorsManager,PropMaster,ParkingSlotManager,GarbageManager,AnimalManager" } },
-		{ "debrief", new[] { "GameRestarter,Debrief,DebriefAnimated,EndDebrief" } },
+		{ "intro", new[] { "GameRestarter,Intro,VideoPlayer" } },
+		{ "precinct", new[] { "GameRestarter,Precinct", "Precinct.sceneActors[sarge,captain]=PrecinctActor" } },
+		{ "game", new[] { "GameRestarter,GameLevelController,HelicopterController,CarManager,StoryManager,Story,People,CrowdGenerator,ParkingSlotManager,GarbageManager,AnimalManager",
+			"GameLevelController[StartPoint]=#StartPoint", "GameLevelController[walkmesh]=PolyNav2D", "GameLevelController[intercom]=Intercom", "StoryManager.radioNPC=-StoryNPC,Actor,-BehaviorTree,-PolyNavAgent",
+			"@TrafficLanes/SlowLeftLane/Waypoint 0", "@TrafficLanes/SlowLeftLane/Waypoint 1", "@TrafficLanes/FastLeftLane/Waypoint 0", "@TrafficLanes/FastLeftLane/Waypoint 1",
+			"@TrafficLanes/FastRightLane/Waypoint 0", "@TrafficLanes/FastRightLane/Waypoint 1", "TrafficManager", "PayWall", "SpawnPointsPool", "PropMaster", "InteriorsManager", "InteriorsManager[diner,pawnshop,tenement]=BoxCollider2D,InteriorNPC",
+			"@InteriorsManager/diner/interiorObject/player", "@InteriorsManager/diner/interiorObject/middle", "@InteriorsManager/diner/interiorObject/actor", "@InteriorsManager/pawnshop/interiorObject/player", "@InteriorsManager/pawnshop/interiorObject/middle", "@InteriorsManager/pawnshop/interiorObject/actor", "@InteriorsManager/tenement/interiorObject/player", "@InteriorsManager/tenement/interiorObject/middle", "@InteriorsManager/tenement/interiorObject/actor" } },
+		{ "debrief", new[] { "GameRestarter,Debrief,DebriefAnimated,EndDebrief", "Debrief.Paywall=PayWall" } },
 		{ "gameover", new[] { "GameRestarter,GameOver" } },
 		{ "credits", new[] { "GameRestarter,Credits" } },
 	};
@@ -155,7 +168,7 @@ public static class Program
 	{
 		string[] entries;
 		if (!Scenes.TryGetValue(scene, out entries)) return new Type[0][];
-		return entries.Where(e => !e.Contains("=") && !e.Contains(">")).Select(e => e.Split(',').Select(Find).ToArray()).ToArray();
+		return entries.Where(e => !e.Contains("=") && !e.Contains(">") && !e.StartsWith("@")).Select(e => e.Split(',').Select(Find).ToArray()).ToArray();
 	}
 
 	static readonly string[] namespaces = { "", "UnityEngine.", "UnityEngine.UI.", "UnityEngine.EventSystems.", "UnityEngine.Video.", "TMPro.", "Com.LuisPedroFonseca.ProCamera2D.", "BehaviorDesigner.Runtime.", "SWS." };
@@ -167,32 +180,114 @@ public static class Program
 		return type;
 	}
 
-	// The scene file would have put these components on the objects the inspector points at ("=": on that object,
-	// ">": on a new child of it; "Inactive": a prefab kept switched off).
+	// The scene file would have put these components on the objects the inspector points at:
+	// "Owner.field=Types" on the placeholder object of that field, "Owner.field>Types" on a new child of it,
+	// "Owner.field[a,b]=Types" named objects (or assets) gathered into that array field, "Owner[a,b]=Types" named
+	// children of the owner, "Pool/prefabA,prefabB=Types" prefabs of a persistent pool of the start scene,
+	// "@a/b/c" plain objects that the code looks up by path (a first name that is a type: under its live component).
 	static void FillPlaceholders(string scene)
 	{
 		string[] entries;
 		if (!Scenes.TryGetValue(scene, out entries)) return;
 		foreach (string entry in entries.Where(e => e.Contains("=") || e.Contains(">")))
 		{
-			bool child = !entry.Contains("=");
 			string[] sides = entry.Split('=', '>');
-			string[] owner = sides[0].Split('.');
+			if (entry.Contains("/"))
+			{
+				Pool(entry.Split('/')[0], sides[0].Split('/')[1].Split(','), sides[1], entry.Contains(">"));
+				continue;
+			}
+			string[] owner = sides[0].Split('.', '[', ']');
 			Type ownerType = Find(owner[0]);
-			UnityEngine.Object live = UnityEngine.Object.FindObjectOfType(ownerType);
-			FieldInfo field = ownerType.GetField(owner[1], BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+			Component live = (Component)UnityEngine.Object.FindObjectOfType(ownerType);
+			FieldInfo field = sides[0].Contains(".") ? ownerType.GetField(owner[1], BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance) : null;
+			if (field == null)
+			{
+				foreach (string name in owner[1].Split(',')) Apply(Child(live.transform, name), sides[1]);
+				continue;
+			}
+			if (field.FieldType.IsArray)
+			{
+				string[] names = owner[2].Split(',');
+				Type element = field.FieldType.GetElementType();
+				Array items = Array.CreateInstance(element, names.Length);
+				for (int i = 0; i < names.Length; i++)
+				{
+					UnityEngine.Object item;
+					if (typeof(Component).IsAssignableFrom(element)) item = Apply(Child(live.transform, names[i]), sides[1]).GetComponent(element);
+					else (item = (UnityEngine.Object)Activator.CreateInstance(element)).name = names[i];
+					items.SetValue(item, i);
+				}
+				field.SetValue(live, items);
+				continue;
+			}
 			object value = live == null ? null : field.GetValue(live);
 			GameObject holder = value is Component ? ((Component)value).gameObject : value as GameObject;
-			if (holder == null) { Console.Error.WriteLine("[Host] No placeholder for " + sides[0]); continue; }
-			if (child)
+			if (holder == null && live != null && typeof(Component).IsAssignableFrom(field.FieldType))
 			{
-				GameObject made = new GameObject(sides[1]);
-				made.transform.SetParent(holder.transform);
-				holder = made;
+				// A reference to one of the game's own components that the scene holds nowhere else.
+				field.SetValue(live, Apply(Child(live.transform, owner[1]), sides[1]).GetComponent(field.FieldType));
+				continue;
 			}
-			foreach (string typeName in sides[1].Split(','))
-				if (typeName == "Inactive") holder.SetActive(false);
-				else Engine.Wire(holder.GetComponent(Find(typeName)) ?? holder.AddComponent(Find(typeName)));
+			if (holder == null) { Console.Error.WriteLine("[Host] No placeholder for " + sides[0]); continue; }
+			Apply(entry.Contains(">") ? Child(holder.transform, sides[1]) : holder, sides[1]);
 		}
+		foreach (string entry in entries.Where(e => e.StartsWith("@")))
+		{
+			Transform parent = null;
+			foreach (string name in entry.Substring(1).Split('/'))
+			{
+				if (parent != null) parent = parent.Find(name) ?? Child(parent, name).transform;
+				else
+				{
+					Type type = namespaces.Select(ns => game.GetType(ns + name)).FirstOrDefault(t => t != null);
+					parent = type != null ? ((Component)UnityEngine.Object.FindObjectOfType(type)).transform : (GameObject.Find(name) ?? new GameObject(name)).transform;
+				}
+			}
+		}
+	}
+
+	static void Pool(string poolName, string[] prefabs, string types, bool onChild)
+	{
+		GameObject holder = GameObject.Find(poolName);
+		if (holder == null)
+		{
+			holder = new GameObject(poolName);
+			holder.AddComponent<PathologicalGames.SpawnPool>().poolName = poolName;
+			holder.AddComponent<Persistent>();
+		}
+		PathologicalGames.SpawnPool pool = holder.GetComponent<PathologicalGames.SpawnPool>();
+		foreach (string name in prefabs)
+		{
+			Transform template;
+			if (!pool.prefabs.TryGetValue(name, out template))
+			{
+				template = pool.prefabs[name] = Child(holder.transform, name).transform;
+				template.gameObject.SetActive(false);
+			}
+			Apply(onChild ? Child(template, types) : template.gameObject, types);
+		}
+	}
+
+	static GameObject Child(Transform parent, string name)
+	{
+		GameObject made = new GameObject(name);
+		made.transform.SetParent(parent);
+		return made;
+	}
+
+	// Adds the components named ("-Type": switched off), "#Tag" sets the tag, "Inactive" switches the object off.
+	static GameObject Apply(GameObject holder, string types)
+	{
+		foreach (string typeName in types.Split(','))
+		{
+			if (typeName == "Inactive") { holder.SetActive(false); continue; }
+			if (typeName.StartsWith("#")) { holder.tag = typeName.Substring(1); continue; }
+			Type type = Find(typeName.TrimStart('-'));
+			Component made = holder.GetComponent(type) ?? holder.AddComponent(type);
+			Engine.Wire(made);
+			if (typeName.StartsWith("-")) ((Behaviour)made).enabled = false;
+		}
+		return holder;
 	}
 }

@@ -197,10 +197,10 @@ public class Game : MonoBehaviour
 		return (minutes / 60) * 100 + minutes % 60;
 	}
 
-	// A time that is not a valid HHMM (or 0) is replaced by defaultTime.
+	// A time that is not a valid HHMM once minutes of 60 and more are carried (or 0) is replaced by defaultTime.
 	public static int MilitaryTimeToSeconds(int time, int defaultTime)
 	{
-		if (time <= 0 || !ValidateTime(time))
+		if (time <= 0 || !ValidateTime(CorrectMilitaryTime(time)))
 		{
 			time = defaultTime;
 		}
@@ -227,7 +227,8 @@ public class Game : MonoBehaviour
 	// The game time (HHMM) after the given number of minutes from now.
 	public static int AddTime(int minutes)
 	{
-		return CorrectMilitaryTime(CurrentGameTime() + CorrectMilitaryTime(minutes));
+		int total = ToSeconds(CurrentGameTime()) + minutes;
+		return (total / 60) * 100 + total % 60;
 	}
 
 	// Clock seconds (game minutes) left until the given HHMM time; 0 once it has passed.

@@ -23,36 +23,76 @@ public class PayWall : MonoBehaviour
 
     private void OnEnable()
     {
+        backtomenubtn.SetActive(true);
+        StartCoroutine(WaitForGamingPlatformManagerInitialization());
     }
 
     private void OnDisable()
     {
+        if (GamingPlatformManager.InAppPurchases != null)
+            GamingPlatformManager.InAppPurchases.TransactionCallback -= PayWallTransactionCallBack;
     }
 
+    // The wall stays hidden until it is shown; Instance is set first so the level can find it.
     private void Awake()
     {
+        Instance = this;
+        gameObject.SetActive(false);
     }
 
+    // The store exists only once the menu has created the platform subsystems.
     private IEnumerator WaitForGamingPlatformManagerInitialization()
     {
-        yield return null;
+        while (GamingPlatformManager.InAppPurchases == null)
+            yield return new WaitForSeconds(0.1f);
+        GamingPlatformManager.InAppPurchases.TransactionCallback -= PayWallTransactionCallBack;
+        GamingPlatformManager.InAppPurchases.TransactionCallback += PayWallTransactionCallBack;
     }
 
+    // Only a wall opened by ShowPayWall answers here; the debriefing handles its own wall.
     private void PayWallTransactionCallBack(string inAppName, bool transactionSuccesfull)
     {
+        if (!shouldBeShowed)
+            return;
+        if (transactionSuccesfull && GamingPlatformManager.InAppPurchases.IsDlcPurchased("FullGame"))
+        {
+            Debug.Log("[PayWall] Game bought: " + inAppName);
+            HidePayWall();
+        }
+        else
+        {
+            Debug.Log("[PayWall] Purchase not done: " + inAppName);
+        }
     }
 
+    // The day's clock stops while the wall is up.
     public void ShowPayWall()
     {
-            
+        Debug.Log("[PayWall] Show");
+        shouldBeShowed = true;
+        Game.Instance.PauseTime(true);
+        if (!gameObject.activeSelf)
+            gameObject.SetActive(true);
+        StartCoroutine(ShowCoroutine());
     }
 
     private void HidePayWall()
     {
+        Debug.Log("[PayWall] Hide");
+        if (shouldBeShowed)
+        {
+            shouldBeShowed = false;
+            Game.Instance.PauseTime(false);
+        }
+        backtomenubtn.SetActive(false);
+        if (gameObject.activeInHierarchy)
+            StartHideCoroutine(() => gameObject.SetActive(false));
     }
 
     private void OnDestroy()
     {
+        if (instance == this)
+            instance = null;
     } 
 
   

@@ -118,9 +118,9 @@ namespace TelteVel
 
         protected override void SingletonClose()
 		{
-			// Only the live instance tears down, and only if it was initialized, so a duplicate
-			// singleton or one that never ran ManuallyInit does not shut down or unsubscribe.
-			if (this != Me || !Initialized)
+			// Only the live instance tears down, so a duplicate singleton does not shut down or unsubscribe;
+			// the store starts before sign-in, so one that never ran ManuallyInit shuts it down too.
+			if (this != Me)
 			{
 				return;
 			}

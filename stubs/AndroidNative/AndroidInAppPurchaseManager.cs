@@ -12,6 +12,11 @@ public class AndroidInventory
 		return purchases.Contains(sku);
 	}
 
+	internal void Clear()
+	{
+		purchases.Clear();
+	}
+
 	internal void Add(string sku)
 	{
 		if (!purchases.Contains(sku))
@@ -67,10 +72,17 @@ public class AndroidInAppPurchaseManager
 		Raise(ActionProductPurchased, new BillingResult(sku, false, "User cancelled"));
 	}
 
-	// For tests only: records an owned product. Nothing in the game or the host calls this.
+	// For tests only: records an owned product and reports it as a finished purchase. Nothing in the game or the host calls this.
 	public void TestRecordPurchase(string sku)
 	{
 		inventory.Add(sku);
+		Raise(ActionProductPurchased, new BillingResult(sku, true));
+	}
+
+	// For tests only: the store is static, so a test that recorded a purchase forgets it here.
+	public void TestForgetPurchases()
+	{
+		inventory.Clear();
 	}
 
 	private static void Raise(Action<BillingResult> action, BillingResult result)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 // Starts the game as the host does, on a fresh data folder, and keeps its log for the assertions.
@@ -10,9 +11,13 @@ public static class World
 
 	public static string Log { get { return log.ToString(); } }
 
+	// Each start is a first launch: the menu's statics that outlive a restart are put back.
 	public static void Start()
 	{
 		Engine.Reset();
+		const BindingFlags statics = BindingFlags.NonPublic | BindingFlags.Static;
+		typeof(MainMenu).GetField("StartApp", statics).SetValue(null, false);
+		typeof(MainMenu).GetField("firstTimeInWaitForFadeIn", statics).SetValue(null, true);
 		if (Directory.Exists(Data)) Directory.Delete(Data, true);
 		log = new StringWriter();
 		Console.SetOut(log);

@@ -4,6 +4,8 @@ using System.Globalization;
 
 namespace UnityEngine
 {
+	// Saved by its fields only, as the engine serializes it.
+	[Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
 	public struct Quaternion : IEquatable<Quaternion>
 	{
 		public float x;
