@@ -19,8 +19,8 @@ public static class Program
 			"GameCamera,Camera,ShadowEffect,ColorCorrectionController,ProCamera2D,ProCamera2DForwardFocus,ProCamera2DCameraWindow,ProCamera2DNumericBoundaries,ProCamera2DShake,Persistent",
 			"Player,PolyNavAgent,MoveVector,BehaviorTree,splineMove,Persistent",
 			"Replay,Persistent", "ConfirmationWindow,Persistent", "RewindTimeMenu,Persistent", "CarLights,Persistent", "EventSystem,Persistent",
-			"IntercomGUI,Persistent", "BCAchievements,Persistent", "Menus,Persistent", "Notebook,Persistent", "LoadGameMenu,Persistent", "Belt", "GUIHelpers,Persistent", "TextEmitter,Persistent",
-			"Menus.optionsMenu=OptionsMenu", "Menus.topMenu=Button,TopMenu", "TopMenu.achievementsButton>TextMeshProUGUI",
+			"IntercomGUI,Persistent", "BCAchievements,Persistent", "MiniGamesManager,Persistent", "Menus,Persistent", "Persistent,Notebook", "LoadGameMenu,Persistent", "Belt", "GUIHelpers,Persistent", "TextEmitter,Persistent",
+			"Menus.optionsMenu=OptionsMenu", "Menus.topMenu=Button,Image,TopMenu", "TopMenu.achievementsButton>TextMeshProUGUI",
 			"Player.avatar=Animator,Actor", "Player.slotMenu>RectTransform", "TextEmitter.carrier=Inactive,Rigidbody2D,FlyingText", "TextEmitter.content=Inactive,Image", "TextEmitter.content>TextMeshProUGUI",
 			"ExBTrees.externalTrees[empty,npc_radio,npc_car,npc_goto_wait_leave,npc_goto_wait_stay,npc_goto_spawn_wait_stay,npc_goto_leave,npc_goto_despawn,npc_idle_leave,npc_goto_repeat_leave,"
 				+ "player_check_lights,player_check_plates,player_check_tires,player_check_tires_return,player_place_ticket,player_search_car,driver_approach,driver_leave,driver_return,"
@@ -28,8 +28,8 @@ public static class Program
 			"Bubbles/SpeechBubble,SpeechBubbleMiddle,KellyBubble,OptionsBubble,PhoneBubble,RadioBubble,ThoughtBubble=Bubble",
 			"Entries/NotebookEntry,NotebookSeparator,NotebookTires,NotebookSuspect0,NotebookSuspect1,NotebookSuspect2,NotebookSuspect3=RectTransform,Image",
 			"Entries/NotebookEntry,NotebookSeparator,NotebookTires,NotebookSuspect0,NotebookSuspect1,NotebookSuspect2,NotebookSuspect3>TextMeshProUGUI",
-			"Debrief/Comment=TextMeshProUGUI", "Debrief/DebriefBubble=BubbleFX", "Timers/StoryTimer=SpriteRenderer", "Shadows/people_shadow=SpriteRenderer",
-			"Markers/offscreen_left,offscreen_right,marker_npc=SpriteRenderer",
+			"Debrief/Comment=TextMeshProUGUI", "Debrief/DebriefBubble=BubbleFX", "Timers/StoryTimer=RectTransform,TextMeshProUGUI", "Shadows/people_shadow=SpriteRenderer",
+			"Markers/offscreen_left,offscreen_right,marker_npc,marker_story=SpriteRenderer,NPCMarker",
 			"People/man,woman,kid,fireman,garbageman,policewoman1=SpriteRenderer,Animator,Actor,-PolyNavAgent,-BehaviorTree,-StoryNPC,-PassingNPC,-SpectatorNPC" } },
 		{ "splash", new[] { "GameRestarter,SplashScreens,VideoPlayer" } },
 		{ "menu", new[] { "GameRestarter,MainMenu", "DisplayVersion", "MainMenu.profilePanel=ProfileChooser", "MainMenu.DemoCanvas=DemoCanvasController" } },

@@ -1751,8 +1751,8 @@ public static class InGameSaveManager
         Game.Instance.GameTimeToSave = DataToSave.GT;
         Game.Instance.ElapsedTimeToSave = DataToSave.ET;
         Game.Instance.lastTimeSave = DataToSave.lST;
-        LoadGoals();
         LoadTickets();
+        LoadGoals();
         // The scene is reloaded only when not in the main menu. Game.Instance and Belt.Instance
         // must survive the scene load.
         if (Game.Instance.CurrentState != GameState.MainMenu)
@@ -2232,7 +2232,7 @@ public static class InGameSaveManager
     {
         profileStruct.GameOver = value;
         WriteToProfileInfo(profileStruct.GameOver, DateTime.Now);
-        if (value == true)
+        if (value == true && GetLastAutoSave("NO") != null)
         {
             // GetLastAutoSave is called twice. The cloud delete runs first while the file still
             // exists, because CreateSaveDescForSave checks that it does.

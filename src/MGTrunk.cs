@@ -700,7 +700,8 @@ public class MGTrunk : MiniGame {
             Behaviours.BehaviorTree bt = Game.Instance.PC.behaviorTree;
             // This interrupts the first active task of the player's behaviour tree. It assumes at
             // least one task is running.
-            Behaviours.BehaviorManager.instance.Interrupt(bt.GetActiveTasks()[0].Owner, bt.GetActiveTasks()[0]);
+            var activeTasks = bt.GetActiveTasks();
+            if (activeTasks != null && activeTasks.Count > 0) Behaviours.BehaviorManager.instance.Interrupt(activeTasks[0].Owner, activeTasks[0]);
 
             Moves = 0;
             Clear();

@@ -381,12 +381,10 @@ public class StoryManager: MonoBehaviour
             speed = actor.speed;
             npc = (StoryNPC)obj.GetComponent(typeof(StoryNPC));
 
-            npc.enabled = true;
-            AttachMarkerToActor(_event, obj, npc);
-
             if (_event.spawns.Count == 0)
             {
                 Debug.LogError("[Story Manager] Spawn name not specified for event: " + _event.name);
+                People.DisposePerson(obj);
                 return false;
             }
 
@@ -400,9 +398,12 @@ public class StoryManager: MonoBehaviour
             else
             {
                 Debug.LogError("[Story Manager] Invalid spawn name: " + spawnName);
+                People.DisposePerson(obj);
                 return false;
             }
 
+            npc.enabled = true;
+            AttachMarkerToActor(_event, obj, npc);
             tree = npc.tree;
             tree.enabled = true;
         }

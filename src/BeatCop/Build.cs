@@ -69,13 +69,13 @@ namespace BeatCop
 
 			using (StreamWriter output = new StreamWriter(VERSIONCS_FILE))
 			{
-				string versioncs = "public static class Version\n{\n" + 
+				string versioncs = "namespace Build\n{\npublic static class Version\n{\n" + 
 					"\tstatic public string VersionString\n\t{\n\t\tget\n\t\t{\n\t\t\t"
 					+ "return \"" + version + "\";\n\t\t}\n\t}\n\t"
 					+ "static public int majorVersion = " + majorVersion.ToString() +  ";\n\t"
 					+ "static public int minorVersion = " + minorVersion.ToString() + ";\n\t"
 					+ "static public int buildNumber = " + currentBuild.ToString() + ";\n\t"
-					+ "static public string date = \"" + localDate.ToString() + "\";\n}";
+					+ "static public string date = \"" + localDate.ToString() + "\";\n}\n}";
 				output.Write(versioncs);
 			}
 
