@@ -202,9 +202,10 @@ public class Car : MonoBehaviour
 		return tc != null && tc.isParked && tc.slot != null && tc.slot.parkedCar == this;
 	}
 
+	// The place-ticket tree shows the ticket on the car; with no tree tasks the issued ticket (info.ticketed) counts too.
 	private bool HasTicket()
 	{
-		return ticket != null && ticket.activeSelf;
+		return (ticket != null && ticket.activeSelf) || (info != null && info.ticketed);
 	}
 
 	public bool CanBeTicketed()

@@ -48,11 +48,12 @@ namespace Prime31.StateKitLite
 				BindStates();
 				TEnum old = state;
 				previous = old;
+				// The new state is current while the old one exits, so an Exit that changes state moves on from the new one.
+				state = value;
 				if (started)
 				{
 					Run(old, 2);
 				}
-				state = value;
 				started = true;
 				Run(value, 0);
 			}

@@ -6,7 +6,7 @@ using Xunit;
 
 // People and story events on the street (G6-G8, G10, G18): the smallest street the NPC classes look up (spawn points
 // tagged as SpawnPointsPool reads them), then the story manager starts the event from its row of the day's data.
-public class NpcTests
+public class NpcTests : System.IDisposable
 {
 	static StoryManager story;
 	static Player pc;
@@ -68,6 +68,7 @@ public class NpcTests
 	}
 
 	public NpcTests() { System.Console.SetError(err = new System.IO.StringWriter()); }
+	public void Dispose() { System.Console.SetError(System.IO.TextWriter.Null); }
 	static System.IO.StringWriter err;
 
 	static void Spawn(Transform pool, string tag, float x, params string[] names)

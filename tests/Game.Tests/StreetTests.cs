@@ -1,0 +1,353 @@
+using System.Collections.Generic;
+using BehaviorDesigner.Runtime;
+using SWS;
+using UnityEngine;
+using Xunit;
+
+// The street (G1-G5, G16, G17, G21): the smallest street the traffic and parking classes look up, then the player's own
+// handlers driven as the clicks and belt buttons do.
+public class StreetTests
+{
+	static TrafficManager traffic;
+	static Player pc;
+
+	// A scene holding the street's managers, the three lanes, a start point and slots "Slot 01".."Slot 11" along the
+	// parking lane (x = 100 * number), each with its meter, paths and colliders.
+	static void Street(bool hasMeters = true)
+	{
+		World.Start();
+		Engine.Frames(3);
+		Globals.ClearGameVariables();
+		Globals.ClearAllFlags();
+		Globals.ClearGlobalVariables();
+		Globals.ClearLocalVariables();
+		DaysHandler.SetupDay();
+		Program.Scenes["street"] = new[] { "CarManager,People,StoryManager,Story,InteriorsManager,ParkingSlotManager,GarbageManager,PolyNav2D", "TrafficManager", "CarManager[StartPoint]=#StartPoint",
+			"@TrafficLanes/SlowLeftLane/Waypoint 0", "@TrafficLanes/SlowLeftLane/Waypoint 1", "@TrafficLanes/FastLeftLane/Waypoint 0", "@TrafficLanes/FastLeftLane/Waypoint 1",
+			"@TrafficLanes/FastRightLane/Waypoint 0", "@TrafficLanes/FastRightLane/Waypoint 1" };
+		pc = Game.Instance.PC;
+		Game.Instance.gameCamera.viewportLeft = 0f;
+		Game.Instance.gameCamera.viewportRight = 1200f;
+		Authored();
+		UnityEngine.SceneManagement.SceneManager.LoadScene("street");
+		Lane("SlowLeftLane", 1400f, -400f, 40f);
+		Lane("FastLeftLane", 1400f, -400f, 80f);
+		Lane("FastRightLane", -400f, 1400f, 110f);
+		List<ParkingSlot> slots = new List<ParkingSlot>();
+		for (int n = 1; n <= 11; n++)
+		{
+			GameObject go = new GameObject("Slot " + n.ToString("00"));
+			go.tag = "ParkingSlot";
+			go.transform.position = new Vector3(100f * n, 0f, 0f);
+			go.AddComponent<PolygonCollider2D>();
+			go.AddComponent<BoxCollider2D>();
+			ParkingSlot slot = go.AddComponent<ParkingSlot>();
+			slot.number = n;
+			slot.address = n + " Main St";
+			slot.hasParkingMeter = hasMeters;
+			slot.gotoSlot = Point(go, "goto", 0f, -60f);
+			slot.parkingPosition = Point(go, "park", 0f, 0f);
+			slot.parkingPath = Path(go, "parking", 40f, 0f);
+			slot.unparkingPath = Path(go, "unparking", 0f, 40f);
+			slot.driverExits = new[] { Point(go, "exit", 0f, -200f) };
+			slots.Add(slot);
+		}
+		Object.FindObjectOfType<ParkingSlotManager>().parkingSlotArr = slots.ToArray();
+		Game.Instance.ResetTimer(0);
+		Game.Instance.ResetTimer(1800);
+		Game.Instance.SkipToTime(Game.MilitaryTimeToSeconds(800, 800));
+		Engine.Frames(2);
+		traffic = TrafficManager.Instance;
+	}
+
+	static void Lane(string name, float from, float to, float y)
+	{
+		GameObject.Find("TrafficLanes/" + name + "/Waypoint 0").transform.position = new Vector3(from, y, 0f);
+		GameObject.Find("TrafficLanes/" + name + "/Waypoint 1").transform.position = new Vector3(to, y, 0f);
+	}
+
+	static Transform Point(GameObject parent, string name, float x, float y)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent.transform, false);
+		go.transform.localPosition = new Vector3(x, y, 0f);
+		return go.transform;
+	}
+
+	static PathManager Path(GameObject parent, string name, float dx, float dy)
+	{
+		PathManager path = Point(parent, name, 0f, 0f).gameObject.AddComponent<PathManager>();
+		path.waypoints = new[] { Point(path.gameObject, "Waypoint 0", dx, dy), Point(path.gameObject, "Waypoint 1", 0f, 0f) };
+		return path;
+	}
+
+	// What the scene and its authored assets would hold and the host does not: the drivers' component on the people
+	// prefabs, the variables the trees declare, the slot menu, meter close-up and ticket form on the player's canvases.
+	static void Authored()
+	{
+		foreach (string model in new[] { "man", "woman", "kid" })
+		{
+			GameObject prefab = PathologicalGames.PoolManager.Pools["People"].prefabs[model].gameObject;
+			Engine.Wire(prefab.AddComponent<DriverNPC>());
+			prefab.GetComponent<DriverNPC>().enabled = false;
+		}
+		foreach (ExternalBehaviorTree tree in Game.Instance.trees.trees.Values)
+		{
+			BehaviorSource source = tree.GetBehaviorSource();
+			source.SetVariable("path", new SharedObject());
+			source.SetVariable("CurrentPath", new SharedObject());
+			source.SetVariable("destination", new SharedVector3());
+			source.SetVariable("Wait", new SharedFloat());
+			foreach (string name in new[] { "driver", "Player", "Animator", "Slot" }) source.SetVariable(name, new SharedGameObject());
+			if (tree.name == "player_place_ticket") source.SetVariable("ticket", new SharedGameObject());
+		}
+		Engine.Wire(pc.slotMenu.AddComponent<ParkingSlotMenu>());
+		pc.meter.SetActive(false);
+		Engine.Wire(pc.meter.AddComponent<ParkingMeterDisplay>());
+		const System.Reflection.BindingFlags own = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+		typeof(Player).GetField("parkedSort", own).SetValue(pc, pc.avatar.AddComponent<ParkedSort>());
+		typeof(Player).GetField("autoSort", own).SetValue(pc, pc.avatar.AddComponent<Autosort>());
+		pc.carTicketMenu.SetActive(false);
+		pc.ticket = pc.carTicketMenu.AddComponent<Ticket>();
+		Engine.Wire(pc.ticket);
+	}
+
+	// As TrafficManager.PopulateParkingSlots parks a car, with the car named.
+	static Car Park(int number, string carName, int paidTime = 30, int parkTime = 240)
+	{
+		ParkingSlot slot = traffic.slots[number];
+		TrafficCar tc = CarManager.Instance.GetCar(carName).GetComponent<TrafficCar>();
+		tc.GetComponent<Car>().info.paidTime = paidTime;
+		tc.GetComponent<Car>().info.parkTime = parkTime;
+		tc.transform.position = slot.parkingPosition.position;
+		tc.slot = slot;
+		slot.IsFull = true;
+		tc.CurrentState = TrafficCarState.Parked;
+		traffic.AddRunningCar(tc);
+		Engine.Frame();
+		return tc.GetComponent<Car>();
+	}
+
+	// A left click at a point of the street, as the mouse gives it.
+	static void Click(Vector3 world)
+	{
+		Engine.SetMousePosition(Camera.main.WorldToScreenPoint(world));
+		Engine.PressMouse(0);
+		Engine.Frame();
+	}
+
+	static bool Holds(params string[] rows) { return Globals.CheckConditions(Globals.PrecompileConditions(Globals.CleanData(new List<string>(rows)))); }
+
+	static void Clock(int hhmm) { Game.Instance.SkipToTime(Game.MilitaryTimeToSeconds(hhmm, 800)); Engine.Frame(); }
+
+	// A click on the slot: the player walks to it and the slot menu opens.
+	static void OpenMenu(int number)
+	{
+		Click(traffic.slots[number].transform.position);
+		Assert.True(World.RunUntil(() => pc.CurrentState == PlayerState.ShowSlotMenu, 300), "menu of slot " + number + ": " + pc.CurrentState);
+	}
+
+	// The ticket button on the belt, a click on the car, the offences ticked and Issue pressed.
+	static void WriteTicket(int number, bool lights, bool tires, bool parking)
+	{
+		pc.ActivateTicket();
+		Engine.Frame();
+		Click(traffic.slots[number].transform.position);
+		Assert.True(World.RunUntil(() => pc.CurrentState == PlayerState.FillOutTicket, 300), "ticket form: " + pc.CurrentState);
+		pc.ticket.lights.isOn = lights;
+		pc.ticket.tires.isOn = tires;
+		pc.ticket.parking.isOn = parking;
+		pc.IssueTicket();
+	}
+
+	[Fact]
+	public void RunningLastsByStaminaThenThePlayerIsWindedAndWalksOn()
+	{
+		Street();
+		Vector3 far = new Vector3(1100f, -60f, 0f);
+		Click(far);
+		Assert.Equal(PlayerState.Move, pc.CurrentState);
+		Assert.Equal(50f, pc.currentSpeed);
+		Click(far);
+		Assert.True(pc.run);
+		Assert.Equal(100f, pc.currentSpeed);
+		int frames = 0;
+		Assert.True(World.RunUntil(() => { frames++; return pc.CurrentState == PlayerState.Winded; }, 200));
+		Assert.InRange(frames, 118, 122);
+		Assert.False(pc.run);
+		Engine.Frames(20);
+		Assert.Equal(PlayerState.Move, pc.CurrentState);
+		Assert.Equal(50f, pc.currentSpeed);
+		// Until the cooldown refills a double click does not run.
+		Click(far);
+		Assert.False(pc.run);
+		Engine.Frames(40);
+		Click(far);
+		Click(far);
+		Assert.True(pc.run);
+		Assert.True(World.RunUntil(() => pc.CurrentState == PlayerState.Idle, 600));
+		Assert.True(Vector3.Distance(pc.transform.position, far) < 15f);
+
+		// Stamina speeds the walk up and lengthens the run.
+		Street();
+		Globals.Stamina = 5;
+		Click(far);
+		Assert.Equal(57.5f, pc.currentSpeed);
+		Click(far);
+		frames = 0;
+		Assert.True(World.RunUntil(() => { frames++; return pc.CurrentState == PlayerState.Winded; }, 200));
+		Assert.InRange(frames, 148, 152);
+		Globals.Stamina = -5;
+		pc.UpdateSpeed();
+		Assert.Equal(35f, pc.currentSpeed);
+	}
+
+	[Fact]
+	public void AParkedCarsMeterPlatesTiresAndLightsAreChecked()
+	{
+		Street();
+		Car car = Park(5, "sedan", paidTime: 30);
+		car.info.platesRewards = new List<string> { "police:1" };
+		car.info.tiresRewards = new List<string> { "people:2" };
+		car.info.lightsRewards = new List<string> { "money:5" };
+		int money = Globals.Money;
+		OpenMenu(5);
+		ParkingSlotMenu menu = ParkingSlotMenu.Instance;
+		Assert.True(pc.slotMenu.activeSelf && menu.meterButton.activeSelf && menu.ticketButton.interactable);
+		Assert.Same(traffic.slots[5], pc.lastParkingSlot);
+		Assert.Contains("[Bubble] A Sedan.", World.Log);
+
+		pc.SetMenuSelection("meter");
+		ParkingMeterDisplay meter = pc.meter.GetComponent<ParkingMeterDisplay>();
+		Assert.Equal(PlayerState.CheckMeter, pc.CurrentState);
+		Assert.Same(traffic.slots[5], meter.slot);
+		int left = traffic.slots[5].GetTimeLeftToPaidTimerComplete();
+		Assert.InRange(left, 10, 29);
+		Assert.Contains("[Parking Meter] Slot 5: 0:" + left, World.Log);
+		Assert.Equal("0:" + left, meter.timeText.text);
+		Clock(831);
+		Assert.Equal("EXPIRED", meter.timeText.text);
+		Engine.Frames(10);
+		Click(Vector3.zero);
+		Engine.Frame();
+		Assert.False(pc.meter.activeSelf);
+		Assert.Equal(PlayerState.Idle, pc.CurrentState);
+
+		OpenMenu(5);
+		pc.SetMenuSelection("plates");
+		Assert.Equal(PlayerState.CheckPlates, pc.CurrentState);
+		Assert.True(traffic.slots[5].isInteractingWithPC);
+		Engine.Frames(2);
+		Assert.Equal(PlayerState.Idle, pc.CurrentState);
+		Assert.True(car.isChecked);
+		Assert.Equal(1, Globals.Police);
+
+		OpenMenu(5);
+		pc.SetMenuSelection("tires");
+		Engine.Frames(2);
+		Assert.Equal(2, Globals.People);
+		OpenMenu(5);
+		pc.SetMenuSelection("lights");
+		Engine.Frames(2);
+		Assert.Equal(money + 5, Globals.Money);
+		Assert.Equal(PlayerState.Idle, pc.CurrentState);
+		Assert.False(traffic.slots[5].isInteractingWithPC);
+
+		// The lamp images the lights check shows follow the car's lamps.
+		CarLights.LightRef lamps = pc.carLights.lightSets["default"];
+		car.info.lightSet = new CarInfo.LightSet { frontR = false };
+		ShowLight show = new ShowLight { slot = new SharedGameObject { Value = traffic.slots[5].gameObject }, light = new SharedInt { Value = 0 }, wait = new SharedFloat { Value = 1f } };
+		show.OnStart();
+		Assert.True(lamps.frontBad.activeSelf && !lamps.frontGood.activeSelf);
+		pc.HideAllLights();
+		show.light.Value = 3;
+		show.OnStart();
+		Assert.True(lamps.frontGood.activeSelf);
+	}
+
+	[Fact]
+	public void ADriverWhoComesBackDisputesTheTicketOrBuysHisWayOut()
+	{
+		Street();
+		Car car = Park(5, "sedan", paidTime: 30);
+		car.info.disputeChance = 100;
+		Clock(831);
+		WriteTicket(5, false, false, true);
+		Assert.Equal(PlayerState.Dispute, pc.CurrentState);
+		Assert.Contains("[Conversations] Starting talk: c_00_dispute_ticket", World.Log);
+		Assert.True(World.RunUntil(() => pc.CurrentState == PlayerState.Idle, 3000));
+		Assert.Equal(1, Globals.TicketsIssued);
+		Assert.True(car.info.ticketed);
+
+		// An invalid ticket the driver talks the player out of: money, no ticket, a bribe counted.
+		Car other = Park(7, "sedan", paidTime: 120);
+		other.info.disputeChance = 100;
+		other.info.lights = "okay";
+		int money = Globals.Money;
+		WriteTicket(7, true, false, false);
+		Assert.Equal(PlayerState.Dispute, pc.CurrentState);
+		Assert.True(World.RunUntil(() => pc.CurrentState == PlayerState.Idle, 3000));
+		Assert.Equal(money + 20, Globals.Money);
+		Assert.Equal(1, Globals.TicketsIssued);
+		Assert.Equal(1, Globals.GlobalVariables["achv_bribe"]);
+		Assert.False(other.info.ticketed);
+		Assert.True(World.RunUntil(() => traffic.slots[7].isDriverInside, 30));
+	}
+
+	[Fact]
+	public void ATicketedCarIsTowedAway()
+	{
+		Street();
+		Car car = Park(5, "sedan", paidTime: 30);
+		car.info.disputeChance = 0;
+		car.info.towRewards = new List<string> { "police:3" };
+		Clock(831);
+		WriteTicket(5, false, false, true);
+		Assert.True(World.RunUntil(() => pc.CurrentState == PlayerState.Idle, 30));
+		pc.TowBtnHandler();
+		Engine.Frame();
+		Assert.Equal(PlayerState.ChooseCarForTow, pc.CurrentState);
+		Click(traffic.slots[5].transform.position);
+		Assert.True(traffic.IsTowing && car.isTowed && traffic.slots[5].isTowCarComing);
+		Assert.Contains("[Conversations] Starting talk: m_call_towtrack", World.Log);
+		Assert.Equal(3, Globals.Police);
+		pc.TowBtnHandler();
+		Assert.Equal("The tow truck is on its way.", Game.Instance.guiHelpers.messageText.text);
+		Assert.True(World.RunUntil(() => Globals.Towed == 1, 3000), "towing: " + World.Log.Substring(World.Log.Length - 2000));
+		Assert.False(traffic.IsTowing || traffic.IsParkingLaneStopped);
+		Assert.False(traffic.slots[5].IsFull);
+		Assert.False(car.gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void TheStreetParksItsFirstCarsTrafficPassesAndAReportedCarIsTakenAway()
+	{
+		Street();
+		Random.InitState(3);
+		traffic.PopulateParkingSlots();
+		// Only slots 8 and 11 take the first cars (the day allows up to four); the squad car stands in 9.
+		int parked = 2;
+		Assert.True(DaysHandler.InitiallyParked() >= parked);
+		Assert.Contains("[Traffice Manager] # of initally parked cars: 2", World.Log);
+		Assert.True(traffic.slots[11].IsFull && !traffic.slots[10].IsFull);
+		Engine.Frame();
+		Car police = traffic.slots[9].parkedCar;
+		Assert.True(police.isService && traffic.slots[9].isDriverInside && !police.CanBeTicketed());
+		Car reported = traffic.slots[8].parkedCar;
+		Assert.True(reported.CanBeTicketed() && reported.CanBeReported() && !reported.CanBeTowed());
+
+		// Passing cars drive through the fast lanes; a parking car takes a free slot.
+		Assert.True(World.RunUntil(() => Object.FindObjectsOfType<TrafficCar>().Length > parked + 2, 300));
+		Assert.True(World.RunUntil(() => { foreach (ParkingSlot s in traffic.slots.Values) if (s.number != 8 && s.number != 9 && s.number != 11 && s.IsFull) return true; return false; }, 1200));
+
+		pc.ReportCarBtnHandler();
+		Engine.Frame();
+		Assert.Equal(PlayerState.ChooseCarForReport, pc.CurrentState);
+		Click(traffic.slots[8].transform.position);
+		Assert.Contains("[Conversations] Starting talk: m_report_car", World.Log);
+		Assert.True(reported.isReported && reported.isTowed && traffic.IsTowing);
+		Assert.Equal(PlayerState.Idle, pc.CurrentState);
+		Assert.True(World.RunUntil(() => Globals.Towed == 1, 3000));
+		Assert.False(traffic.slots[8].IsFull || traffic.IsParkingLaneStopped);
+	}
+}
