@@ -21,7 +21,7 @@ public static class Program
 			"Replay,Persistent", "ConfirmationWindow,Persistent", "RewindTimeMenu,Persistent", "CarLights,Persistent", "EventSystem,Persistent",
 			"IntercomGUI,Persistent", "BCAchievements,Persistent", "MiniGamesManager,Persistent", "Menus,Persistent", "Persistent,Notebook", "LoadGameMenu,Persistent", "Belt", "GUIHelpers,Persistent", "TextEmitter,Persistent",
 			"Menus.optionsMenu=OptionsMenu", "Menus.topMenu=Button,Image,TopMenu", "TopMenu.achievementsButton>TextMeshProUGUI",
-			"Player.avatar=Animator,Actor", "Player.slotMenu>RectTransform", "TextEmitter.carrier=Inactive,Rigidbody2D,FlyingText", "TextEmitter.content=Inactive,Image", "TextEmitter.content>TextMeshProUGUI",
+			"Player.avatar=Animator,Actor,ParkedSort,Autosort", "Player.slotMenu=ParkingSlotMenu", "Player.slotMenu>RectTransform", "Player.meter=ParkingMeterDisplay,Inactive", "Player.ticket=Ticket", "TextEmitter.carrier=Inactive,Rigidbody2D,FlyingText", "TextEmitter.content=Inactive,Image", "TextEmitter.content>TextMeshProUGUI",
 			"ExBTrees.externalTrees[empty,npc_radio,npc_car,npc_goto_wait_leave,npc_goto_wait_stay,npc_goto_spawn_wait_stay,npc_goto_leave,npc_goto_despawn,npc_idle_leave,npc_goto_repeat_leave,"
 				+ "player_check_lights,player_check_plates,player_check_tires,player_check_tires_return,player_place_ticket,player_search_car,driver_approach,driver_leave,driver_return,"
 				+ "fireman_approach,fireman_return,garbageman_approach,garbageman_leave,garbageman_throw,policeman_arrest_begin,policeman_arrest_return,prisoner_arrest_return,towdriver_approach,towdriver_return]=ExternalBehaviorTree",
@@ -30,7 +30,7 @@ public static class Program
 			"Entries/NotebookEntry,NotebookSeparator,NotebookTires,NotebookSuspect0,NotebookSuspect1,NotebookSuspect2,NotebookSuspect3>TextMeshProUGUI",
 			"Debrief/Comment=TextMeshProUGUI", "Debrief/DebriefBubble=BubbleFX", "Timers/StoryTimer=RectTransform,TextMeshProUGUI", "Shadows/people_shadow=SpriteRenderer",
 			"Markers/offscreen_left,offscreen_right,marker_npc,marker_story=SpriteRenderer,NPCMarker",
-			"People/man,woman,kid,fireman,garbageman,policewoman1=SpriteRenderer,Animator,Actor,-PolyNavAgent,-BehaviorTree,-StoryNPC,-PassingNPC,-SpectatorNPC" } },
+			"People/man,woman,kid,fireman,garbageman,policewoman1=SpriteRenderer,Animator,Actor,-PolyNavAgent,-BehaviorTree,-StoryNPC,-PassingNPC,-SpectatorNPC,-DriverNPC" } },
 		{ "splash", new[] { "GameRestarter,SplashScreens,VideoPlayer" } },
 		{ "menu", new[] { "GameRestarter,MainMenu", "DisplayVersion", "MainMenu.profilePanel=ProfileChooser", "MainMenu.DemoCanvas=DemoCanvasController" } },
 		{ "intro", new[] { "GameRestarter,Intro,VideoPlayer" } },
