@@ -168,15 +168,15 @@ public static class Program
 	{
 		string[] entries;
 		if (!Scenes.TryGetValue(scene, out entries)) return new Type[0][];
-		return entries.Where(e => !e.Contains("=") && !e.Contains(">") && !e.StartsWith("@")).Select(e => e.Split(',').Select(Find).ToArray()).ToArray();
+		return entries.Where(e => !e.Contains("=") && !e.Contains(">") && !e.StartsWith("@")).Select(e => e.Split(',').Select(n => Find(n)).ToArray()).ToArray();
 	}
 
 	static readonly string[] namespaces = { "", "UnityEngine.", "UnityEngine.UI.", "UnityEngine.EventSystems.", "UnityEngine.Video.", "TMPro.", "Com.LuisPedroFonseca.ProCamera2D.", "BehaviorDesigner.Runtime.", "SWS." };
 
-	static Type Find(string name)
+	static Type Find(string name, bool required = true)
 	{
 		Type type = namespaces.Select(ns => game.GetType(ns + name)).FirstOrDefault(t => t != null);
-		if (type == null) throw new TypeLoadException("no type " + name);
+		if (type == null && required) throw new TypeLoadException("no type " + name);
 		return type;
 	}
 
@@ -240,7 +240,7 @@ public static class Program
 				if (parent != null) parent = parent.Find(name) ?? Child(parent, name).transform;
 				else
 				{
-					Type type = namespaces.Select(ns => game.GetType(ns + name)).FirstOrDefault(t => t != null);
+					Type type = Find(name, false);
 					parent = type != null ? ((Component)UnityEngine.Object.FindObjectOfType(type)).transform : (GameObject.Find(name) ?? new GameObject(name)).transform;
 				}
 			}
