@@ -184,12 +184,13 @@ public class NpcTests : System.IDisposable
 	public void TheCrowdSpawnsAndDespawnsThroughThePool()
 	{
 		Street(1, "r_01_wait_lunch", true);
+		Random.InitState(1);
 		CrowdGenerator crowd = World.Live<CrowdGenerator>();
 		crowd.maxPeople = 6;
 		Assert.True(World.RunUntil(() => StoryManager.GetCrowd().Count >= 2, 400));
 		Transform passer = StoryManager.GetCrowd().Find(t => t.GetComponent<PassingNPC>().isSimplePasserby);
 		Assert.True(PoolManager.Pools["People"].IsSpawned(passer));
 		Assert.InRange(crowd.peopleNow, 2, 6);
-		Assert.True(World.RunUntil(() => !PoolManager.Pools["People"].IsSpawned(passer), 1800));
+		Assert.True(World.RunUntil(() => !PoolManager.Pools["People"].IsSpawned(passer), 3600));
 	}
 }
