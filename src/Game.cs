@@ -133,6 +133,11 @@ public class Game : MonoBehaviour
 		FindManagers();
 		ProfileChooser.SetStandardFolderStruct();
 		Debug.Log("[Game] Managers set - initializing");
+		// A custom launch starts on its own day (DaysHandler.SetupDay gives that day the start money).
+		if (GameSettings.CustomLaunchSettings)
+		{
+			Globals.CurrentDay = GameSettings.CustomStartDay;
+		}
 		sceneManager.ChangeState(GameState.Initialization);
 	}
 

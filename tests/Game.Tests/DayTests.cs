@@ -76,4 +76,27 @@ public class DayTests
 		Assert.True(World.RunUntil(() => Scene == GameState.MainMenu, 20000));
 		Assert.Contains("[Analytics] Credits Finished", World.Log);
 	}
+
+	// F14: a custom launch starts on its own day and time, with no saves; SkipBriefing goes straight to the street.
+	[Fact]
+	public void ACustomLaunchGoesStraightToItsDayAndTime()
+	{
+		GameSettings.Load("{ \"CustomLaunchSettings\": true, \"CustomStartDay\": 2, \"CustomStartTime\": 1300 }");
+		try
+		{
+			World.Start();
+			Assert.True(World.RunUntil(() => World.Log.Contains("[Brief] Loaded data from: Beat Cop Data Day 002/Briefing002")));
+			Assert.Equal(200, Globals.Money);
+
+			GameSettings.SkipBriefing = true;
+			World.Start();
+			Assert.True(World.RunUntil(() => World.Log.Contains("[Game Level Controller] PlayGame_Enter")));
+			Assert.Contains("[Scene Manager] Skipping briefing", World.Log);
+			Assert.DoesNotContain("[Scene Manager] Loading scene: precinct", World.Log);
+			Assert.Equal(2, Globals.CurrentDay);
+			Assert.InRange(Game.CurrentGameTime(), 1300, 1302);
+			Assert.Contains("[Game] Autosave skipped", World.Log);
+		}
+		finally { GameSettings.Load(Resources.Load<TextAsset>("GameSettings").text); }
+	}
 }
