@@ -19,8 +19,8 @@ public static class Program
 			"GameCamera,Camera,ShadowEffect,ColorCorrectionController,ProCamera2D,ProCamera2DForwardFocus,ProCamera2DCameraWindow,ProCamera2DNumericBoundaries,ProCamera2DShake,Persistent",
 			"Player,PolyNavAgent,MoveVector,BehaviorTree,splineMove,Persistent",
 			"Replay,Persistent", "ConfirmationWindow,Persistent", "RewindTimeMenu,Persistent", "CarLights,Persistent", "EventSystem,Persistent",
-			"IntercomGUI,Persistent", "BCAchievements,Persistent", "MiniGamesManager,Persistent", "Menus,Persistent", "Persistent,Notebook", "LoadGameMenu,Persistent", "Belt", "GUIHelpers,Persistent", "TextEmitter,Persistent",
-			"Menus.optionsMenu=OptionsMenu", "Menus.topMenu=Button,Image,TopMenu", "TopMenu.achievementsButton>TextMeshProUGUI",
+			"IntercomGUI,Persistent", "BCAchievements,Persistent", "MiniGamesManager,Persistent", "Menus,Persistent", "Persistent,Notebook", "Persistent,LoadGameMenu", "Belt", "GUIHelpers,Persistent", "TextEmitter,Persistent",
+			"Menus.optionsMenu=OptionsMenu", "@Menus/Backdrop/ConfirmationWindow", "LoadGameMenu.loadGameScrollView=ScrollRect", "LoadGameMenu.loadButtonPrefab=Asset,RectTransform,Button,LoadButton", "Menus.topMenu=Button,Image,TopMenu", "TopMenu.achievementsButton>TextMeshProUGUI",
 			"Player.avatar=Animator,Actor,ParkedSort,Autosort", "Player.slotMenu=ParkingSlotMenu", "Player.slotMenu>RectTransform", "Player.meter=ParkingMeterDisplay,Inactive", "Player.ticket=Ticket", "TextEmitter.carrier=Inactive,Rigidbody2D,FlyingText", "TextEmitter.content=Inactive,Image", "TextEmitter.content>TextMeshProUGUI",
 			"ExBTrees.externalTrees[empty,npc_radio,npc_car,npc_goto_wait_leave,npc_goto_wait_stay,npc_goto_spawn_wait_stay,npc_goto_leave,npc_goto_despawn,npc_idle_leave,npc_goto_repeat_leave,"
 				+ "player_check_lights,player_check_plates,player_check_tires,player_check_tires_return,player_place_ticket,player_search_car,driver_approach,driver_leave,driver_return,"
@@ -184,7 +184,8 @@ public static class Program
 	// "Owner.field=Types" on the placeholder object of that field, "Owner.field>Types" on a new child of it,
 	// "Owner.field[a,b]=Types" named objects (or assets) gathered into that array field, "Owner[a,b]=Types" named
 	// children of the owner, "Pool/prefabA,prefabB=Types" prefabs of a persistent pool of the start scene,
-	// "@a/b/c" plain objects that the code looks up by path (a first name that is a type: under its live component).
+	// "@a/b/c" plain objects that the code looks up by path (a name that is a type: its live component's object, moved
+	// under the path before it); "Owner.field=Asset,Types" a prefab asset outside the scene in that field.
 	static void FillPlaceholders(string scene)
 	{
 		string[] entries;
@@ -229,6 +230,12 @@ public static class Program
 				field.SetValue(live, Apply(Child(live.transform, owner[1]), sides[1]).GetComponent(field.FieldType));
 				continue;
 			}
+			if (sides[1].StartsWith("Asset,"))
+			{
+				// A prefab: an asset of the project, outside the scene.
+				field.SetValue(live, holder = Resources.Load<GameObject>("Prefabs/" + owner[1]));
+				sides[1] = sides[1].Substring(6);
+			}
 			if (holder == null) { Console.Error.WriteLine("[Host] No placeholder for " + sides[0]); continue; }
 			Apply(entry.Contains(">") ? Child(holder.transform, sides[1]) : holder, sides[1]);
 		}
@@ -237,12 +244,13 @@ public static class Program
 			Transform parent = null;
 			foreach (string name in entry.Substring(1).Split('/'))
 			{
-				if (parent != null) parent = parent.Find(name) ?? Child(parent, name).transform;
-				else
-				{
-					Type type = Find(name, false);
-					parent = type != null ? ((Component)UnityEngine.Object.FindObjectOfType(type)).transform : (GameObject.Find(name) ?? new GameObject(name)).transform;
-				}
+				// A name that is a type: its live component's object (moved under the path so far).
+				Type type = Find(name, false);
+				Transform found = type != null ? ((Component)UnityEngine.Object.FindObjectOfType(type)).transform : null;
+				if (found != null && parent != null) found.SetParent(parent);
+				if (found != null) parent = found;
+				else if (parent != null) parent = parent.Find(name) ?? Child(parent, name).transform;
+				else parent = (GameObject.Find(name) ?? new GameObject(name)).transform;
 			}
 		}
 	}

@@ -141,7 +141,6 @@ public class SaveTests : IDisposable
 		Assert.Equal(MainMenuStates.ShowMenu, Menu);
 		Assert.Contains("[Billing] Purchase of FullGame cancelled", World.Log);
 
-		LoadMenu();
 		MainMenu.Instance.ShowLoadGame();
 		World.Live<LoadButton>().onButtonPress();
 		LoadGameMenu.Instance.acceptBtn();
@@ -152,30 +151,10 @@ public class SaveTests : IDisposable
 		Assert.True(File.Exists(InDay("BeatCopInDaySave04_1000.json")));
 	}
 
-	// The start scene's LoadGameMenu as the scene would hold it (kept across scenes, a list view, a button prefab asset),
-	// unless the scene table already holds one.
-	static void LoadMenu()
-	{
-		if (LoadGameMenu.Instance != null) return;
-		GameObject prefab = Resources.Load<GameObject>("Prefabs/LoadButton");
-		prefab.AddComponent<RectTransform>();
-		prefab.AddComponent<UnityEngine.UI.Button>();
-		Engine.Wire(prefab.AddComponent<LoadButton>());
-		LoadGameMenu menu = Engine.CreateSceneObject("LoadGameMenu", typeof(Persistent), typeof(LoadGameMenu)).GetComponent<LoadGameMenu>();
-		menu.loadButtonPrefab = prefab;
-		menu.loadGameScrollView.AddComponent<UnityEngine.UI.ScrollRect>();
-		// The dialog sits on its backdrop, which the menu checks before it moves the selection.
-		GameObject backdrop = new GameObject("Backdrop");
-		backdrop.transform.SetParent(Menus.Instance.transform);
-		menu.confirmationWindow = Menus.Instance.confirmationWindow;
-		menu.confirmationWindow.transform.SetParent(backdrop.transform);
-	}
-
 	[Fact]
 	public void LoadGameListsTheInDaySavesAndLoadsTheChosenOne()
 	{
 		Fill(new[] { new[] { 1, 1000 }, new[] { 1, 1100 }, new[] { 1, 1130 } }, 2);
-		LoadMenu();
 		MainMenu.Instance.ShowLoadGame();
 		LoadButton[] buttons = UnityEngine.Object.FindObjectsOfType<LoadButton>();
 		Assert.Equal(Saves(InGameSaveManager.BeatCopInDaySavesPath), buttons.Select(b => b.saveName).OrderBy(n => n).ToArray());
