@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using BehaviorDesigner.Runtime;
 using PathologicalGames;
 using UnityEngine;
@@ -6,13 +7,13 @@ using Xunit;
 
 // People and story events on the street (G6-G8, G10, G18): the smallest street the NPC classes look up (spawn points
 // tagged as SpawnPointsPool reads them), then the story manager starts the event from its row of the day's data.
-public class NpcTests : System.IDisposable
+public partial class NpcTests : System.IDisposable
 {
 	static StoryManager story;
 	static Player pc;
 
 	// The day's rows are loaded as the game loads them; only the row under test is kept, and the clock is put at its time.
-	static Story.Event Street(int day, string row, bool crowd = false, bool leftSpawns = true)
+	static Story.Event Street(int day, string row, bool crowd = false, bool leftSpawns = true, params string[] scene)
 	{
 		World.Start();
 		Engine.Frames(3);
@@ -22,9 +23,12 @@ public class NpcTests : System.IDisposable
 		Globals.ClearLocalVariables();
 		Globals.CurrentDay = day;
 		Globals.ProcessingEnabled = true;
-		Program.Scenes["npcs"] = new[] { "StoryManager,Story", "People", "CrowdGenerator", "PolyNav2D", "SpawnPointsPool" };
 		pc = Game.Instance.PC;
-		UnityEngine.SceneManagement.SceneManager.LoadScene("npcs");
+		// The game state is entered as the day starts it, with this street standing in for the game scene.
+		string[] level = Program.Scenes["game"];
+		Program.Scenes["game"] = new[] { "StoryManager,Story", "People", "CrowdGenerator", "PolyNav2D", "SpawnPointsPool" }.Concat(scene).ToArray();
+		try { Game.Instance.CurrentState = GameState.Game; }
+		finally { Program.Scenes["game"] = level; }
 		pc.walkmesh = World.Live<PolyNav2D>();
 		GameObject cuffs = (GameObject)Resources.Load("Gameplay/HandcuffsIcon");
 		if (cuffs.GetComponent<HandcuffsIcon>() == null)

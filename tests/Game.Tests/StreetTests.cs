@@ -266,6 +266,29 @@ public class StreetTests
 	}
 
 	[Fact]
+	public void AValidParkingTicketCountsInTheDaysGoalsAndMeetsTheDebriefQuota()
+	{
+		Street();
+		// As the day's goals row sets them (r_02_goals).
+		Globals.Rewards(Globals.PrecompileRewards(Globals.CleanData(new List<string> { "lua: goals.parking = 1" })));
+		Assert.Equal(1, Globals.TicketsRequired);
+		Car car = Park(5, "sedan", paidTime: 30);
+		car.info.disputeChance = 0;
+		Clock(831);
+		WriteTicket(5, false, false, true);
+		Assert.True(World.RunUntil(() => pc.CurrentState == PlayerState.Idle, 30));
+		Assert.Equal(1, Globals.TicketsIssued);
+		Assert.Equal(1, Globals.TicketsValid);
+		Assert.True(Holds("lua: tickets.parking >= goals.parking and tickets.tires == 0", "valid==1", "invalid==0"));
+
+		UnityEngine.SceneManagement.SceneManager.LoadScene("debrief");
+		Assert.True(World.RunUntil(() => Debrief.Instance != null && Debrief.Instance.debriefComments.Count > 0));
+		string met = Strings.GetCodeString("M_DEBRIEF_TICKETSMET");
+		System.IO.File.WriteAllText("/tmp/street-log.txt", World.Log);
+		Assert.Contains(Debrief.Instance.debriefComments, c => c.text.Contains(met));
+	}
+
+	[Fact]
 	public void ADriverWhoComesBackDisputesTheTicketOrBuysHisWayOut()
 	{
 		Street();
