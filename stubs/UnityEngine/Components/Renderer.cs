@@ -41,7 +41,8 @@ namespace UnityEngine
 
 	public class SpriteRenderer : Renderer
 	{
-		public Sprite sprite { get; set; }
+		// The scene's art is missing: a renderer holds a blank sprite until the code sets one.
+		public Sprite sprite { get; set; } = new Sprite();
 		public Color color { get; set; } = Color.white;
 		public bool flipX { get; set; }
 		public bool flipY { get; set; }
