@@ -133,10 +133,15 @@ public class Game : MonoBehaviour
 		FindManagers();
 		ProfileChooser.SetStandardFolderStruct();
 		Debug.Log("[Game] Managers set - initializing");
-		// A custom launch starts on its own day (DaysHandler.SetupDay gives that day the start money).
-		if (GameSettings.CustomLaunchSettings)
+		// A custom launch starts on its own day (DaysHandler.SetupDay gives that day the start money), but never behind
+		// the purchase wall: at the start nothing says the full game is owned.
+		if (GameSettings.CustomLaunchSettings && GameSettings.CustomStartDay < Debrief.PayWallDay)
 		{
 			Globals.CurrentDay = GameSettings.CustomStartDay;
+		}
+		else if (GameSettings.CustomLaunchSettings)
+		{
+			Debug.LogError("[Game] Custom start day " + GameSettings.CustomStartDay + " is behind the purchase wall");
 		}
 		sceneManager.ChangeState(GameState.Initialization);
 	}

@@ -77,7 +77,8 @@ public class DayTests
 		Assert.Contains("[Analytics] Credits Finished", World.Log);
 	}
 
-	// F14: a custom launch starts on its own day and time, with no saves; SkipBriefing goes straight to the street.
+	// F14: a custom launch starts on its own day (not behind the purchase wall) and time, with no saves; SkipBriefing goes
+	// straight to the street.
 	[Fact]
 	public void ACustomLaunchGoesStraightToItsDayAndTime()
 	{
@@ -96,6 +97,13 @@ public class DayTests
 			Assert.Equal(2, Globals.CurrentDay);
 			Assert.InRange(Game.CurrentGameTime(), 1300, 1302);
 			Assert.Contains("[Game] Autosave skipped", World.Log);
+
+			// The purchase wall's day is not reached by a setting.
+			GameSettings.CustomStartDay = Debrief.PayWallDay;
+			Globals.CurrentDay = 1;
+			World.Start();
+			Assert.True(World.RunUntil(() => World.Log.Contains("[Game Level Controller] PlayGame_Enter")));
+			Assert.Equal(1, Globals.CurrentDay);
 		}
 		finally { GameSettings.Load(Resources.Load<TextAsset>("GameSettings").text); }
 	}
