@@ -30,7 +30,8 @@ public static class Program
 			"Entries/NotebookEntry,NotebookSeparator,NotebookTires,NotebookSuspect0,NotebookSuspect1,NotebookSuspect2,NotebookSuspect3>TextMeshProUGUI",
 			"Debrief/Comment=TextMeshProUGUI", "Debrief/DebriefBubble=BubbleFX", "Timers/StoryTimer=RectTransform,TextMeshProUGUI", "Shadows/people_shadow=SpriteRenderer",
 			"Markers/offscreen_left,offscreen_right,marker_npc,marker_story=SpriteRenderer,NPCMarker",
-			"People/man,woman,kid,fireman,garbageman,policewoman1=SpriteRenderer,Animator,Actor,-PolyNavAgent,-BehaviorTree,-StoryNPC,-PassingNPC,-SpectatorNPC,-DriverNPC" } },
+			"People/man,woman,kid,fireman,garbageman,policewoman1=SpriteRenderer,Animator,Actor,-AutoAnimate,-PolyNavAgent,-BehaviorTree,-StoryNPC,-PassingNPC,-SpectatorNPC,-DriverNPC",
+			"People/policewoman1=PolicemanNPC", "Player.arrestCloudPrefab=SpriteRenderer" } },
 		{ "splash", new[] { "GameRestarter,SplashScreens,VideoPlayer" } },
 		{ "menu", new[] { "GameRestarter,MainMenu", "DisplayVersion", "MainMenu.profilePanel=ProfileChooser", "MainMenu.DemoCanvas=DemoCanvasController" } },
 		{ "intro", new[] { "GameRestarter,Intro,VideoPlayer" } },
@@ -274,6 +275,8 @@ public static class Program
 				template.gameObject.SetActive(false);
 			}
 			Apply(onChild ? Child(template, types) : template.gameObject, types);
+			// A RectTransform takes the place of the template's Transform.
+			pool.prefabs[name] = template.gameObject.transform;
 		}
 	}
 

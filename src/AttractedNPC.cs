@@ -66,7 +66,7 @@ public class AttractedNPC : MonoBehaviour
         autoAnimate.enabled = true;
         passingNPC.enabled = true;
         passingNPC.agent.maxSpeed = passingNPC.actor.speed;
-        passingNPC.agent.SetDestination(passingNPC.despawn.transform.position);
+        passingNPC.agent.SetDestination(passingNPC.despawn.transform.position, passingNPC.DestinationCallback);
         parent.RemoveAttractedNPC(this);
 
         // Destroying only this component lets the passing NPC carry on walking to its despawn

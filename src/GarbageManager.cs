@@ -76,7 +76,9 @@ public class GarbageManager : MonoBehaviour
 		Debug.Log("[Garbage Manager] Dump truck called to " + container.name);
 		dumptruckCalled = true;
 		currentContainer = container;
-		StartCoroutine(TrafficManager.Instance.ClearParkingLane(() => TrafficManager.Instance.CallDumpTruck(slot)));
+		// The truck drives and parks behind the parking lane (Lane1_5), so the lane runs again once it is called: the
+		// garbageman crosses it between cars (CanGarbagemanCrossStreet waits while it is stopped).
+		StartCoroutine(TrafficManager.Instance.ClearParkingLane(() => { TrafficManager.Instance.CallDumpTruck(slot); TrafficManager.Instance.IsParkingLaneStopped = false; }));
 	}
 
 	/// <summary>

@@ -160,6 +160,8 @@ public class GarbagemanNPC : StateKitLite<GarbagemanNPCState>
 		animator.speed = 1f;
 		var actor = this.GetComponent<Actor>();
 		actor.PlayAnimation("throw_bag");
+		// The throw_bag clip's event; with no clip to play it is sent after the throw.
+		Invoke("ThrowBagAnimationEvent", 0.5f);
 	}
 
 	/// <summary>

@@ -180,6 +180,8 @@ namespace PathologicalGames
 				inst = Instantiate(prefab);
 				inst.name = prefabName;
 				prefabOf[inst] = prefabName;
+				// A prefab's copy wakes as a root object, before the pool takes it under its group.
+				inst.gameObject.SetActive(true);
 			}
 			spawned.Add(inst);
 			return inst;

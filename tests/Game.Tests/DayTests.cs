@@ -85,6 +85,8 @@ public class DayTests
 		GameSettings.Load("{ \"CustomLaunchSettings\": true, \"CustomStartDay\": 2, \"CustomStartTime\": 1300 }");
 		try
 		{
+			// A launch starts with the variables a new process has.
+			Globals.ClearGameVariables();
 			World.Start();
 			Assert.True(World.RunUntil(() => World.Log.Contains("[Brief] Loaded data from: Beat Cop Data Day 002/Briefing002")));
 			Assert.Equal(200, Globals.Money);
@@ -100,7 +102,7 @@ public class DayTests
 
 			// The purchase wall's day is not reached by a setting.
 			GameSettings.CustomStartDay = Debrief.PayWallDay;
-			Globals.CurrentDay = 1;
+			Globals.ClearGameVariables();
 			World.Start();
 			Assert.True(World.RunUntil(() => World.Log.Contains("[Game Level Controller] PlayGame_Enter")));
 			Assert.Equal(1, Globals.CurrentDay);

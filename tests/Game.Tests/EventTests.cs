@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using BehaviorDesigner.Runtime;
 using PathologicalGames;
 using UnityEngine;
@@ -11,8 +12,31 @@ public partial class NpcTests
 	static readonly string[] Traffic = { "CarManager", "TrafficManager", "@TrafficLanes/SlowLeftLane/Waypoint 0", "@TrafficLanes/SlowLeftLane/Waypoint 1",
 		"@TrafficLanes/FastLeftLane/Waypoint 0", "@TrafficLanes/FastLeftLane/Waypoint 1", "@TrafficLanes/FastRightLane/Waypoint 0", "@TrafficLanes/FastRightLane/Waypoint 1" };
 
-	// What the authored prefabs and trees hold and the host does not: the officer's and firemen's components on their
-	// pooled people, AutoAnimate and the People layer on every person, the variables the arrest and fireman trees declare; the arrest cloud's sprite; one middle slot.
+	// What the authored prefabs and trees hold and the host does not: on every pooled person its animator controller and
+	// the People layer; the variables the arrest trees declare.
+	static void Authored()
+	{
+		foreach (Transform prefab in PoolManager.Pools["People"].prefabs.Values)
+		{
+			prefab.gameObject.layer = LayerMask.NameToLayer("People");
+			prefab.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = prefab.name };
+		}
+		foreach (ExternalBehaviorTree tree in Game.Instance.trees.trees.Values)
+		{
+			BehaviorSource source = tree.GetBehaviorSource();
+			source.SetVariable("path", new SharedObject());
+			source.SetVariable("destination", new SharedVector3());
+			source.SetVariable("driver", new SharedGameObject());
+		}
+	}
+
+	// No exception on the event's path (the saves it triggers are SaveTests' part and may meet other tests' platform state).
+	static void NoFaults()
+	{
+		Assert.Empty(err.ToString().Split('\n').Where(line => line.Contains("Exception") && !line.Contains("InGameSaveManager")));
+	}
+
+	// The lanes across the street, the middle slot the police, robbers and firemen stop at.
 	static void Lanes()
 	{
 		Game.Instance.gameCamera.viewportLeft = -600f;
@@ -25,22 +49,6 @@ public partial class NpcTests
 		GameObject slot = new GameObject("Slot 09");
 		slot.transform.position = new Vector3(0f, -100f, 0f);
 		TrafficManager.Instance.middleSlots = new List<GameObject> { slot };
-		if (pc.arrestCloudPrefab.GetComponent<SpriteRenderer>() == null) pc.arrestCloudPrefab.AddComponent<SpriteRenderer>();
-		SpawnPool people = PoolManager.Pools["People"];
-		foreach (Transform prefab in people.prefabs.Values)
-		{
-			prefab.gameObject.layer = LayerMask.NameToLayer("People");
-			if (prefab.GetComponent<AutoAnimate>() == null) prefab.gameObject.AddComponent<AutoAnimate>().enabled = false;
-		}
-		if (people.prefabs["policewoman1"].GetComponent<PolicemanNPC>() == null) people.prefabs["policewoman1"].gameObject.AddComponent<PolicemanNPC>();
-		if (people.prefabs["fireman"].GetComponent<FiremanNPC>() == null) Engine.Wire(people.prefabs["fireman"].gameObject.AddComponent<FiremanNPC>());
-		foreach (ExternalBehaviorTree tree in Game.Instance.trees.trees.Values)
-		{
-			BehaviorSource source = tree.GetBehaviorSource();
-			source.SetVariable("path", new SharedObject());
-			source.SetVariable("destination", new SharedVector3());
-			source.SetVariable("driver", new SharedGameObject());
-		}
 	}
 
 	// G6: the fleeing shoplifter is highlighted near the player, detained with the handcuffs, the squad car comes, the
@@ -70,6 +78,91 @@ public partial class NpcTests
 		Assert.Equal(police + 2, Globals.Police);
 		Assert.Empty(story.activeArrestableList);
 		Assert.Equal(1, Globals.GlobalVariables["achv_arrest"]);
-		Assert.DoesNotContain("Exception", err.ToString());
+		NoFaults();
+	}
+
+	// G7: the robbers leave their car for the shop; called out one by one, the first is shot in the shoot-out, the
+	// other gets back in and the car flees: one killed, one fugitive, and the scene is cleared on its flag.
+	[Fact]
+	public void ARobberyEndsWithOneRobberShotAndOneEscaped()
+	{
+		Random.InitState(5);
+		Street(2, "r_02_robbery", false, true, Traffic);
+		Lanes();
+		GameObject cross = (GameObject)Resources.Load("CrossSight");
+		if (cross.GetComponent<CrossSight>() == null)
+		{
+			CrossSight sight = cross.AddComponent<CrossSight>();
+			(sight.gunpoint = new GameObject("gunpoint")).transform.SetParent(cross.transform);
+			(sight.elements = new GameObject("elements")).transform.SetParent(cross.transform);
+		}
+		err.GetStringBuilder().Clear();
+		Assert.True(World.RunUntil(() => story.GetComponent<Robbery>() != null, 60));
+		Robbery robbery = story.GetComponent<Robbery>();
+		Assert.True(World.RunUntil(() => robbery.Robbers.Count == 2 && robbery.Robbers.TrueForAll(r => r.CurrentState == RobberNPCState.Hide), 900));
+		Assert.True(Holds("daily:robbery_start"));
+		Globals.Rewards(new List<string> { "flag:f_robbery_start" });
+		Assert.True(World.RunUntil(() => Robbery.IsActive, 300));
+		RobberNPC first = robbery.CurrentRobber;
+		pc.GetRevolver();
+		Assert.Equal(PlayerState.Aim, pc.CurrentState);
+		Assert.Equal(RobberNPCState.Shootout, first.CurrentState);
+		Transform gunpoint = first.armedNPC.sight.gunpoint.transform;
+		Assert.True(World.RunUntil(() => gunpoint.localPosition.x > -3f && gunpoint.localPosition.x < 0f, 120));
+		Engine.PressMouse(0);
+		Engine.Frame();
+		Assert.True(World.RunUntil(() => first.CurrentState == RobberNPCState.Dead, 120));
+		Assert.Equal(1, robbery.Killed);
+		Assert.True(World.RunUntil(() => Holds("daily:robbery_complete"), 1800));
+		Assert.Equal(1, Globals.GlobalVariables["killed"]);
+		Assert.Equal(1, Globals.GlobalVariables["fugitives"]);
+		Assert.NotEqual(PlayerState.Dead, pc.CurrentState);
+		Globals.Rewards(new List<string> { "flag:f_robbery_cleanup" });
+		Assert.True(World.RunUntil(() => story.GetComponent<Robbery>() == null, 30));
+		Assert.True(first == null);
+		Assert.False(Robbery.IsActive);
+		NoFaults();
+	}
+
+	// G18/G10 Attraction: passers-by near the attraction stop to watch and chat; when its leave conditions hold it is
+	// removed and the spectators walk on to their despawn.
+	[Fact]
+	public void PassersByGatherAtAnAttractionAndWalkOnWhenItEnds()
+	{
+		Random.InitState(2);
+		Street(2, "r_02_attraction", true);
+		World.Live<CrowdGenerator>().maxPeople = 8;
+		err.GetStringBuilder().Clear();
+		Assert.True(World.RunUntil(() => Object.FindObjectOfType<AttractedNPC>() != null, 3000));
+		Assert.True(Holds("daily:r_02_attraction"));
+		AttractedNPC watcher = Object.FindObjectOfType<AttractedNPC>();
+		PassingNPC passer = watcher.passingNPC;
+		Assert.False(passer.isSimplePasserby);
+		Assert.InRange(Vector2.Distance(passer.transform.position, new Vector2(0f, 0f)), 20f, 80f);
+		Game.Instance.SkipToTime(Game.MilitaryTimeToSeconds(1330, 800));
+		Assert.True(World.RunUntil(() => GameObject.Find("r_02_attraction") == null && Object.FindObjectOfType<AttractedNPC>() == null, 6 * 30));
+		Assert.True(World.RunUntil(() => !PoolManager.Pools["People"].IsSpawned(passer.transform), 3600));
+		NoFaults();
+	}
+
+	// G10 Timer: a countdown is shown from the event's label; its leave condition (a ticket written) before the time is
+	// up gives the rewards and takes the display back.
+	[Fact]
+	public void ATimerEndsWithItsRewardsWhenItsConditionHoldsInTime()
+	{
+		Street(1, "r_01_meter_timer");
+		// The host's pool keeps the template's first Transform, which adding RectTransform replaced (see the report).
+		SpawnPool timers = PoolManager.Pools["Timers"];
+		timers.prefabs["StoryTimer"] = timers.prefabs["StoryTimer"].gameObject.transform;
+		err.GetStringBuilder().Clear();
+		Assert.True(World.RunUntil(() => Object.FindObjectOfType<TimerNPC>() != null, 60));
+		int police = Globals.Police;
+		Assert.Single(InGameSaveManager.timerNPCs);
+		Globals.TicketsIssued++;
+		Assert.True(World.RunUntil(() => Object.FindObjectOfType<TimerNPC>() == null, 60));
+		Assert.Contains("[Timer NPC] Timer exited before timeout", World.Log);
+		Assert.Equal(police + 2, Globals.Police);
+		Assert.Empty(InGameSaveManager.timerNPCs);
+		NoFaults();
 	}
 }

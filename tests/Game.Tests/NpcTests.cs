@@ -24,9 +24,11 @@ public partial class NpcTests : System.IDisposable
 		Globals.CurrentDay = day;
 		Globals.ProcessingEnabled = true;
 		pc = Game.Instance.PC;
+		Authored();
 		// The game state is entered as the day starts it, with this street standing in for the game scene.
 		string[] level = Program.Scenes["game"];
-		Program.Scenes["game"] = new[] { "StoryManager,Story", "People", "CrowdGenerator", "PolyNav2D", "SpawnPointsPool" }.Concat(scene).ToArray();
+		Program.Scenes["game"] = new[] { "StoryManager,Story", "People", "CrowdGenerator", "PolyNav2D", "SpawnPointsPool", "HelicopterController", "InteriorsManager",
+			"InteriorsManager[diner,pawnshop,tenement]=BoxCollider2D,InteriorNPC" }.Concat(level.Where(e => e.StartsWith("@InteriorsManager/"))).Concat(scene).ToArray();
 		try { Game.Instance.CurrentState = GameState.Game; }
 		finally { Program.Scenes["game"] = level; }
 		pc.walkmesh = World.Live<PolyNav2D>();
@@ -52,6 +54,7 @@ public partial class NpcTests : System.IDisposable
 		Spawn(pool, "RandomSpawn", 200f, "pizza");
 		Spawn(pool, "RandomSpawn", -200f, "diner");
 		Spawn(pool, "RandomSpawn", 300f, "pawnshop");
+		Spawn(pool, "AttractionSpawn", 0f, "attraction_square");
 		foreach (string name in new[] { "npc_goto_wait_leave", "npc_goto_wait_stay" })
 		{
 			BehaviorSource source = Game.Instance.trees.trees[name].GetBehaviorSource();
@@ -71,8 +74,10 @@ public partial class NpcTests : System.IDisposable
 		return ev;
 	}
 
+	// The day is put back for the tests that run after these on the day they found.
+	readonly int day = Globals.CurrentDay;
 	public NpcTests() { System.Console.SetError(err = new System.IO.StringWriter()); }
-	public void Dispose() { System.Console.SetError(System.IO.TextWriter.Null); }
+	public void Dispose() { System.Console.SetError(System.IO.TextWriter.Null); Globals.CurrentDay = day; }
 	static System.IO.StringWriter err;
 
 	static void Spawn(Transform pool, string tag, float x, params string[] names)

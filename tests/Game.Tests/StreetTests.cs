@@ -22,7 +22,10 @@ public class StreetTests
 		Globals.ClearGlobalVariables();
 		Globals.ClearLocalVariables();
 		DaysHandler.SetupDay();
-		Program.Scenes["street"] = new[] { "CarManager,People,StoryManager,Story,InteriorsManager,ParkingSlotManager,GarbageManager,PolyNav2D", "TrafficManager", "CarManager[StartPoint]=#StartPoint",
+		// As at a launch: the story manager runs no rows (a played day or the NPC tests leave it on).
+		Globals.ProcessingEnabled = false;
+		GarbageManager.IsActive = false;
+		Program.Scenes["street"] = new[] { "CarManager,People,StoryManager,Story,InteriorsManager,ParkingSlotManager,GarbageManager,PolyNav2D", "TrafficManager", "CarManager[StartPoint]=#StartPoint", "GarbageContainer",
 			"@TrafficLanes/SlowLeftLane/Waypoint 0", "@TrafficLanes/SlowLeftLane/Waypoint 1", "@TrafficLanes/FastLeftLane/Waypoint 0", "@TrafficLanes/FastLeftLane/Waypoint 1",
 			"@TrafficLanes/FastRightLane/Waypoint 0", "@TrafficLanes/FastRightLane/Waypoint 1" };
 		pc = Game.Instance.PC;
@@ -284,7 +287,6 @@ public class StreetTests
 		UnityEngine.SceneManagement.SceneManager.LoadScene("debrief");
 		Assert.True(World.RunUntil(() => Debrief.Instance != null && Debrief.Instance.debriefComments.Count > 0));
 		string met = Strings.GetCodeString("M_DEBRIEF_TICKETSMET");
-		System.IO.File.WriteAllText("/tmp/street-log.txt", World.Log);
 		Assert.Contains(Debrief.Instance.debriefComments, c => c.text.Contains(met));
 	}
 
@@ -372,5 +374,44 @@ public class StreetTests
 		Assert.Equal(PlayerState.Idle, pc.CurrentState);
 		Assert.True(World.RunUntil(() => Globals.Towed == 1, 3000));
 		Assert.False(traffic.slots[8].IsFull || traffic.IsParkingLaneStopped);
+	}
+
+	static T State<T>(object machine) { return (T)machine.GetType().GetProperty("currentState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(machine); }
+
+	[Fact]
+	public void TheGarbageTruckEmptiesAFullContainerAndLeaves()
+	{
+		Street();
+		// Authored content the host lacks: the garbageman prefab's controller and script; the street's middle slots.
+		GameObject prefab = PathologicalGames.PoolManager.Pools["People"].prefabs["garbageman"].gameObject;
+		prefab.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "garbageman" };
+		Engine.Wire(prefab.AddComponent<GarbagemanNPC>());
+		List<GameObject> middle = new List<GameObject>();
+		for (int n = 1; n <= 3; n++)
+		{
+			middle.Add(new GameObject("Middle " + n));
+			middle[n - 1].transform.position = new Vector3(300f * n, 60f, 0f);
+		}
+		traffic.middleSlots = middle;
+		GarbageContainer container = World.Live<GarbageContainer>();
+		container.transform.position = new Vector3(620f, -120f, 0f);
+		container.shownBagsAmount = 2;
+		// As the story's reward switches collection on; the manager's timer adds the third bag.
+		Globals.Rewards(new List<string> { "garbage:enable" });
+		GarbageManager garbage = GarbageManager.Instance;
+		Assert.True(World.RunUntil(() => garbage.truck != null, 1200));
+		Assert.Contains("[Garbage Manager] Dump truck called to GarbageContainer", World.Log);
+		DumpTruck truck = garbage.truck;
+		Assert.True(World.RunUntil(() => truck.garbageManNPC != null, 1200), "arrive: " + State<DumpTruckState>(truck));
+		Assert.Equal(DumpTruckState.Work, State<DumpTruckState>(truck));
+		Assert.True(Mathf.Abs(truck.transform.position.x + 60f - 600f) < 1f);
+		GarbagemanNPC man = truck.garbageManNPC;
+		List<GarbagemanNPCState> states = new List<GarbagemanNPCState>();
+		Assert.True(World.RunUntil(() => { GarbagemanNPCState now = State<GarbagemanNPCState>(man); if (!states.Contains(now)) states.Add(now); return truck.garbageManNPC == null; }, 3000), "job: " + string.Join(",", states));
+		Assert.Contains(GarbagemanNPCState.ReturnForNextBag, states);
+		Assert.Contains(GarbagemanNPCState.ReturnToCar, states);
+		Assert.Equal(0, container.shownBagsAmount);
+		Assert.True(World.RunUntil(() => truck == null, 1500), "leave: " + State<DumpTruckState>(truck));
+		Assert.False(traffic.IsParkingLaneStopped || garbage.dumptruckCalled || container.isBusy);
 	}
 }
