@@ -368,9 +368,9 @@ public class CarManager : MonoBehaviour
 		car.arrestApproachPath = Path(waypoints, "arrest_approach", new Vector2(-10f, -25f), new Vector2(-10f, -60f));
 		car.arrestPrisonerPath = Path(waypoints, "arrest_prisoner", new Vector2(-10f, -60f), new Vector2(20f, -25f));
 		car.arrestReturnPath = Path(waypoints, "arrest_return", new Vector2(-10f, -60f), new Vector2(-10f, -25f));
-		car.firemanPath_1 = Path(waypoints, "fireman_1", new Vector2(-30f, -25f), new Vector2(-30f, -90f));
-		car.firemanPath_2 = Path(waypoints, "fireman_2", new Vector2(0f, -25f), new Vector2(0f, -90f));
-		car.firemanPath_3 = Path(waypoints, "fireman_3", new Vector2(30f, -25f), new Vector2(30f, -90f));
+		car.firemanPath_1 = Path(waypoints, "fireman_1", new Vector2(-30f, -25f), new Vector2(-30f, -60f), new Vector2(-30f, -90f), new Vector2(-30f, -60f), new Vector2(-30f, -25f));
+		car.firemanPath_2 = Path(waypoints, "fireman_2", new Vector2(0f, -25f), new Vector2(0f, -60f), new Vector2(0f, -90f), new Vector2(0f, -60f), new Vector2(0f, -25f));
+		car.firemanPath_3 = Path(waypoints, "fireman_3", new Vector2(30f, -25f), new Vector2(30f, -60f), new Vector2(30f, -90f), new Vector2(30f, -60f), new Vector2(30f, -25f));
 		car.garbagemanApproach = Path(waypoints, "garbageman_approach", new Vector2(70f, -25f), new Vector2(70f, -90f));
 		car.garbagemanThrow = Path(waypoints, "garbageman_throw", new Vector2(75f, -30f), new Vector2(75f, 0f));
 		car.garbagemanNextBag = Path(waypoints, "garbageman_next_bag", new Vector2(75f, -30f), new Vector2(70f, -90f));

@@ -12,14 +12,13 @@ public partial class NpcTests
 	static readonly string[] Traffic = { "CarManager", "TrafficManager", "@TrafficLanes/SlowLeftLane/Waypoint 0", "@TrafficLanes/SlowLeftLane/Waypoint 1",
 		"@TrafficLanes/FastLeftLane/Waypoint 0", "@TrafficLanes/FastLeftLane/Waypoint 1", "@TrafficLanes/FastRightLane/Waypoint 0", "@TrafficLanes/FastRightLane/Waypoint 1" };
 
-	// What the authored prefabs and trees hold and the host does not: on every pooled person its animator controller and
-	// the People layer; the variables the arrest trees declare.
+	// What the authored prefabs and trees hold and the host does not: the People layer on every pooled person; the
+	// variables the arrest trees declare.
 	static void Authored()
 	{
 		foreach (Transform prefab in PoolManager.Pools["People"].prefabs.Values)
 		{
 			prefab.gameObject.layer = LayerMask.NameToLayer("People");
-			prefab.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = prefab.name };
 		}
 		foreach (ExternalBehaviorTree tree in Game.Instance.trees.trees.Values)
 		{
@@ -33,7 +32,7 @@ public partial class NpcTests
 	// No exception on the event's path (the saves it triggers are SaveTests' part and may meet other tests' platform state).
 	static void NoFaults()
 	{
-		Assert.Empty(err.ToString().Split('\n').Where(line => line.Contains("Exception") && !line.Contains("InGameSaveManager")));
+		Assert.DoesNotContain(err.ToString().Split('\n'), line => line.Contains("Exception") && !line.Contains("InGameSaveManager"));
 	}
 
 	// The lanes across the street, the middle slot the police, robbers and firemen stop at.

@@ -124,6 +124,7 @@ public class StreetTests
 		tc.GetComponent<Car>().info.parkTime = parkTime;
 		tc.transform.position = slot.parkingPosition.position;
 		tc.slot = slot;
+		tc.speed = new Vector3(-TrafficManager.PARKING_LANE_SPEED, 0f, 0f);
 		slot.IsFull = true;
 		tc.CurrentState = TrafficCarState.Parked;
 		traffic.AddRunningCar(tc);
@@ -374,6 +375,51 @@ public class StreetTests
 		Assert.Equal(PlayerState.Idle, pc.CurrentState);
 		Assert.True(World.RunUntil(() => Globals.Towed == 1, 3000));
 		Assert.False(traffic.slots[8].IsFull || traffic.IsParkingLaneStopped);
+	}
+
+	[Fact]
+	public void WhenItsParkTimeRunsOutTheDriverComesBackAndTheCarLeavesItsSlot()
+	{
+		Street();
+		// A car that overstays its paid time is ticketed; one whose paid time outlasts its park time leaves first.
+		Car over = Park(5, "sedan", paidTime: 30, parkTime: 60);
+		over.info.disputeChance = 0;
+		Car paid = Park(7, "sedan", paidTime: 120, parkTime: 45);
+		paid.info.leaveRewards = new List<string> { "money:3" };
+		Clock(831);
+		WriteTicket(5, false, false, true);
+		Assert.True(World.RunUntil(() => pc.CurrentState == PlayerState.Idle, 30));
+		// The player_place_ticket tree (an authored asset, no tasks run here) shows the ticket on the car.
+		over.ticket.SetActive(true);
+		Assert.True(over.CanBeTowed() && traffic.CheckVisibleCarsWithTickets());
+		int money = Globals.Money;
+		TrafficCar tc = paid.GetComponent<TrafficCar>();
+		Assert.Equal(TrafficCarState.Parked, tc.CurrentState);
+		Clock(846);
+		List<string> seen = new List<string>();
+		Assert.True(World.RunUntil(() => { string now = tc.CurrentState + (tc.slot != null && tc.slot.IsFull ? "" : " freed"); if (!seen.Contains(now)) seen.Add(now); return !paid.gameObject.activeSelf; }, 1200), string.Join(",", seen));
+		Assert.Equal("WaitForDriver,WaitForQueue,WaitForTraffic,Unpark freed,Pass freed,Done freed,Inactive freed", string.Join(",", seen));
+		Assert.Equal(money + 3, Globals.Money);
+
+		// The player busy at the slot keeps the driver away until 5 s after the last check; the car then drives off
+		// with its ticket and there is nothing left to tow.
+		OpenMenu(5);
+		Clock(901);
+		TrafficCar otc = over.GetComponent<TrafficCar>();
+		Engine.Frames(60);
+		Assert.Equal(TrafficCarState.Parked, otc.CurrentState);
+		pc.SetMenuSelection("plates");
+		Engine.Frames(2);
+		Assert.Equal(PlayerState.Idle, pc.CurrentState);
+		int frames = 0;
+		Assert.True(World.RunUntil(() => { frames++; return otc.CurrentState != TrafficCarState.Parked; }, 300));
+		Assert.InRange(frames, 145, 155);
+		Assert.True(World.RunUntil(() => otc.CurrentState == TrafficCarState.Unpark, 900), "unpark: " + otc.CurrentState);
+		Assert.False(over.CanBeTowed() || traffic.CheckVisibleCarsWithTickets() || traffic.slots[5].IsFull);
+		pc.TowBtnHandler();
+		Engine.Frame();
+		Assert.Equal(PlayerState.Idle, pc.CurrentState);
+		Assert.Equal(1, Globals.TicketsValid);
 	}
 
 	static T State<T>(object machine) { return (T)machine.GetType().GetProperty("currentState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(machine); }

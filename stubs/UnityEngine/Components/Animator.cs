@@ -10,7 +10,14 @@ namespace UnityEngine
 		Dictionary<int, bool> bools = new Dictionary<int, bool>();
 		AnimatorStateInfo state;
 
-		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+		RuntimeAnimatorController controller;
+
+		// The scene's art is missing: an animator holds a blank controller named after its object until one is set.
+		public RuntimeAnimatorController runtimeAnimatorController
+		{
+			get { return controller ?? (controller = new RuntimeAnimatorController { name = gameObject.name }); }
+			set { controller = value; }
+		}
 		public float speed { get; set; } = 1f;
 
 		public void SetBool(string name, bool value)
