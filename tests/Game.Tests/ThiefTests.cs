@@ -1,0 +1,104 @@
+using System.Collections.Generic;
+using BehaviorDesigner.Runtime;
+using SWS;
+using UnityEngine;
+using Xunit;
+
+// G8 car and radio thieves: the NPC street with its lanes, one parking slot (as StreetTests builds them) with a parked
+// car; the story manager starts the row, the thief finds the car, does its theft and gets away unseen.
+public partial class NpcTests
+{
+	static Transform Child(GameObject parent, string name, float x, float y)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.SetParent(parent.transform, false);
+		go.transform.localPosition = new Vector3(x, y, 0f);
+		return go.transform;
+	}
+
+	static PathManager PathOf(GameObject parent, string name, float dx, float dy)
+	{
+		PathManager path = Child(parent, name, 0f, 0f).gameObject.AddComponent<PathManager>();
+		path.waypoints = new[] { Child(path.gameObject, "Waypoint 0", dx, dy), Child(path.gameObject, "Waypoint 1", 0f, 0f) };
+		return path;
+	}
+
+	// A slot at x with a sedan parked in it as TrafficManager.PopulateParkingSlots parks one; its driver walks off.
+	static ParkingSlot ParkedSlot(int number, float x)
+	{
+		foreach (string model in new[] { "man", "woman", "kid" })
+		{
+			GameObject prefab = PathologicalGames.PoolManager.Pools["People"].prefabs[model].gameObject;
+			if (prefab.GetComponent<DriverNPC>() != null) continue;
+			Engine.Wire(prefab.AddComponent<DriverNPC>());
+			prefab.GetComponent<DriverNPC>().enabled = false;
+		}
+		foreach (ExternalBehaviorTree tree in Game.Instance.trees.trees.Values)
+		{
+			BehaviorSource source = tree.GetBehaviorSource();
+			source.SetVariable("CurrentPath", new SharedObject());
+			source.SetVariable("Wait", new SharedFloat());
+			foreach (string name in new[] { "Player", "Animator", "Slot" }) source.SetVariable(name, new SharedGameObject());
+		}
+		GameObject go = new GameObject("Slot " + number.ToString("00"));
+		go.tag = "ParkingSlot";
+		go.transform.position = new Vector3(x, 0f, 0f);
+		go.AddComponent<PolygonCollider2D>();
+		go.AddComponent<BoxCollider2D>();
+		ParkingSlot slot = go.AddComponent<ParkingSlot>();
+		slot.number = number;
+		slot.address = number + " Main St";
+		slot.gotoSlot = Child(go, "goto", 0f, -60f);
+		slot.parkingPosition = Child(go, "park", 0f, 0f);
+		slot.parkingPath = PathOf(go, "parking", 40f, 0f);
+		slot.unparkingPath = PathOf(go, "unparking", 0f, 40f);
+		slot.driverExits = new[] { Child(go, "exit", 0f, -200f) };
+		TrafficManager traffic = TrafficManager.Instance;
+		traffic.slots[number] = slot;
+		Engine.Frame();
+		TrafficCar tc = CarManager.Instance.GetCar("sedan").GetComponent<TrafficCar>();
+		tc.GetComponent<Car>().info.paidTime = 240;
+		tc.GetComponent<Car>().info.parkTime = 240;
+		tc.transform.position = slot.parkingPosition.position;
+		tc.slot = slot;
+		tc.speed = new Vector3(-TrafficManager.PARKING_LANE_SPEED, 0f, 0f);
+		slot.IsFull = true;
+		tc.CurrentState = TrafficCarState.Parked;
+		traffic.AddRunningCar(tc);
+		Engine.Frame();
+		return slot;
+	}
+
+	// The car thief works on the car unseen and drives it off; the radio thief takes the radio and walks back to where
+	// it came from. Either way the thief is missed and the row's penalty is given; the car is no target any more.
+	[Fact]
+	public void ACarThiefAndARadioThiefThatGetAwayCountAsMissed()
+	{
+		foreach (string row in new[] { "r_02_carthief", "r_02_radiothief" })
+		{
+			Random.InitState(4);
+			Street(2, row, false, true, Traffic);
+			Lanes();
+			ParkingSlot slot = ParkedSlot(4, 300f);
+			Assert.NotNull(slot.driver);
+			pc.transform.position = new Vector3(-400f, 0f, 0f);
+			err.GetStringBuilder().Clear();
+			int police = Globals.Police;
+			Assert.True(World.RunUntil(() => Holds("daily:" + row), 60), row);
+			Assert.True(World.RunUntil(() => slot.parkedCar.isThiefTarget, 120), row + " target");
+			bool car = row == "r_02_carthief";
+			Assert.True(World.RunUntil(() => Holds(car ? "daily:m_carthief" : "daily:m_radiothief"), 1500), row + " attack");
+			Assert.Equal(4, Globals.GlobalVariables["carthief"]);
+			MonoBehaviour thief = car ? (MonoBehaviour)Object.FindObjectOfType<CarThiefNPC>() : Object.FindObjectOfType<RadioThiefNPC>();
+			Assert.NotNull(thief);
+			Assert.True(World.RunUntil(() => thief == null, car ? 1200 : 6000), row + " done");
+			Assert.Equal(1, Globals.ThievesMissed);
+			Assert.Equal(0, Globals.ThievesSpawned);
+			Assert.Equal(police - 1, Globals.Police);
+			Assert.False(slot.parkedCar != null && slot.parkedCar.isThiefTarget);
+			Assert.Empty(story.activeArrestableList);
+			if (car) Assert.True(slot.isDriverInside);
+			NoFaults();
+		}
+	}
+}
