@@ -21,6 +21,7 @@ public partial class NpcTests : System.IDisposable
 		Globals.ClearAllFlags();
 		Globals.ClearGlobalVariables();
 		Globals.ClearLocalVariables();
+		Globals.EndDay = Game.EndDayReasons.None;
 		Globals.CurrentDay = day;
 		Globals.ProcessingEnabled = true;
 		pc = Game.Instance.PC;

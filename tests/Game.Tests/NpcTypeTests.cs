@@ -2,8 +2,8 @@ using PathologicalGames;
 using UnityEngine;
 using Xunit;
 
-// Story people and calls that end by their own conditions (G8, G10): walker and preacher on their path, the radio call
-// and the comment that end with their conversation.
+// Story people and calls that end by their own conditions (G8, G10): walker and preacher on their path, the tagger who
+// gets away, the radio call and the comment that end with their conversation.
 public partial class NpcTests
 {
 	// A walker walks to its goal, stays hidden there, and leaves of itself; a preacher walks between his spots and
@@ -42,6 +42,40 @@ public partial class NpcTests
 		Assert.Contains("[PreacherNPC] End of Preacher: r_02_preacher", World.Log);
 		Assert.Equal(people - 1, Globals.People);
 		NoFaults();
+	}
+
+	// G8 tagger: he appears near the player, walks to a wall out of the player's sight and paints; the player coming
+	// near makes him flee to the row's despawn (an arrestable while he runs) and, not detained, the row's penalties are
+	// given. Unseen, he paints his time out and goes of himself with the same penalties.
+	[Fact]
+	public void ATaggerPaintsAndGetsAwayWithThePenalties()
+	{
+		foreach (bool seen in new[] { true, false })
+		{
+			Random.InitState(5);
+			Story.Event ev = Street(2, "r_02_tagger", false, true, "SpawnPointsPool[diner_graffiti]=#GraffitiSpawn");
+			GameObject.Find("diner_graffiti").transform.position = new Vector3(-350f, 0f, 0f);
+			pc.transform.position = new Vector3(100f, 0f, 0f);
+			err.GetStringBuilder().Clear();
+			int gang = Globals.Gang;
+			Assert.True(World.RunUntil(() => ev.component != null, 60));
+			TaggerNPC tagger = (TaggerNPC)ev.component;
+			Assert.InRange(tagger.transform.position.x, 0f, 200f);
+			Assert.Contains("[Graffiti NPC] Approaching wall: diner_graffiti", World.Log);
+			Assert.True(World.RunUntil(() => World.Log.Contains("[Graffiti NPC] Paint Enter"), 1800));
+			Assert.True(Holds("daily:m_tagger_diner", "daily:r_02_tagger"));
+			Assert.Empty(story.activeArrestableList);
+			if (seen)
+			{
+				pc.transform.position = new Vector3(-250f, 0f, 0f);
+				Assert.True(World.RunUntil(() => story.activeArrestableList.Contains(tagger.gameObject), 60));
+			}
+			Assert.Equal(gang, Globals.Gang);
+			Assert.True(World.RunUntil(() => tagger == null, 3000));
+			Assert.Equal(gang + 1, Globals.Gang);
+			Assert.Empty(story.activeArrestableList);
+			NoFaults();
+		}
 	}
 
 	// G10 radio and comment: the call comes on the player's radio; the conversation held, the story manager lets the

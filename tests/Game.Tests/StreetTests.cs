@@ -37,24 +37,7 @@ public class StreetTests
 		Lane("FastLeftLane", 1400f, -400f, 80f);
 		Lane("FastRightLane", -400f, 1400f, 110f);
 		List<ParkingSlot> slots = new List<ParkingSlot>();
-		for (int n = 1; n <= 11; n++)
-		{
-			GameObject go = new GameObject("Slot " + n.ToString("00"));
-			go.tag = "ParkingSlot";
-			go.transform.position = new Vector3(100f * n, 0f, 0f);
-			go.AddComponent<PolygonCollider2D>();
-			go.AddComponent<BoxCollider2D>();
-			ParkingSlot slot = go.AddComponent<ParkingSlot>();
-			slot.number = n;
-			slot.address = n + " Main St";
-			slot.hasParkingMeter = hasMeters;
-			slot.gotoSlot = Point(go, "goto", 0f, -60f);
-			slot.parkingPosition = Point(go, "park", 0f, 0f);
-			slot.parkingPath = Path(go, "parking", 40f, 0f);
-			slot.unparkingPath = Path(go, "unparking", 0f, 40f);
-			slot.driverExits = new[] { Point(go, "exit", 0f, -200f) };
-			slots.Add(slot);
-		}
+		for (int n = 1; n <= 11; n++) slots.Add(Slot(n, 100f * n, hasMeters));
 		Object.FindObjectOfType<ParkingSlotManager>().parkingSlotArr = slots.ToArray();
 		Game.Instance.ResetTimer(0);
 		Game.Instance.ResetTimer(1800);
@@ -67,6 +50,26 @@ public class StreetTests
 	{
 		GameObject.Find("TrafficLanes/" + name + "/Waypoint 0").transform.position = new Vector3(from, y, 0f);
 		GameObject.Find("TrafficLanes/" + name + "/Waypoint 1").transform.position = new Vector3(to, y, 0f);
+	}
+
+	// A parking slot at x with its meter (or none), paths and colliders.
+	internal static ParkingSlot Slot(int n, float x, bool hasMeter)
+	{
+		GameObject go = new GameObject("Slot " + n.ToString("00"));
+		go.tag = "ParkingSlot";
+		go.transform.position = new Vector3(x, 0f, 0f);
+		go.AddComponent<PolygonCollider2D>();
+		go.AddComponent<BoxCollider2D>();
+		ParkingSlot slot = go.AddComponent<ParkingSlot>();
+		slot.number = n;
+		slot.address = n + " Main St";
+		slot.hasParkingMeter = hasMeter;
+		slot.gotoSlot = Point(go, "goto", 0f, -60f);
+		slot.parkingPosition = Point(go, "park", 0f, 0f);
+		slot.parkingPath = Path(go, "parking", 40f, 0f);
+		slot.unparkingPath = Path(go, "unparking", 0f, 40f);
+		slot.driverExits = new[] { Point(go, "exit", 0f, -200f) };
+		return slot;
 	}
 
 	static Transform Point(GameObject parent, string name, float x, float y)
@@ -116,8 +119,9 @@ public class StreetTests
 	}
 
 	// As TrafficManager.PopulateParkingSlots parks a car, with the car named.
-	static Car Park(int number, string carName, int paidTime = 30, int parkTime = 240)
+	internal static Car Park(int number, string carName, int paidTime = 30, int parkTime = 240)
 	{
+		TrafficManager traffic = TrafficManager.Instance;
 		ParkingSlot slot = traffic.slots[number];
 		TrafficCar tc = CarManager.Instance.GetCar(carName).GetComponent<TrafficCar>();
 		tc.GetComponent<Car>().info.paidTime = paidTime;

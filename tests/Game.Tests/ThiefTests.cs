@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using BehaviorDesigner.Runtime;
-using SWS;
 using UnityEngine;
 using Xunit;
 
@@ -8,21 +6,6 @@ using Xunit;
 // car; the story manager starts the row, the thief finds the car, does its theft and gets away unseen.
 public partial class NpcTests
 {
-	static Transform Child(GameObject parent, string name, float x, float y)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		go.transform.localPosition = new Vector3(x, y, 0f);
-		return go.transform;
-	}
-
-	static PathManager PathOf(GameObject parent, string name, float dx, float dy)
-	{
-		PathManager path = Child(parent, name, 0f, 0f).gameObject.AddComponent<PathManager>();
-		path.waypoints = new[] { Child(path.gameObject, "Waypoint 0", dx, dy), Child(path.gameObject, "Waypoint 1", 0f, 0f) };
-		return path;
-	}
-
 	// A slot at x with a sedan parked in it as TrafficManager.PopulateParkingSlots parks one; its driver walks off.
 	static ParkingSlot ParkedSlot(int number, float x)
 	{
@@ -40,32 +23,10 @@ public partial class NpcTests
 			source.SetVariable("Wait", new SharedFloat());
 			foreach (string name in new[] { "Player", "Animator", "Slot" }) source.SetVariable(name, new SharedGameObject());
 		}
-		GameObject go = new GameObject("Slot " + number.ToString("00"));
-		go.tag = "ParkingSlot";
-		go.transform.position = new Vector3(x, 0f, 0f);
-		go.AddComponent<PolygonCollider2D>();
-		go.AddComponent<BoxCollider2D>();
-		ParkingSlot slot = go.AddComponent<ParkingSlot>();
-		slot.number = number;
-		slot.address = number + " Main St";
-		slot.gotoSlot = Child(go, "goto", 0f, -60f);
-		slot.parkingPosition = Child(go, "park", 0f, 0f);
-		slot.parkingPath = PathOf(go, "parking", 40f, 0f);
-		slot.unparkingPath = PathOf(go, "unparking", 0f, 40f);
-		slot.driverExits = new[] { Child(go, "exit", 0f, -200f) };
-		TrafficManager traffic = TrafficManager.Instance;
-		traffic.slots[number] = slot;
+		ParkingSlot slot = StreetTests.Slot(number, x, false);
+		TrafficManager.Instance.slots[number] = slot;
 		Engine.Frame();
-		TrafficCar tc = CarManager.Instance.GetCar("sedan").GetComponent<TrafficCar>();
-		tc.GetComponent<Car>().info.paidTime = 240;
-		tc.GetComponent<Car>().info.parkTime = 240;
-		tc.transform.position = slot.parkingPosition.position;
-		tc.slot = slot;
-		tc.speed = new Vector3(-TrafficManager.PARKING_LANE_SPEED, 0f, 0f);
-		slot.IsFull = true;
-		tc.CurrentState = TrafficCarState.Parked;
-		traffic.AddRunningCar(tc);
-		Engine.Frame();
+		StreetTests.Park(number, "sedan", 240, 240);
 		return slot;
 	}
 
