@@ -15,12 +15,7 @@ public partial class NpcTests : System.IDisposable
 	// The day's rows are loaded as the game loads them; only the row under test is kept, and the clock is put at its time.
 	static Story.Event Street(int day, string row, bool crowd = false, bool leftSpawns = true, params string[] scene)
 	{
-		World.Start();
-		Engine.Frames(3);
-		Globals.ClearGameVariables();
-		Globals.ClearAllFlags();
-		Globals.ClearGlobalVariables();
-		Globals.ClearLocalVariables();
+		RulesTests.Boot();
 		Globals.EndDay = Game.EndDayReasons.None;
 		Globals.CurrentDay = day;
 		Globals.ProcessingEnabled = true;

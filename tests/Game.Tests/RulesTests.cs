@@ -7,7 +7,8 @@ using Xunit;
 // The settings file, the car info that parking rests on (G2, G3, G16, G17) and the conditions/rewards language (G11).
 public class RulesTests
 {
-	static void Boot()
+	// A started game with its game, flag and variable state cleared.
+	internal static void Boot()
 	{
 		World.Start();
 		Engine.Frames(3);
@@ -20,7 +21,7 @@ public class RulesTests
 	// As the conversation, story and debrief loaders read a list.
 	static List<string> Conditions(params string[] rows) { return Globals.PrecompileConditions(Globals.CleanData(new List<string>(rows))); }
 	static void Rewards(params string[] rows) { Globals.Rewards(Globals.PrecompileRewards(Globals.CleanData(new List<string>(rows)))); }
-	static bool Holds(params string[] rows) { return Globals.CheckConditions(Conditions(rows)); }
+	internal static bool Holds(params string[] rows) { return Globals.CheckConditions(Conditions(rows)); }
 
 	[Fact]
 	public void TheSettingsFileSetsWhatItNamesAndLeavesTheRest()

@@ -15,12 +15,7 @@ public class StreetTests
 	// parking lane (x = 100 * number), each with its meter, paths and colliders.
 	static void Street(bool hasMeters = true)
 	{
-		World.Start();
-		Engine.Frames(3);
-		Globals.ClearGameVariables();
-		Globals.ClearAllFlags();
-		Globals.ClearGlobalVariables();
-		Globals.ClearLocalVariables();
+		RulesTests.Boot();
 		DaysHandler.SetupDay();
 		// As at a launch: the story manager runs no rows (a played day or the NPC tests leave it on).
 		Globals.ProcessingEnabled = false;
@@ -143,8 +138,6 @@ public class StreetTests
 		Engine.PressMouse(0);
 		Engine.Frame();
 	}
-
-	static bool Holds(params string[] rows) { return Globals.CheckConditions(Globals.PrecompileConditions(Globals.CleanData(new List<string>(rows)))); }
 
 	static void Clock(int hhmm) { Game.Instance.SkipToTime(Game.MilitaryTimeToSeconds(hhmm, 800)); Engine.Frame(); }
 
@@ -287,7 +280,7 @@ public class StreetTests
 		Assert.True(World.RunUntil(() => pc.CurrentState == PlayerState.Idle, 30));
 		Assert.Equal(1, Globals.TicketsIssued);
 		Assert.Equal(1, Globals.TicketsValid);
-		Assert.True(Holds("lua: tickets.parking >= goals.parking and tickets.tires == 0", "valid==1", "invalid==0"));
+		Assert.True(RulesTests.Holds("lua: tickets.parking >= goals.parking and tickets.tires == 0", "valid==1", "invalid==0"));
 
 		UnityEngine.SceneManagement.SceneManager.LoadScene("debrief");
 		Assert.True(World.RunUntil(() => Debrief.Instance != null && Debrief.Instance.debriefComments.Count > 0));
