@@ -20,8 +20,8 @@ public static class Program
 			"Player,PolyNavAgent,MoveVector,BehaviorTree,splineMove,Persistent",
 			"Replay,Persistent", "ConfirmationWindow,Persistent", "RewindTimeMenu,Persistent", "CarLights,Persistent", "EventSystem,Persistent",
 			"IntercomGUI,Persistent", "BCAchievements,Persistent", "MiniGamesManager,Persistent", "Menus,Persistent", "Persistent,Notebook", "Persistent,LoadGameMenu", "Belt", "GUIHelpers,Persistent", "TextEmitter,Persistent",
-			"Menus.optionsMenu=OptionsMenu", "@Menus/Backdrop/ConfirmationWindow", "LoadGameMenu.loadGameScrollView=ScrollRect", "LoadGameMenu.loadButtonPrefab=Asset,RectTransform,Button,LoadButton", "Menus.topMenu=Button,Image,TopMenu", "TopMenu.achievementsButton>TextMeshProUGUI",
-			"Player.avatar=Animator,Actor,ParkedSort,Autosort", "Player.slotMenu=ParkingSlotMenu", "Player.slotMenu>RectTransform", "Player.meter=ParkingMeterDisplay,Inactive", "Player.ticket=Ticket", "TextEmitter.carrier=Inactive,Rigidbody2D,FlyingText", "TextEmitter.content=Inactive,Image", "TextEmitter.content>TextMeshProUGUI",
+			"Menus.optionsMenu=OptionsMenu", "@Menus/Backdrop/ConfirmationWindow", "LoadGameMenu.loadGameScrollView=ScrollRect", "LoadGameMenu.loadButtonPrefab=Asset,RectTransform,Button,LoadButton", "Menus.topMenu=Button,Image,TopMenu", "TopMenu.achievementsButton>TextMeshProUGUI", "TopMenu.loadGameButton>TextMeshProUGUI",
+			"Player.avatar=Animator,Actor,ParkedSort,Autosort", "Player.slotMenu=ParkingSlotMenu", "Player.slotMenu>RectTransform", "Player.meter=ParkingMeterDisplay,Inactive", "Player.carTicketMenu=Ticket", "Player.ticket=Ticket", "TextEmitter.carrier=Inactive,Rigidbody2D,FlyingText", "TextEmitter.content=Inactive,Image", "TextEmitter.content>TextMeshProUGUI",
 			"ExBTrees.externalTrees[empty,npc_radio,npc_car,npc_goto_wait_leave,npc_goto_wait_stay,npc_goto_spawn_wait_stay,npc_goto_leave,npc_goto_despawn,npc_idle_leave,npc_goto_repeat_leave,"
 				+ "player_check_lights,player_check_plates,player_check_tires,player_check_tires_return,player_place_ticket,player_search_car,driver_approach,driver_leave,driver_return,"
 				+ "fireman_approach,fireman_return,garbageman_approach,garbageman_leave,garbageman_throw,policeman_arrest_begin,policeman_arrest_return,prisoner_arrest_return,towdriver_approach,towdriver_return]=ExternalBehaviorTree",
@@ -44,7 +44,8 @@ public static class Program
 			"@TrafficLanes/FastRightLane/Waypoint 0", "@TrafficLanes/FastRightLane/Waypoint 1", "TrafficManager", "PayWall", "PuddleManager", "PuddleManager.prefab=SpriteRenderer,Puddle", "SpawnPointsPool", "PropMaster", "InteriorsManager", "InteriorsManager[diner,pawnshop,tenement]=BoxCollider2D,InteriorNPC",
 			"@InteriorsManager/diner/interiorObject/player", "@InteriorsManager/diner/interiorObject/middle", "@InteriorsManager/diner/interiorObject/actor", "@InteriorsManager/pawnshop/interiorObject/player", "@InteriorsManager/pawnshop/interiorObject/middle", "@InteriorsManager/pawnshop/interiorObject/actor", "@InteriorsManager/tenement/interiorObject/player", "@InteriorsManager/tenement/interiorObject/middle", "@InteriorsManager/tenement/interiorObject/actor" } },
 		{ "debrief", new[] { "GameRestarter,Debrief,DebriefAnimated,EndDebrief", "Debrief.Paywall=PayWall" } },
-		{ "gameover", new[] { "GameRestarter,GameOver" } },
+		{ "gameover", new[] { "GameRestarter,GameOver", "@GameOver/title/GameOver.gameOver", "@GameOver/backgrounds/go_fired", "@GameOver/backgrounds/go_terminated", "@GameOver/backgrounds/go_killed",
+			"@GameOver/backgrounds/go_bomb", "@GameOver/backgrounds/pay_wall", "@GameOver/backgrounds/the_end" } },
 		{ "credits", new[] { "GameRestarter,Credits" } },
 	};
 
@@ -187,8 +188,9 @@ public static class Program
 	// "Owner.field=Types" on the placeholder object of that field, "Owner.field>Types" on a new child of it,
 	// "Owner.field[a,b]=Types" named objects (or assets) gathered into that array field, "Owner[a,b]=Types" named
 	// children of the owner, "Pool/prefabA,prefabB=Types" prefabs of a persistent pool of the start scene,
-	// "@a/b/c" plain objects that the code looks up by path (a name that is a type: its live component's object, moved
-	// under the path before it); "Owner.field=Asset,Types" a prefab asset outside the scene in that field.
+	// "@a/b/c" plain objects that the code looks up by path (a name that is a type: its live component's object, and
+	// "Type.field" the object that field points at, moved under the path before it); "Owner.field=Asset,Types" a prefab
+	// asset outside the scene in that field.
 	static void FillPlaceholders(string scene)
 	{
 		string[] entries;
@@ -229,8 +231,8 @@ public static class Program
 			GameObject holder = value is Component ? ((Component)value).gameObject : value as GameObject;
 			if (holder == null && live != null && typeof(Component).IsAssignableFrom(field.FieldType))
 			{
-				// A reference to one of the game's own components that the scene holds nowhere else.
-				field.SetValue(live, Apply(Child(live.transform, owner[1]), sides[1]).GetComponent(field.FieldType));
+				// A reference to one of the game's own components: the one an earlier entry made, else a new child's.
+				field.SetValue(live, UnityEngine.Object.FindObjectOfType(field.FieldType) ?? Apply(Child(live.transform, owner[1]), sides[1]).GetComponent(field.FieldType));
 				continue;
 			}
 			if (sides[1].StartsWith("Asset,"))
@@ -247,11 +249,14 @@ public static class Program
 			Transform parent = null;
 			foreach (string name in entry.Substring(1).Split('/'))
 			{
-				// A name that is a type: its live component's object (moved under the path so far).
-				Type type = Find(name, false);
-				Transform found = type != null ? ((Component)UnityEngine.Object.FindObjectOfType(type)).transform : null;
-				if (found != null && parent != null) found.SetParent(parent);
-				if (found != null) parent = found;
+				// A name that is a type: its live component's object, "Type.field" the object of that field (moved under the
+				// path so far).
+				string[] parts = name.Split('.');
+				Type type = Find(parts[0], false);
+				Component found = type != null ? (Component)UnityEngine.Object.FindObjectOfType(type) : null;
+				if (parts.Length > 1) found = (Component)type.GetField(parts[1]).GetValue(found);
+				if (found != null && parent != null) found.transform.SetParent(parent);
+				if (found != null) parent = found.transform;
 				else if (parent != null) parent = parent.Find(name) ?? Child(parent, name).transform;
 				else parent = (GameObject.Find(name) ?? new GameObject(name)).transform;
 			}

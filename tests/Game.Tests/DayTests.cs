@@ -63,8 +63,11 @@ public class DayTests
 		Globals.Rewards(new List<string> { "gameover:go_fired" });
 		Assert.True(World.RunUntil(() => Scene == GameState.GameOver && World.Live<GameOver>() != null));
 		Assert.True(World.RunUntil(() => World.Log.Contains("[Analytics] Game Over {Reason=go_fired}")));
-		World.RunUntil(() => false, 200);
-		World.Live<GameOver>().EndScene();
+		// The reason's newspaper, then the continue button.
+		GameOver over = World.Live<GameOver>();
+		Assert.True(World.RunUntil(() => over.contButton.activeSelf, 300));
+		Assert.True(over.newspaper.gameObject.activeSelf && over.backgrounds.transform.Find("go_fired").gameObject.activeSelf);
+		over.EndScene();
 		Assert.True(World.RunUntil(() => Scene == GameState.MainMenu && MainMenu.Instance != null));
 		Assert.True(Game.IsGameOver);
 		Assert.True(World.RunUntil(() => MainMenu.Instance.GetCurrentState() == MainMenuStates.TapToContinue));
