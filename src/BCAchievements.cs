@@ -166,6 +166,7 @@ public class BCAchievements : MonoBehaviour {
 
     public void UpdateAchievements()
     {
+        GooglePlayManager.ActionAchievementsLoaded += OnAchievmentsLoaded;
         TelteVel.GamingPlatformManager.Achievements.RequestForAchievements();
         StartCoroutine(WaitForAchievementRequestCallback());
     }

@@ -104,7 +104,7 @@ public	class	MainMenu	:	Prime31.StateKitLite.StateKitLite<MainMenuStates>
 		if (continueBtn != null)
 		{
 			// Continue needs either a listed save game or an in-game save. Rewind needs only the
-			// latter, and Load only the former.
+			// former, and Load only the latter.
 			if (howManyGames > 0 || InGameSaveManager.AreThereSavesToLoad())
 			{
 				continueBtn.interactable = true;
@@ -119,7 +119,7 @@ public	class	MainMenu	:	Prime31.StateKitLite.StateKitLite<MainMenuStates>
 
 		if (rewindBtn != null)
 		{
-			if (InGameSaveManager.AreThereSavesToLoad())
+			if (howManyGames > 0)
 			{
 				rewindBtn.interactable = true;
 				rewindBtn.targetGraphic.color = normalColor;
@@ -133,7 +133,7 @@ public	class	MainMenu	:	Prime31.StateKitLite.StateKitLite<MainMenuStates>
 
 		if (loadGameBtn != null)
 		{
-			if (howManyGames > 0)
+			if (InGameSaveManager.AreThereSavesToLoad())
 			{
 				loadGameBtn.interactable = true;
 				loadGameBtn.targetGraphic.color = normalColor;

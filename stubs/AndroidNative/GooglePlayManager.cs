@@ -70,7 +70,7 @@ public class GooglePlayManager : SA.Common.Pattern.Singleton<GooglePlayManager>
 
 	public GPAchievement GetAchievement(string achievementId)
 	{
-		return achievements.Find(a => a.Id == achievementId);
+		return GetOrAddAchievement(achievementId);
 	}
 
 	public void UnlockAchievementById(string achievementId)
@@ -129,7 +129,7 @@ public class GooglePlayManager : SA.Common.Pattern.Singleton<GooglePlayManager>
 
 	private GPAchievement GetOrAddAchievement(string achievementId)
 	{
-		GPAchievement achievement = GetAchievement(achievementId);
+		GPAchievement achievement = achievements.Find(a => a.Id == achievementId);
 		if (achievement == null)
 		{
 			achievement = new GPAchievement { Id = achievementId, Name = achievementId, Description = string.Empty, State = GPAchievementState.STATE_REVEALED };

@@ -170,6 +170,16 @@ public class SaveTests : IDisposable
 		Assert.Empty(Saves(InGameSaveManager.BeatCopSavesPath));
 	}
 
+	// Quit in the middle of day 1: only in-day saves, which Load lists; Rewind lists day saves.
+	[Fact]
+	public void WithOnlyInDaySavesLoadIsOnAndRewindOff()
+	{
+		Fill(new[] { new[] { 1, 1000 } });
+		Assert.Empty(Saves(InGameSaveManager.BeatCopSavesPath));
+		Assert.True(MainMenu.Instance.loadGameBtn.interactable);
+		Assert.False(MainMenu.Instance.rewindBtn.interactable);
+	}
+
 	[Fact]
 	public void RewindTimeGoesBackADayAndDropsTheLaterSaves()
 	{
