@@ -30,8 +30,9 @@ public static class Program
 			"Entries/NotebookEntry,NotebookSeparator,NotebookTires,NotebookSuspect0,NotebookSuspect1,NotebookSuspect2,NotebookSuspect3>TextMeshProUGUI",
 			"Debrief/Comment=TextMeshProUGUI", "Debrief/DebriefBubble=BubbleFX", "Timers/StoryTimer=RectTransform,TextMeshProUGUI", "Shadows/people_shadow=SpriteRenderer",
 			"Markers/offscreen_left,offscreen_right,marker_npc,marker_story=SpriteRenderer,NPCMarker",
-			"People/man,woman,kid,fireman,garbageman,policewoman1=SpriteRenderer,Animator,Actor,-AutoAnimate,-PolyNavAgent,-BehaviorTree,-StoryNPC,-PassingNPC,-SpectatorNPC,-DriverNPC",
-			"People/policewoman1=PolicemanNPC", "Player.arrestCloudPrefab=SpriteRenderer", "Animals/pigeonpoop=SpriteRenderer,Autosort,PigeonPoop",
+			"People/man,woman,kid,fireman,garbageman,policewoman1=%People,SpriteRenderer,Animator,Actor,-AutoAnimate,-PolyNavAgent,-BehaviorTree,-StoryNPC,-PassingNPC,-SpectatorNPC,-DriverNPC",
+			"People/policewoman1=PolicemanNPC", "People/garbageman=GarbagemanNPC", "People/fireman/water_final=ParticleSystem,ParticleSystemRenderer", "People/fireman/puddle=SpriteRenderer",
+			"Resources/Gameplay/HandcuffsIcon=HandcuffsIcon", "Resources/CrossSight=CrossSight", "Player.arrestCloudPrefab=SpriteRenderer", "Animals/pigeonpoop=SpriteRenderer,Autosort,PigeonPoop",
 			"IntercomGUI.buttons[tenant_1,tenant_2,tenant_3,tenant_4,tenant_5,tenant_6,tenant_7,tenant_8,tenant_9,tenant_10]=Button",
 			"IntercomGUI.names[name_1,name_2,name_3,name_4,name_5,name_6,name_7,name_8,name_9,name_10]=TextMeshProUGUI" } },
 		{ "splash", new[] { "GameRestarter,SplashScreens,VideoPlayer" } },
@@ -47,6 +48,21 @@ public static class Program
 		{ "gameover", new[] { "GameRestarter,GameOver", "@GameOver/title/GameOver.gameOver", "@GameOver/backgrounds/go_fired", "@GameOver/backgrounds/go_terminated", "@GameOver/backgrounds/go_killed",
 			"@GameOver/backgrounds/go_bomb", "@GameOver/backgrounds/pay_wall", "@GameOver/backgrounds/the_end" } },
 		{ "credits", new[] { "GameRestarter,Credits" } },
+	};
+
+	// The variables each behaviour tree asset declares, by name and shared type, as the code writes them.
+	static readonly Dictionary<string, string> TreeVariables = new Dictionary<string, string>()
+	{
+		{ "driver_leave,driver_return,fireman_approach,fireman_return,garbageman_approach,policeman_arrest_begin,policeman_arrest_return,prisoner_arrest_return",
+			"path=SharedObject,driver=SharedGameObject,destination=SharedVector3" },
+		{ "garbageman_leave,garbageman_throw,towdriver_approach,towdriver_return", "path=SharedObject,driver=SharedGameObject" },
+		{ "driver_approach", "destination=SharedVector3" },
+		{ "player_check_lights,player_check_plates,player_check_tires,player_check_tires_return,player_place_ticket,player_search_car",
+			"CurrentPath=SharedObject,Player=SharedGameObject,Animator=SharedGameObject,Slot=SharedGameObject,Wait=SharedFloat" },
+		{ "player_place_ticket", "ticket=SharedGameObject" },
+		{ "npc_goto_wait_leave,npc_goto_repeat_leave", "goal=SharedVector3,despawn=SharedVector3,speed=SharedFloat" },
+		{ "npc_goto_wait_stay", "goal=SharedVector3,speed=SharedFloat" },
+		{ "npc_idle_leave", "despawn=SharedVector3,speed=SharedFloat" },
 	};
 
 	static readonly Assembly game = typeof(GameScenesManager).Assembly;
@@ -187,7 +203,8 @@ public static class Program
 	// The scene file would have put these components on the objects the inspector points at:
 	// "Owner.field=Types" on the placeholder object of that field, "Owner.field>Types" on a new child of it,
 	// "Owner.field[a,b]=Types" named objects (or assets) gathered into that array field, "Owner[a,b]=Types" named
-	// children of the owner, "Pool/prefabA,prefabB=Types" prefabs of a persistent pool of the start scene,
+	// children of the owner, "Pool/prefabA,prefabB=Types" prefabs of a persistent pool of the start scene ("Pool/prefab/child"
+	// a named child of it), "Resources/path=Types" the asset that Resources.Load gives for that path,
 	// "@a/b/c" plain objects that the code looks up by path (a name that is a type: its live component's object, and
 	// "Type.field" the object that field points at, moved under the path before it); "Owner.field=Asset,Types" a prefab
 	// asset outside the scene in that field.
@@ -198,9 +215,15 @@ public static class Program
 		foreach (string entry in entries.Where(e => e.Contains("=") || e.Contains(">")))
 		{
 			string[] sides = entry.Split('=', '>');
+			if (entry.StartsWith("Resources/"))
+			{
+				Apply(Resources.Load<GameObject>(sides[0].Substring(10)), sides[1]);
+				continue;
+			}
 			if (entry.Contains("/"))
 			{
-				Pool(entry.Split('/')[0], sides[0].Split('/')[1].Split(','), sides[1], entry.Contains(">"));
+				string[] path = sides[0].Split('/');
+				Pool(path[0], path[1].Split(','), sides[1], entry.Contains(">"), path.Length > 2 ? path[2] : null);
 				continue;
 			}
 			string[] owner = sides[0].Split('.', '[', ']');
@@ -222,6 +245,9 @@ public static class Program
 					UnityEngine.Object item;
 					if (typeof(Component).IsAssignableFrom(element)) item = Apply(Child(live.transform, names[i]), sides[1]).GetComponent(element);
 					else (item = (UnityEngine.Object)Activator.CreateInstance(element)).name = names[i];
+					foreach (string variable in TreeVariables.Where(t => t.Key.Split(',').Contains(names[i])).SelectMany(t => t.Value.Split(',')))
+						((BehaviorDesigner.Runtime.ExternalBehavior)item).GetBehaviorSource().SetVariable(variable.Split('=')[0],
+							(BehaviorDesigner.Runtime.SharedVariable)Activator.CreateInstance(Find(variable.Split('=')[1])));
 					items.SetValue(item, i);
 				}
 				field.SetValue(live, items);
@@ -244,6 +270,7 @@ public static class Program
 			if (holder == null) { Console.Error.WriteLine("[Host] No placeholder for " + sides[0]); continue; }
 			Apply(entry.Contains(">") ? Child(holder.transform, sides[1]) : holder, sides[1]);
 		}
+		if (scene == "start") TrunkPrefab();
 		foreach (string entry in entries.Where(e => e.StartsWith("@")))
 		{
 			Transform parent = null;
@@ -263,7 +290,30 @@ public static class Program
 		}
 	}
 
-	static void Pool(string poolName, string[] prefabs, string types, bool onChild)
+	// The trunk search's prefab, with blank art: a 7x5 grid of 32 px cells, pieces 1 (3x3), 2 (2x2), 3-4 (2x1), 5-7 (1x1)
+	// and the hidden gun, each sized in cells.
+	static void TrunkPrefab()
+	{
+		MGTrunk trunk = Apply(Resources.Load<GameObject>("Prefabs/MGTrunkPrefab"), "RectTransform,MGTrunk").GetComponent<MGTrunk>();
+		UnityEngine.Object.FindObjectOfType<MiniGamesManager>().MGTrunkPrefab = trunk.gameObject;
+		Apply(trunk.bingo, "Animator");
+		Apply(trunk.fail, "Animator");
+		int[] sizes = { 3, 3, 2, 2, 2, 1, 2, 1, 1, 1, 1, 1, 1, 1, 2, 1 };
+		trunk.trunkElements = Enumerable.Range(1, 7).Select(n => TrunkPiece("piece" + n, sizes[2 * n - 2], sizes[2 * n - 1], "MGTrunkElement")).ToList();
+		trunk.trunkElements.ForEach(piece => piece.GetComponent<MGTrunkElement>().presetElementType = piece.name.Substring(5));
+		trunk.hiddenElementPrefabs = new List<GameObject> { TrunkPiece("Contraband_gun", 2, 1, "#MGTrunkContrabandItem,Animator") };
+	}
+
+	static GameObject TrunkPiece(string name, int width, int height, string types)
+	{
+		GameObject piece = Apply(Resources.Load<GameObject>("Prefabs/MGTrunk/" + name), "RectTransform,BoxCollider2D," + types);
+		piece.GetComponent<RectTransform>().sizeDelta = new Vector2(width * 32, height * 32);
+		piece.GetComponent<BoxCollider2D>().size = new Vector2(width * 32, height * 32);
+		piece.GetComponent<BoxCollider2D>().offset = new Vector2(width * 16, -height * 16);
+		return piece;
+	}
+
+	static void Pool(string poolName, string[] prefabs, string types, bool onChild, string child)
 	{
 		GameObject holder = GameObject.Find(poolName);
 		if (holder == null)
@@ -281,7 +331,7 @@ public static class Program
 				template = pool.prefabs[name] = Child(holder.transform, name).transform;
 				template.gameObject.SetActive(false);
 			}
-			Apply(onChild ? Child(template, types) : template.gameObject, types);
+			Apply(onChild ? Child(template, types) : child != null ? (template.Find(child) ?? Child(template, child).transform).gameObject : template.gameObject, types);
 			// A RectTransform takes the place of the template's Transform.
 			pool.prefabs[name] = template.gameObject.transform;
 		}
@@ -294,13 +344,15 @@ public static class Program
 		return made;
 	}
 
-	// Adds the components named ("-Type": switched off), "#Tag" sets the tag, "Inactive" switches the object off.
+	// Adds the components named ("-Type": switched off), "#Tag" sets the tag, "%Layer" the layer, "Inactive" switches the
+	// object off.
 	static GameObject Apply(GameObject holder, string types)
 	{
 		foreach (string typeName in types.Split(','))
 		{
 			if (typeName == "Inactive") { holder.SetActive(false); continue; }
 			if (typeName.StartsWith("#")) { holder.tag = typeName.Substring(1); continue; }
+			if (typeName.StartsWith("%")) { holder.layer = LayerMask.NameToLayer(typeName.Substring(1)); continue; }
 			Type type = Find(typeName.TrimStart('-'));
 			Component made = holder.GetComponent(type) ?? holder.AddComponent(type);
 			Engine.Wire(made);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using BehaviorDesigner.Runtime;
 using PathologicalGames;
 using UnityEngine;
 using Xunit;
@@ -11,23 +10,6 @@ public partial class NpcTests
 {
 	static readonly string[] Traffic = { "CarManager", "TrafficManager", "@TrafficLanes/SlowLeftLane/Waypoint 0", "@TrafficLanes/SlowLeftLane/Waypoint 1",
 		"@TrafficLanes/FastLeftLane/Waypoint 0", "@TrafficLanes/FastLeftLane/Waypoint 1", "@TrafficLanes/FastRightLane/Waypoint 0", "@TrafficLanes/FastRightLane/Waypoint 1" };
-
-	// What the authored prefabs and trees hold and the host does not: the People layer on every pooled person; the
-	// variables the arrest trees declare.
-	static void Authored()
-	{
-		foreach (Transform prefab in PoolManager.Pools["People"].prefabs.Values)
-		{
-			prefab.gameObject.layer = LayerMask.NameToLayer("People");
-		}
-		foreach (ExternalBehaviorTree tree in Game.Instance.trees.trees.Values)
-		{
-			BehaviorSource source = tree.GetBehaviorSource();
-			source.SetVariable("path", new SharedObject());
-			source.SetVariable("destination", new SharedVector3());
-			source.SetVariable("driver", new SharedGameObject());
-		}
-	}
 
 	// No exception on the event's path (the saves it triggers are SaveTests' part and may meet other tests' platform state).
 	static void NoFaults()
@@ -88,13 +70,6 @@ public partial class NpcTests
 		Random.InitState(5);
 		Street(2, "r_02_robbery", false, true, Traffic);
 		Lanes();
-		GameObject cross = (GameObject)Resources.Load("CrossSight");
-		if (cross.GetComponent<CrossSight>() == null)
-		{
-			CrossSight sight = cross.AddComponent<CrossSight>();
-			(sight.gunpoint = new GameObject("gunpoint")).transform.SetParent(cross.transform);
-			(sight.elements = new GameObject("elements")).transform.SetParent(cross.transform);
-		}
 		err.GetStringBuilder().Clear();
 		Assert.True(World.RunUntil(() => story.GetComponent<Robbery>() != null, 60));
 		Robbery robbery = story.GetComponent<Robbery>();
@@ -150,9 +125,6 @@ public partial class NpcTests
 	public void ATimerEndsWithItsRewardsWhenItsConditionHoldsInTime()
 	{
 		Street(1, "r_01_meter_timer");
-		// The host's pool keeps the template's first Transform, which adding RectTransform replaced (see the report).
-		SpawnPool timers = PoolManager.Pools["Timers"];
-		timers.prefabs["StoryTimer"] = timers.prefabs["StoryTimer"].gameObject.transform;
 		err.GetStringBuilder().Clear();
 		Assert.True(World.RunUntil(() => Object.FindObjectOfType<TimerNPC>() != null, 60));
 		int police = Globals.Police;

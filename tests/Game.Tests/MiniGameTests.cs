@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 using R = MGPokerDeck.Rank;
 using S = MGPokerDeck.Suit;
@@ -111,53 +109,6 @@ public class MiniGameTests
 		Assert.Equal(1, MGPoker.GetFinalResult());
 	}
 
-	// The trunk prefab: a 7x5 grid of 32 px cells, pieces 1 (3x3), 2 (2x2), 3-4 (2x1), 5-7 (1x1), one hidden gun.
-	static GameObject Prefab(string name, int w, int h)
-	{
-		var g = Resources.Load<GameObject>("MGTrunk/" + name);
-		g.AddComponent<RectTransform>().sizeDelta = new Vector2(w * 32, h * 32);
-		var box = g.AddComponent<BoxCollider2D>();
-		box.size = new Vector2(w * 32, h * 32);
-		box.offset = new Vector2(w * 16, -h * 16);
-		return g;
-	}
-
-	static GameObject Child(GameObject parent, string name, bool animated = false)
-	{
-		var g = new GameObject(name);
-		g.transform.SetParent(parent.transform);
-		if (animated) g.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = name };
-		return g;
-	}
-
-	static MiniGamesManager Trunk()
-	{
-		var root = Resources.Load<GameObject>("MGTrunk/MGTrunkPrefab");
-		root.AddComponent<RectTransform>();
-		var trunk = root.AddComponent<MGTrunk>();
-		trunk.movesLeftText = Child(root, "moves").AddComponent<TextMeshProUGUI>();
-		trunk.container = Child(root, "container");
-		trunk.bingo = Child(root, "bingo", true);
-		trunk.fail = Child(root, "fail", true);
-		trunk.boundColliders = new List<BoxCollider2D>();
-		int[,] sizes = { { 3, 3 }, { 2, 2 }, { 2, 1 }, { 2, 1 }, { 1, 1 }, { 1, 1 }, { 1, 1 } };
-		trunk.trunkElements = Enumerable.Range(0, 7).Select(i =>
-		{
-			var piece = Prefab("piece" + (i + 1), sizes[i, 0], sizes[i, 1]);
-			var element = piece.AddComponent<MGTrunkElement>();
-			element.presetElementType = (i + 1).ToString();
-			element.outlineImage = piece.AddComponent<Image>();
-			return piece;
-		}).ToList();
-		var gun = Prefab("Contraband_gun", 2, 1);
-		gun.tag = "MGTrunkContrabandItem";
-		gun.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "gun" };
-		trunk.hiddenElementPrefabs = new List<GameObject> { gun };
-		var manager = new GameObject("MiniGames").AddComponent<MiniGamesManager>();
-		manager.MGTrunkPrefab = root;
-		return manager;
-	}
-
 	static Car SearchedCar()
 	{
 		var car = new GameObject("car").AddComponent<Car>();
@@ -171,7 +122,7 @@ public class MiniGameTests
 	public void TrunkIsFilledFromItsPresetsAndTheResultReachesTheCarAndStats()
 	{
 		ToMenu();
-		var manager = Trunk();
+		var manager = World.Live<MiniGamesManager>();
 		var car = SearchedCar();
 		manager.ShowMiniGame(MiniGamesManager.MiniGameName.MGTrunk);
 		var trunk = (MGTrunk)manager.currentMiniGame;

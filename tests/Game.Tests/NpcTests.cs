@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using BehaviorDesigner.Runtime;
 using PathologicalGames;
 using UnityEngine;
 using Xunit;
@@ -20,7 +19,6 @@ public partial class NpcTests : System.IDisposable
 		Globals.CurrentDay = day;
 		Globals.ProcessingEnabled = true;
 		pc = Game.Instance.PC;
-		Authored();
 		// The game state is entered as the day starts it, with this street standing in for the game scene.
 		string[] level = Program.Scenes["game"];
 		Program.Scenes["game"] = new[] { "StoryManager,Story", "People", "CrowdGenerator", "PolyNav2D", "SpawnPointsPool", "HelicopterController", "InteriorsManager",
@@ -28,18 +26,6 @@ public partial class NpcTests : System.IDisposable
 		try { Game.Instance.CurrentState = GameState.Game; }
 		finally { Program.Scenes["game"] = level; }
 		pc.walkmesh = World.Live<PolyNav2D>();
-		GameObject cuffs = (GameObject)Resources.Load("Gameplay/HandcuffsIcon");
-		if (cuffs.GetComponent<HandcuffsIcon>() == null)
-		{
-			HandcuffsIcon icon = cuffs.AddComponent<HandcuffsIcon>();
-			(icon.handcuffsRed = new GameObject("red")).transform.SetParent(cuffs.transform);
-			(icon.handcuffsGreen = new GameObject("green")).transform.SetParent(cuffs.transform);
-		}
-		GameObject marker = new GameObject("marker_story");
-		marker.SetActive(false);
-		marker.AddComponent<SpriteRenderer>();
-		marker.AddComponent<NPCMarker>();
-		PoolManager.Pools["Markers"].prefabs["marker_story"] = marker.transform;
 		World.Live<CrowdGenerator>().enabled = crowd;
 		Transform pool = World.Live<SpawnPointsPool>().transform;
 		if (leftSpawns) Spawn(pool, "Spawn", -500f, "left_1", "left_2", "left_3", "left_4", "left_5");
@@ -51,13 +37,6 @@ public partial class NpcTests : System.IDisposable
 		Spawn(pool, "RandomSpawn", -200f, "diner");
 		Spawn(pool, "RandomSpawn", 300f, "pawnshop");
 		Spawn(pool, "AttractionSpawn", 0f, "attraction_square");
-		foreach (string name in new[] { "npc_goto_wait_leave", "npc_goto_wait_stay" })
-		{
-			BehaviorSource source = Game.Instance.trees.trees[name].GetBehaviorSource();
-			source.SetVariable("goal", new SharedVector3());
-			source.SetVariable("despawn", new SharedVector3());
-			source.SetVariable("speed", new SharedFloat());
-		}
 		Game game = Game.Instance;
 		game.ResetTimer(0);
 		game.ResetTimer(1800);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using PathologicalGames;
 using UnityEngine;
 using Xunit;
 
@@ -120,13 +119,6 @@ public partial class NpcTests
 		TrafficManager.Instance.middleSlots = Enumerable.Range(0, 7).Select(i => new GameObject("Slot " + i)).ToList();
 		TrafficManager.Instance.middleSlots[6].transform.position = new Vector3(100f, -100f, 0f);
 		FireBuilding building = Building();
-		// The authored fireman carries his hose and puddle.
-		Transform man = PoolManager.Pools["People"].prefabs["fireman"];
-		if (man.Find("water_final") == null)
-		{
-			new GameObject("water_final", typeof(ParticleSystem), typeof(ParticleSystemRenderer)).transform.SetParent(man);
-			new GameObject("puddle", typeof(SpriteRenderer)).transform.SetParent(man);
-		}
 		err.GetStringBuilder().Clear();
 		int people = Globals.People;
 		Pigeon[] pigeons = Object.FindObjectsOfType<Pigeon>();

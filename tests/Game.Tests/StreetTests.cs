@@ -15,18 +15,18 @@ public class StreetTests
 	// parking lane (x = 100 * number), each with its meter, paths and colliders.
 	static void Street(bool hasMeters = true)
 	{
-		RulesTests.Boot();
-		DaysHandler.SetupDay();
-		// As at a launch: the story manager runs no rows (a played day or the NPC tests leave it on).
+		// As at a launch: no game on, the story manager runs no rows (streets, played days and the NPC tests leave them on).
+		Globals.ActualGame = false;
 		Globals.ProcessingEnabled = false;
 		GarbageManager.IsActive = false;
-		Program.Scenes["street"] = new[] { "CarManager,People,StoryManager,Story,InteriorsManager,ParkingSlotManager,GarbageManager,PolyNav2D", "TrafficManager", "CarManager[StartPoint]=#StartPoint", "GarbageContainer",
+		RulesTests.Boot();
+		DaysHandler.SetupDay();
+		Program.Scenes["street"] = new[] { "CarManager,People,StoryManager,Story,ParkingSlotManager,GarbageManager,PolyNav2D", "TrafficManager", "InteriorsManager", "CarManager[StartPoint]=#StartPoint", "GarbageContainer",
 			"@TrafficLanes/SlowLeftLane/Waypoint 0", "@TrafficLanes/SlowLeftLane/Waypoint 1", "@TrafficLanes/FastLeftLane/Waypoint 0", "@TrafficLanes/FastLeftLane/Waypoint 1",
 			"@TrafficLanes/FastRightLane/Waypoint 0", "@TrafficLanes/FastRightLane/Waypoint 1" };
 		pc = Game.Instance.PC;
 		Game.Instance.gameCamera.viewportLeft = 0f;
 		Game.Instance.gameCamera.viewportRight = 1200f;
-		Authored();
 		UnityEngine.SceneManagement.SceneManager.LoadScene("street");
 		Lane("SlowLeftLane", 1400f, -400f, 40f);
 		Lane("FastLeftLane", 1400f, -400f, 80f);
@@ -80,37 +80,6 @@ public class StreetTests
 		PathManager path = Point(parent, name, 0f, 0f).gameObject.AddComponent<PathManager>();
 		path.waypoints = new[] { Point(path.gameObject, "Waypoint 0", dx, dy), Point(path.gameObject, "Waypoint 1", 0f, 0f) };
 		return path;
-	}
-
-	// What the scene and its authored assets would hold and the host does not: the drivers' component on the people
-	// prefabs, the variables the trees declare, the slot menu, meter close-up and ticket form on the player's canvases.
-	static void Authored()
-	{
-		foreach (string model in new[] { "man", "woman", "kid" })
-		{
-			GameObject prefab = PathologicalGames.PoolManager.Pools["People"].prefabs[model].gameObject;
-			Engine.Wire(prefab.AddComponent<DriverNPC>());
-			prefab.GetComponent<DriverNPC>().enabled = false;
-		}
-		foreach (ExternalBehaviorTree tree in Game.Instance.trees.trees.Values)
-		{
-			BehaviorSource source = tree.GetBehaviorSource();
-			source.SetVariable("path", new SharedObject());
-			source.SetVariable("CurrentPath", new SharedObject());
-			source.SetVariable("destination", new SharedVector3());
-			source.SetVariable("Wait", new SharedFloat());
-			foreach (string name in new[] { "driver", "Player", "Animator", "Slot" }) source.SetVariable(name, new SharedGameObject());
-			if (tree.name == "player_place_ticket") source.SetVariable("ticket", new SharedGameObject());
-		}
-		Engine.Wire(pc.slotMenu.AddComponent<ParkingSlotMenu>());
-		pc.meter.SetActive(false);
-		Engine.Wire(pc.meter.AddComponent<ParkingMeterDisplay>());
-		const System.Reflection.BindingFlags own = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-		typeof(Player).GetField("parkedSort", own).SetValue(pc, pc.avatar.AddComponent<ParkedSort>());
-		typeof(Player).GetField("autoSort", own).SetValue(pc, pc.avatar.AddComponent<Autosort>());
-		pc.carTicketMenu.SetActive(false);
-		pc.ticket = pc.carTicketMenu.AddComponent<Ticket>();
-		Engine.Wire(pc.ticket);
 	}
 
 	// As TrafficManager.PopulateParkingSlots parks a car, with the car named.
@@ -213,7 +182,7 @@ public class StreetTests
 		car.info.lightsRewards = new List<string> { "money:5" };
 		int money = Globals.Money;
 		OpenMenu(5);
-		ParkingSlotMenu menu = ParkingSlotMenu.Instance;
+		ParkingSlotMenu menu = pc.slotMenu.GetComponent<ParkingSlotMenu>();
 		Assert.True(pc.slotMenu.activeSelf && menu.meterButton.activeSelf && menu.ticketButton.interactable);
 		Assert.Same(traffic.slots[5], pc.lastParkingSlot);
 		Assert.Contains("[Bubble] A Sedan.", World.Log);
@@ -234,7 +203,9 @@ public class StreetTests
 		Assert.False(pc.meter.activeSelf);
 		Assert.Equal(PlayerState.Idle, pc.CurrentState);
 
+		traffic.slots[5].hasParkingMeter = false;
 		OpenMenu(5);
+		Assert.False(menu.meterButton.activeSelf);
 		pc.SetMenuSelection("plates");
 		Assert.Equal(PlayerState.CheckPlates, pc.CurrentState);
 		Assert.True(traffic.slots[5].isInteractingWithPC);
@@ -425,10 +396,7 @@ public class StreetTests
 	public void TheGarbageTruckEmptiesAFullContainerAndLeaves()
 	{
 		Street();
-		// Authored content the host lacks: the garbageman prefab's controller and script; the street's middle slots.
-		GameObject prefab = PathologicalGames.PoolManager.Pools["People"].prefabs["garbageman"].gameObject;
-		prefab.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "garbageman" };
-		Engine.Wire(prefab.AddComponent<GarbagemanNPC>());
+		// The street's middle slots.
 		List<GameObject> middle = new List<GameObject>();
 		for (int n = 1; n <= 3; n++)
 		{

@@ -1,4 +1,3 @@
-using BehaviorDesigner.Runtime;
 using UnityEngine;
 using Xunit;
 
@@ -9,20 +8,6 @@ public partial class NpcTests
 	// A slot at x with a sedan parked in it as TrafficManager.PopulateParkingSlots parks one; its driver walks off.
 	static ParkingSlot ParkedSlot(int number, float x)
 	{
-		foreach (string model in new[] { "man", "woman", "kid" })
-		{
-			GameObject prefab = PathologicalGames.PoolManager.Pools["People"].prefabs[model].gameObject;
-			if (prefab.GetComponent<DriverNPC>() != null) continue;
-			Engine.Wire(prefab.AddComponent<DriverNPC>());
-			prefab.GetComponent<DriverNPC>().enabled = false;
-		}
-		foreach (ExternalBehaviorTree tree in Game.Instance.trees.trees.Values)
-		{
-			BehaviorSource source = tree.GetBehaviorSource();
-			source.SetVariable("CurrentPath", new SharedObject());
-			source.SetVariable("Wait", new SharedFloat());
-			foreach (string name in new[] { "Player", "Animator", "Slot" }) source.SetVariable(name, new SharedGameObject());
-		}
 		ParkingSlot slot = StreetTests.Slot(number, x, false);
 		TrafficManager.Instance.slots[number] = slot;
 		Engine.Frame();

@@ -67,9 +67,10 @@ namespace UnityEngine
 
 		public static Object Load(string path, Type systemTypeInstance)
 		{
-			string key = systemTypeInstance.FullName + ":" + path;
+			// One asset per path, whichever type it is asked as.
+			string key = path;
 			Object found;
-			if (cache.TryGetValue(key, out found) && found != null)
+			if (cache.TryGetValue(key, out found) && found != null && systemTypeInstance.IsInstanceOfType(found))
 			{
 				return found;
 			}
