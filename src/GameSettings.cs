@@ -25,18 +25,7 @@ public static class GameSettings
 	public static Dictionary<string, string> Languages = new Dictionary<string, string>()
 	{
 		{ "English", "en-us" },
-		{ "Polish", "pl" },
-		{ "French", "fr-fr" },
-		{ "Italian", "it" },
-		{ "German", "de-de" },
-		{ "Spanish", "es-es" },
-		{ "Russian", "ru" },
-		{ "Japanese", "ja" },
-		{ "Korean", "ko" },
-		{ "Turkish", "tr" },
-		{ "BrazilianPortugese", "pt-br" },
-		{ "SimplfiedChinese", "zh-cn" },
-		{ "TraditionalChinese", "zh-tw" }
+		{ "Polish", "pl" }
 	};
 
 	// Days: the data folder number of each campaign day, in play order (day 1 first).

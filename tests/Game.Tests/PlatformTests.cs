@@ -130,12 +130,11 @@ public class PlatformTests : IDisposable
 		Assert.True(World.RunUntil(() => !holder.activeSelf, 120));
 	}
 
-	// The debriefing of the day before the wall day (the start's table puts PayWall on Debrief.Paywall).
+	// Day 3's debriefing, the day before the wall day (the start's table puts PayWall on Debrief.Paywall).
 	static PayWall ToDebriefWall()
 	{
 		ToDemoTap();
-		Debrief.PayWallDay = 3;
-		Globals.CurrentDay = 2;
+		Globals.CurrentDay = 3;
 		Globals.EndDay = Game.EndDayReasons.None;
 		Game.Instance.CurrentState = GameState.Debriefing;
 		Assert.True(World.RunUntil(() => World.Log.Contains("[Analytics] Summary Started")));
@@ -159,7 +158,7 @@ public class PlatformTests : IDisposable
 		Assert.Equal(GameState.Debriefing, Scene);
 		wall.BackToMenuBtnHandler();
 		Assert.True(World.RunUntil(() => Scene == GameState.MainMenu, 10));
-		Assert.False(File.Exists(DaySave(3)));
+		Assert.False(File.Exists(DaySave(4)));
 	}
 
 	[Fact]
@@ -168,7 +167,7 @@ public class PlatformTests : IDisposable
 		PayWall wall = ToDebriefWall();
 		AndroidInAppPurchaseManager.Client.TestRecordPurchase("FullGame");
 		Assert.True(World.RunUntil(() => Scene == GameState.Briefing, 300));
-		Assert.True(File.Exists(DaySave(3)));
-		Assert.Contains("[Analytics] Summary Ended {Day=2}", World.Log);
+		Assert.True(File.Exists(DaySave(4)));
+		Assert.Contains("[Analytics] Summary Ended {Day=3}", World.Log);
 	}
 }
