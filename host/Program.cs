@@ -43,6 +43,8 @@ public static class Program
 			"GameLevelController[StartPoint]=#StartPoint", "GameLevelController[walkmesh]=PolyNav2D", "GameLevelController[intercom]=Intercom", "StoryManager.radioNPC=-StoryNPC,Actor,-BehaviorTree,-PolyNavAgent",
 			"@TrafficLanes/SlowLeftLane/Waypoint 0", "@TrafficLanes/SlowLeftLane/Waypoint 1", "@TrafficLanes/FastLeftLane/Waypoint 0", "@TrafficLanes/FastLeftLane/Waypoint 1",
 			"@TrafficLanes/FastRightLane/Waypoint 0", "@TrafficLanes/FastRightLane/Waypoint 1", "TrafficManager", "PayWall", "PuddleManager", "PuddleManager.prefab=SpriteRenderer,Puddle", "SpawnPointsPool", "PropMaster", "InteriorsManager", "InteriorsManager[diner,pawnshop,tenement]=BoxCollider2D,InteriorNPC",
+			"InteriorsManager[casino]=BoxCollider2D,InteriorNPC,MGPoker,InteriorCasino", "InteriorCasino.allCards[card*52]=Sprite", "InteriorCasino.playerCards[player*5]=SpriteRenderer",
+			"InteriorCasino.opponentCards[opponent*5]=SpriteRenderer", "@InteriorsManager/casino/interiorObject/player", "@InteriorsManager/casino/interiorObject/middle", "@InteriorsManager/casino/interiorObject/actor",
 			"@InteriorsManager/diner/interiorObject/player", "@InteriorsManager/diner/interiorObject/middle", "@InteriorsManager/diner/interiorObject/actor", "@InteriorsManager/pawnshop/interiorObject/player", "@InteriorsManager/pawnshop/interiorObject/middle", "@InteriorsManager/pawnshop/interiorObject/actor", "@InteriorsManager/tenement/interiorObject/player", "@InteriorsManager/tenement/interiorObject/middle", "@InteriorsManager/tenement/interiorObject/actor" } },
 		{ "debrief", new[] { "GameRestarter,Debrief,DebriefAnimated,EndDebrief", "Debrief.Paywall=PayWall" } },
 		{ "gameover", new[] { "GameRestarter,GameOver", "@GameOver/title/GameOver.gameOver", "@GameOver/backgrounds/go_fired", "@GameOver/backgrounds/go_terminated", "@GameOver/backgrounds/go_killed",
@@ -202,7 +204,8 @@ public static class Program
 
 	// The scene file would have put these components on the objects the inspector points at:
 	// "Owner.field=Types" on the placeholder object of that field, "Owner.field>Types" on a new child of it,
-	// "Owner.field[a,b]=Types" named objects (or assets) gathered into that array field, "Owner[a,b]=Types" named
+	// "Owner.field[a,b]=Types" named objects (or assets) gathered into that array or list field ("name*N": name0 to
+	// nameN-1), "Owner[a,b]=Types" named
 	// children of the owner, "Pool/prefabA,prefabB=Types" prefabs of a persistent pool of the start scene ("Pool/prefab/child"
 	// a named child of it), "Resources/path=Types" the asset that Resources.Load gives for that path,
 	// "@a/b/c" plain objects that the code looks up by path (a name that is a type: its live component's object, and
@@ -235,10 +238,10 @@ public static class Program
 				foreach (string name in owner[1].Split(',')) Apply(Child(live.transform, name), sides[1]);
 				continue;
 			}
-			if (field.FieldType.IsArray)
+			if (field.FieldType.IsArray || field.FieldType.IsGenericType)
 			{
-				string[] names = owner[2].Split(',');
-				Type element = field.FieldType.GetElementType();
+				string[] names = owner[2].Contains("*") ? Enumerable.Range(0, int.Parse(owner[2].Split('*')[1])).Select(n => owner[2].Split('*')[0] + n).ToArray() : owner[2].Split(',');
+				Type element = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType.GetGenericArguments()[0];
 				Array items = Array.CreateInstance(element, names.Length);
 				for (int i = 0; i < names.Length; i++)
 				{
@@ -250,7 +253,7 @@ public static class Program
 							(BehaviorDesigner.Runtime.SharedVariable)Activator.CreateInstance(Find(variable.Split('=')[1])));
 					items.SetValue(item, i);
 				}
-				field.SetValue(live, items);
+				field.SetValue(live, field.FieldType.IsArray ? items : Activator.CreateInstance(field.FieldType, items));
 				continue;
 			}
 			object value = live == null ? null : field.GetValue(live);
@@ -271,6 +274,7 @@ public static class Program
 			Apply(entry.Contains(">") ? Child(holder.transform, sides[1]) : holder, sides[1]);
 		}
 		if (scene == "start") TrunkPrefab();
+		if (scene == "debrief") StatRows();
 		foreach (string entry in entries.Where(e => e.StartsWith("@")))
 		{
 			Transform parent = null;
@@ -302,6 +306,17 @@ public static class Program
 		trunk.trunkElements = Enumerable.Range(1, 7).Select(n => TrunkPiece("piece" + n, sizes[2 * n - 2], sizes[2 * n - 1], "MGTrunkElement")).ToList();
 		trunk.trunkElements.ForEach(piece => piece.GetComponent<MGTrunkElement>().presetElementType = piece.name.Substring(5));
 		trunk.hiddenElementPrefabs = new List<GameObject> { TrunkPiece("Contraband_gun", 2, 1, "#MGTrunkContrabandItem,Animator") };
+	}
+
+	// The debriefing's stat rows, one per stat it shows, each with its text.
+	static void StatRows()
+	{
+		DebriefAnimated debrief = UnityEngine.Object.FindObjectOfType<DebriefAnimated>();
+		debrief.statsUIEdit = new[] { "Money", "Police", "Mafia", "Gang", "People" }.Select(name => new StatsUI
+		{
+			type = (StatsChange.StatChangeType)Enum.Parse(typeof(StatsChange.StatChangeType), name),
+			statText = Apply(Child(debrief.transform, name), "TextMeshProUGUI").GetComponent<TMPro.TextMeshProUGUI>()
+		}).ToArray();
 	}
 
 	static GameObject TrunkPiece(string name, int width, int height, string types)

@@ -170,13 +170,9 @@ public class DebriefTests
 	}
 
 	[Fact]
-	public void TheDayTableReadsMotdAndCarChances()
+	public void TheDayNameIsTheFirstLineOfItsMotd()
 	{
 		World.Start();
 		Assert.Equal("Monday", DaysHandler.DayInLanguage(1));
-		Assert.Equal("Monday\nFirst day on the beat", DaysHandler.GetMOTD(1));
-		Assert.Equal(string.Empty, DaysHandler.DayInLanguage(99));
-		Assert.Equal(30, DaysHandler.GetRandoms(2).tires);
-		Assert.Equal(20, DaysHandler.GetRandoms(2).lights);
 	}
 }

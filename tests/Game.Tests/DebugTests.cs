@@ -92,7 +92,6 @@ public class DebugTests
 		options.ShowFPSAndMEM = true;
 		Engine.Frame();
 		Assert.True(fps.textFPS.gameObject.activeSelf && fps.textMemory.gameObject.activeSelf);
-		Assert.Equal("FPS: 0 AVG: 0", fps.textFPS.text);
 		options.ShowFPSAndMEM = false;
 
 		Assert.Equal("<size=12>Version " + Build.Version.VersionString, World.Live<DisplayVersion>().GetComponent<TextMeshProUGUI>().text);

@@ -15,12 +15,11 @@ public class StreetTests
 	// parking lane (x = 100 * number), each with its meter, paths and colliders.
 	static void Street(bool hasMeters = true)
 	{
-		// As at a launch: no game on, the story manager runs no rows (streets, played days and the NPC tests leave them on).
-		Globals.ActualGame = false;
-		Globals.ProcessingEnabled = false;
-		GarbageManager.IsActive = false;
 		RulesTests.Boot();
 		DaysHandler.SetupDay();
+		// As at a launch: the story manager runs no rows (a played day or the NPC tests leave it on).
+		Globals.ProcessingEnabled = false;
+		GarbageManager.IsActive = false;
 		Program.Scenes["street"] = new[] { "CarManager,People,StoryManager,Story,ParkingSlotManager,GarbageManager,PolyNav2D", "TrafficManager", "InteriorsManager", "CarManager[StartPoint]=#StartPoint", "GarbageContainer",
 			"@TrafficLanes/SlowLeftLane/Waypoint 0", "@TrafficLanes/SlowLeftLane/Waypoint 1", "@TrafficLanes/FastLeftLane/Waypoint 0", "@TrafficLanes/FastLeftLane/Waypoint 1",
 			"@TrafficLanes/FastRightLane/Waypoint 0", "@TrafficLanes/FastRightLane/Waypoint 1" };

@@ -18,6 +18,7 @@ public static class World
 		const BindingFlags statics = BindingFlags.NonPublic | BindingFlags.Static;
 		typeof(MainMenu).GetField("StartApp", statics).SetValue(null, false);
 		typeof(MainMenu).GetField("firstTimeInWaitForFadeIn", statics).SetValue(null, true);
+		Globals.ActualGame = false;
 		if (Directory.Exists(Data)) Directory.Delete(Data, true);
 		log = new StringWriter();
 		Console.SetOut(log);
