@@ -19,7 +19,7 @@ public static class Program
 			"GameCamera,Camera,ShadowEffect,ColorCorrectionController,ProCamera2D,ProCamera2DForwardFocus,ProCamera2DCameraWindow,ProCamera2DNumericBoundaries,ProCamera2DShake,Persistent",
 			"Player,PolyNavAgent,MoveVector,BehaviorTree,splineMove,Persistent",
 			"Replay,Persistent", "ConfirmationWindow,Persistent", "RewindTimeMenu,Persistent", "CarLights,Persistent", "EventSystem,Persistent",
-			"IntercomGUI,Persistent", "BCAchievements,Persistent", "MiniGamesManager,Persistent", "Menus,Persistent", "Persistent,Notebook", "Persistent,LoadGameMenu", "Belt", "GUIHelpers,Persistent", "TextEmitter,Persistent",
+			"IntercomGUI,Persistent", "BCAchievements,Persistent", "MiniGamesManager,Persistent", "Menus,Persistent", "Persistent,Notebook", "Persistent,LoadGameMenu", "Belt", "GUIHelpers,Persistent", "TextEmitter,Persistent", "DebugConsole,Persistent", "ShowFPS,Persistent",
 			"Menus.optionsMenu=OptionsMenu", "@Menus/Backdrop/ConfirmationWindow", "LoadGameMenu.loadGameScrollView=ScrollRect", "LoadGameMenu.loadButtonPrefab=Asset,RectTransform,Button,LoadButton", "Menus.topMenu=Button,Image,TopMenu", "TopMenu.achievementsButton>TextMeshProUGUI", "TopMenu.loadGameButton>TextMeshProUGUI",
 			"Player.avatar=Animator,Actor,ParkedSort,Autosort", "Player.slotMenu=ParkingSlotMenu", "Player.slotMenu>RectTransform", "Player.meter=ParkingMeterDisplay,Inactive", "Player.carTicketMenu=Ticket", "Player.ticket=Ticket", "TextEmitter.carrier=Inactive,Rigidbody2D,FlyingText", "TextEmitter.content=Inactive,Image", "TextEmitter.content>TextMeshProUGUI",
 			"ExBTrees.externalTrees[empty,npc_radio,npc_car,npc_goto_wait_leave,npc_goto_wait_stay,npc_goto_spawn_wait_stay,npc_goto_leave,npc_goto_despawn,npc_idle_leave,npc_goto_repeat_leave,"

@@ -19,14 +19,8 @@ public class DebugTests
 	{
 		Started();
 		Globals.Police = Globals.People = Globals.Mafia = Globals.Gang = 0;
-		// The start scene's notebook switches itself off in Awake before its Persistent runs, so the menu scene
-		// load removes it; the open notebook is built here.
-		var book = new GameObject("Notebook");
-		book.SetActive(false);
-		Engine.Wire(book.AddComponent<Notebook>());
-		book.SetActive(true);
 		Notebook.Show(Notebook.Tabs.APB);
-		Assert.True(book.activeSelf);
+		Assert.True(Notebook.Instance.gameObject.activeSelf);
 		Engine.PressKey(KeyCode.KeypadPlus);
 		Engine.Frame();
 		Assert.Equal(0, Factions);
@@ -51,9 +45,7 @@ public class DebugTests
 	public void ConsoleKeepsTheLastTenLinesAndDropsTheOldestWhenIdle()
 	{
 		Started();
-		var go = new GameObject("console");
-		var console = go.AddComponent<DebugConsole>();
-		console.console = go.AddComponent<TextMeshProUGUI>();
+		var console = World.Live<DebugConsole>();
 		for (int i = 1; i <= 12; i++) DebugConsole.Print("line {0}", i);
 		Engine.Frame();
 		Assert.Equal(10, console.console.text.Split('\n', System.StringSplitOptions.RemoveEmptyEntries).Length);
@@ -81,12 +73,7 @@ public class DebugTests
 		options.EndDay();
 		Assert.Equal(Game.EndDayReasons.Abort, Globals.EndDay);
 
-		var go = new GameObject("fps");
-		go.SetActive(false);
-		var fps = go.AddComponent<ShowFPS>();
-		fps.textFPS = new GameObject("fpsText").AddComponent<TextMeshProUGUI>();
-		fps.textMemory = new GameObject("memText").AddComponent<TextMeshProUGUI>();
-		go.SetActive(true);
+		var fps = World.Live<ShowFPS>();
 		Engine.Frame();
 		Assert.False(fps.textFPS.gameObject.activeSelf);
 		options.ShowFPSAndMEM = true;

@@ -21,7 +21,6 @@ public class MenuTests
 		Assert.True(World.RunUntil(() => { if (Time.frameCount % 50 == 0) Engine.PressMouse(0); return Scene == GameState.Briefing; }));
 		Engine.Frames(5);
 		Menus.EnableInGameMenu(true);
-		if (Menus.Instance.topMenu.GetComponent<UnityEngine.UI.Image>() == null) Menus.Instance.topMenu.AddComponent<UnityEngine.UI.Image>();
 		return Menus.Instance;
 	}
 
