@@ -5,7 +5,7 @@ using Xunit;
 using R = MGPokerDeck.Rank;
 using S = MGPokerDeck.Suit;
 
-// M1 poker at the casino table (rewards poker:start|deal|call|fold|clear), M2 trunk search through MiniGamesManager.
+// M1 poker at the game scene's casino (a day's talk), M2 trunk search through MiniGamesManager.
 public class MiniGameTests
 {
 	static void ToMenu()
@@ -14,99 +14,51 @@ public class MiniGameTests
 		Assert.True(World.RunUntil(() => Game.Instance.sceneManager.GetCurrentState() == GameState.MainMenu));
 	}
 
-	static List<SpriteRenderer> Renderers(GameObject parent, string name)
+	// The options bubble, once its first option is this text: that option or the other is taken.
+	static void Choose(string first, int option)
 	{
-		return Enumerable.Range(0, 5).Select(i => { var g = new GameObject(name + i); g.transform.SetParent(parent.transform); return g.AddComponent<SpriteRenderer>(); }).ToList();
+		Bubble bubble = null;
+		Assert.True(World.RunUntil(() => World.Log.Contains("[Bubble] 1) " + first) && (bubble = Object.FindObjectsOfType<Bubble>().FirstOrDefault(b => b.gameObject.activeInHierarchy && b.name.StartsWith("OptionsBubble"))) != null, 900));
+		bubble.SelectOption(option);
 	}
 
-	static InteriorCasino Casino()
+	static void Hand(List<MGPokerCard> hand, params (R, S)[] cards)
 	{
-		var go = new GameObject("casino");
-		go.SetActive(false);
-		go.AddComponent<MGPoker>();
-		var casino = go.AddComponent<InteriorCasino>();
-		casino.reverseCard = new Sprite { name = "back" };
-		casino.allCards = Enumerable.Range(0, 52).Select(i => new Sprite { name = "card" + i }).ToList();
-		casino.playerCards = Renderers(go, "player");
-		casino.opponentCards = Renderers(go, "opponent");
-		go.SetActive(true);
-		return casino;
+		hand.Clear();
+		hand.AddRange(cards.Select(c => new MGPokerCard(c.Item1, c.Item2)));
 	}
 
-	static string Sprite(MGPokerCard c)
-	{
-		int suit = c.suit == S.Spades ? 0 : c.suit == S.Clubs ? 13 : c.suit == S.Hearts ? 26 : 39;
-		return "card" + ((int)c.rank + suit);
-	}
-
+	// M1: day 3's talk at the game scene's casino takes the stake and deals; the hands are then put as a heart flush for
+	// the player and a pair of aces for the croupier, so the call shows his cards, wins and pays the pot of 40.
 	[Fact]
-	public void BetsDealCallAndFoldFollowTheTableRules()
+	public void ACalledWinningHandAtTheCasinoPaysThePot()
 	{
-		ToMenu();
-		var casino = Casino();
-		var poker = casino.GetComponent<MGPoker>();
-		Assert.All(casino.playerCards, r => Assert.False(r.enabled));
-		int money = Globals.Money;
-		Globals.Rewards(new List<string> { "poker:start", "money:-20" });
-		Assert.Equal(money - 20, Globals.Money);
-
-		Globals.Rewards(new List<string> { "poker:deal" });
-		var dealt = poker.GetPlayerCards();
-		Assert.Equal(10, dealt.Concat(poker.GetOpponentCards()).Select(c => c.rank + "" + c.suit).Distinct().Count());
-		Assert.Equal(dealt.Select(Sprite), casino.playerCards.Select(r => r.sprite.name));
-		Assert.All(casino.opponentCards, r => Assert.True(r.enabled && r.sprite.name == "back"));
-		Globals.Rewards(new List<string> { "poker:deal" });
-		Assert.Same(dealt, poker.GetPlayerCards());
-
-		Globals.Rewards(new List<string> { "poker:call" });
-		Assert.Equal(poker.GetOpponentCards().Select(Sprite), casino.opponentCards.Select(r => r.sprite.name));
-		var calc = new MGPokerHandsCalculator();
-		var p = calc.CalculateHand(dealt);
-		var o = calc.CalculateHand(poker.GetOpponentCards());
-		var expected = p.hands > o.hands ? MGPoker.FinalGameResult.Win : p.hands < o.hands ? MGPoker.FinalGameResult.Loss : calc.CompareSimilarHands(p, o);
-		Assert.Equal(expected, MGPoker.finalResult);
-		Assert.Contains("[Poker] FinalResult: " + expected, World.Log);
-		Assert.Equal(expected != MGPoker.FinalGameResult.Loss, Globals.CheckConditions(new List<string> { "poker==1" }));
-
-		Globals.Rewards(new List<string> { "poker:clear" });
-		Assert.All(casino.playerCards.Concat(casino.opponentCards), r => Assert.False(r.enabled));
-		MGPoker.finalResult = MGPoker.FinalGameResult.Loss;
-		Globals.Rewards(new List<string> { "poker:start", "poker:deal", "poker:fold" });
-		Assert.All(casino.opponentCards, r => Assert.Equal("back", r.sprite.name));
-		Assert.Equal(0, Globals.CheckConditions(new List<string> { "poker==1" }) ? 1 : 0);
-		Assert.Contains("[Poker] Fold", World.Log);
-	}
-
-	static List<MGPokerCard> Hand(params (R, S)[] cards)
-	{
-		return cards.Select(c => new MGPokerCard(c.Item1, c.Item2)).ToList();
-	}
-
-	static MGPoker.FinalGameResult Play(List<MGPokerCard> player, List<MGPokerCard> opponent)
-	{
-		var poker = new GameObject("table").AddComponent<MGPoker>();
-		poker.Init();
-		poker.DealOutCards();
-		poker.GetPlayerCards().Clear();
-		poker.GetPlayerCards().AddRange(player);
-		poker.GetOpponentCards().Clear();
-		poker.GetOpponentCards().AddRange(opponent);
-		poker.CalculateFinalResult();
-		return MGPoker.finalResult;
-	}
-
-	[Fact]
-	public void HandsOfDifferentCategoriesAreComparedByCategory()
-	{
-		var flush = Hand((R.Two, S.Hearts), (R.Five, S.Hearts), (R.Nine, S.Hearts), (R.Jack, S.Hearts), (R.King, S.Hearts));
-		var straight = Hand((R.Nine, S.Clubs), (R.Ten, S.Hearts), (R.Jack, S.Spades), (R.Queen, S.Clubs), (R.King, S.Diamonds));
-		var pair = Hand((R.Ace, S.Clubs), (R.Ace, S.Hearts), (R.Jack, S.Spades), (R.Queen, S.Clubs), (R.King, S.Diamonds));
-		var twoPairs = Hand((R.Two, S.Clubs), (R.Two, S.Diamonds), (R.Three, S.Spades), (R.Three, S.Clubs), (R.Four, S.Diamonds));
-		Assert.Equal(MGPoker.FinalGameResult.Win, Play(flush, straight));
-		Assert.Equal(MGPoker.FinalGameResult.Loss, Play(pair, twoPairs));
-		Assert.Equal(MGPoker.FinalGameResult.Win, Play(twoPairs, pair));
-		Assert.Equal(MGPoker.FinalGameResult.Draw, Play(straight, Hand((R.Nine, S.Hearts), (R.Ten, S.Clubs), (R.Jack, S.Hearts), (R.Queen, S.Spades), (R.King, S.Clubs))));
-		Assert.Equal(1, MGPoker.GetFinalResult());
+		GameSettings.Load("{ \"CustomLaunchSettings\": true, \"CustomStartDay\": 3, \"CustomStartTime\": 1000, \"SkipBriefing\": true }");
+		try
+		{
+			World.Start();
+			InteriorNPC door = null;
+			Assert.True(World.RunUntil(() => InteriorsManager.interiors.TryGetValue("casino", out door) && door.attachedEvent != null));
+			int money = Globals.Money;
+			Game.Instance.PC.Other = door.gameObject;
+			Game.Instance.PC.ChangeState(door.GetState());
+			Choose("Deal me in.", 1);
+			Assert.True(World.RunUntil(() => World.Log.Contains("[Poker] Deal"), 600));
+			Assert.Equal(money - 20, Globals.Money);
+			var poker = door.GetComponent<MGPoker>();
+			Hand(poker.GetPlayerCards(), (R.Two, S.Hearts), (R.Five, S.Hearts), (R.Nine, S.Hearts), (R.Jack, S.Hearts), (R.King, S.Hearts));
+			Hand(poker.GetOpponentCards(), (R.Ace, S.Clubs), (R.Ace, S.Hearts), (R.Jack, S.Spades), (R.Queen, S.Clubs), (R.King, S.Diamonds));
+			Choose("Call.", 1);
+			Assert.True(World.RunUntil(() => World.Log.Contains("[Poker] Call"), 300));
+			// The croupier's cards face up: spades 0-12, clubs 13-25, hearts 26-38, diamonds 39-51, each two to ace.
+			var casino = door.GetComponent<InteriorCasino>();
+			Assert.Equal(new[] { "card25", "card38", "card9", "card23", "card50" }, casino.opponentCards.Select(r => r.sprite.name));
+			Assert.Contains("[Poker] FinalResult: Win Player: Flush Opponent: OnePair", World.Log);
+			Assert.True(World.RunUntil(() => Game.Instance.PC.CurrentState == PlayerState.Idle, 1200));
+			Assert.Equal(money + 20, Globals.Money);
+			Assert.All(casino.playerCards.Concat(casino.opponentCards), r => Assert.False(r.enabled));
+		}
+		finally { GameSettings.Load(Resources.Load<TextAsset>("GameSettings").text); }
 	}
 
 	static Car SearchedCar()

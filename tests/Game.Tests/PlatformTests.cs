@@ -61,7 +61,6 @@ public class PlatformTests : IDisposable
 	{
 		ToSignIn();
 		World.Live<ConfirmationWindow>().Accept();
-		Engine.CreateSceneObject("Achievements", typeof(BCAchievements));
 		Globals.SetFlag("achievement_cat");
 		Globals.SetGlobalVariable("achv_bribe", 10);
 		Assert.True(World.RunUntil(() => World.Log.Contains("Achievement unlocked: achievement_first_time_is_not_a_crime"), 200));

@@ -32,5 +32,6 @@ public class PokerTests
 		var queens = calc.CalculateHand(Hand((R.Queen, S.Hearts), (R.Queen, S.Clubs), (R.Ace, S.Hearts), (R.Five, S.Clubs), (R.Nine, S.Clubs)));
 		Assert.Equal(MGPoker.FinalGameResult.Win, calc.CompareSimilarHands(kings, queens));
 		Assert.Equal(MGPoker.FinalGameResult.Loss, calc.CompareSimilarHands(queens, kings));
+		Assert.Equal(MGPoker.FinalGameResult.Draw, calc.CompareSimilarHands(kings, calc.CalculateHand(Hand((R.King, S.Spades), (R.King, S.Diamonds), (R.Two, S.Clubs), (R.Five, S.Clubs), (R.Nine, S.Clubs)))));
 	}
 }

@@ -94,12 +94,8 @@ public class RulesTests
 		slot.parkedCar = car;
 		slot.hasParkingMeter = true;
 		slot.timeToPaid = Game.AddTime(car.info.paidTime);
-		Ticket ticket = new GameObject("ticket").AddComponent<Ticket>();
-		ticket.lights = new GameObject("lights").AddComponent<UnityEngine.UI.Toggle>();
-		ticket.tires = new GameObject("tires").AddComponent<UnityEngine.UI.Toggle>();
-		ticket.parking = new GameObject("parking").AddComponent<UnityEngine.UI.Toggle>();
 		Player pc = game.PC;
-		pc.ticket = ticket;
+		Ticket ticket = pc.ticket;
 		pc.lastParkingSlot = slot;
 		MethodInfo valid = typeof(Player).GetMethod("TicketValid", BindingFlags.NonPublic | BindingFlags.Instance);
 		System.Func<bool, bool, bool, bool> issue = (lights, tires, parking) =>
