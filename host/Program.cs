@@ -205,9 +205,9 @@ public static class Program
 	// The scene file would have put these components on the objects the inspector points at:
 	// "Owner.field=Types" on the placeholder object of that field, "Owner.field>Types" on a new child of it,
 	// "Owner.field[a,b]=Types" named objects (or assets) gathered into that array or list field ("name*N": name0 to
-	// nameN-1), "Owner[a,b]=Types" named
-	// children of the owner, "Pool/prefabA,prefabB=Types" prefabs of a persistent pool of the start scene ("Pool/prefab/child"
-	// a named child of it), "Resources/path=Types" the asset that Resources.Load gives for that path,
+	// nameN-1), "Owner[a,b]=Types" named children of the owner, "Pool/prefabA,prefabB=Types" prefabs of a persistent
+	// pool of the start scene ("Pool/prefab/child" a named child of it), "Resources/path=Types" the asset that
+	// Resources.Load gives for that path,
 	// "@a/b/c" plain objects that the code looks up by path (a name that is a type: its live component's object, and
 	// "Type.field" the object that field points at, moved under the path before it); "Owner.field=Asset,Types" a prefab
 	// asset outside the scene in that field.

@@ -18,7 +18,7 @@ public class MiniGameTests
 	static void Choose(string first, int option)
 	{
 		Bubble bubble = null;
-		Assert.True(World.RunUntil(() => World.Log.Contains("[Bubble] 1) " + first) && (bubble = Object.FindObjectsOfType<Bubble>().FirstOrDefault(b => b.gameObject.activeInHierarchy && b.name.StartsWith("OptionsBubble"))) != null, 900));
+		Assert.True(World.RunUntil(() => World.Log.Contains("[Bubble] 1) " + first) && (bubble = NpcTests.Options()) != null, 900));
 		bubble.SelectOption(option);
 	}
 
@@ -40,8 +40,7 @@ public class MiniGameTests
 			InteriorNPC door = null;
 			Assert.True(World.RunUntil(() => InteriorsManager.interiors.TryGetValue("casino", out door) && door.attachedEvent != null));
 			int money = Globals.Money;
-			Game.Instance.PC.Other = door.gameObject;
-			Game.Instance.PC.ChangeState(door.GetState());
+			NpcTests.EnterDoor(door);
 			Choose("Deal me in.", 1);
 			Assert.True(World.RunUntil(() => World.Log.Contains("[Poker] Deal"), 600));
 			Assert.Equal(money - 20, Globals.Money);

@@ -8,14 +8,14 @@ using Xunit;
 public partial class NpcTests
 {
 	// The player clicks a door: the state the door asks for, as the click handler sets it on reaching it.
-	static void EnterDoor(InteriorNPC door)
+	internal static void EnterDoor(InteriorNPC door)
 	{
-		pc.Other = door.gameObject;
-		pc.ChangeState(door.GetState());
+		Game.Instance.PC.Other = door.gameObject;
+		Game.Instance.PC.ChangeState(door.GetState());
 	}
 
 	// The live options bubble of the talk, once it is shown.
-	static Bubble Options()
+	internal static Bubble Options()
 	{
 		return Object.FindObjectsOfType<Bubble>().FirstOrDefault(b => b.gameObject.activeInHierarchy && b.name.StartsWith("OptionsBubble"));
 	}

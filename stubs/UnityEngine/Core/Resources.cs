@@ -68,16 +68,15 @@ namespace UnityEngine
 		public static Object Load(string path, Type systemTypeInstance)
 		{
 			// One asset per path, whichever type it is asked as.
-			string key = path;
 			Object found;
-			if (cache.TryGetValue(key, out found) && found != null && systemTypeInstance.IsInstanceOfType(found))
+			if (cache.TryGetValue(path, out found) && found != null && systemTypeInstance.IsInstanceOfType(found))
 			{
 				return found;
 			}
 			found = Make(path, systemTypeInstance);
 			if (found != null)
 			{
-				cache[key] = found;
+				cache[path] = found;
 			}
 			return found;
 		}
