@@ -16,7 +16,7 @@ public static class Program
 	public static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]>()
 	{
 		{ "start", new[] { "Game,GameScenesManager,ScreenFader,Strings,Conversations,ExBTrees,PoolCleaner,CustomCursor",
-			"GameCamera,Camera,ShadowEffect,ColorCorrectionController,ProCamera2D,ProCamera2DForwardFocus,ProCamera2DCameraWindow,ProCamera2DNumericBoundaries,ProCamera2DShake,Persistent",
+			"GameCamera,GameCameraPost,Camera,ShadowEffect,ColorCorrectionController,ProCamera2D,ProCamera2DForwardFocus,ProCamera2DCameraWindow,ProCamera2DNumericBoundaries,ProCamera2DShake,Persistent",
 			"Player,PolyNavAgent,MoveVector,BehaviorTree,splineMove,Persistent",
 			"Replay,Persistent", "ConfirmationWindow,Persistent", "RewindTimeMenu,Persistent", "CarLights,Persistent", "EventSystem,Persistent",
 			"IntercomGUI,Persistent", "BCAchievements,Persistent", "MiniGamesManager,Persistent", "Menus,Persistent", "Persistent,Notebook", "Persistent,LoadGameMenu", "Belt", "GUIHelpers,Persistent", "TextEmitter,Persistent", "DebugConsole,Persistent", "ShowFPS,Persistent",
@@ -42,7 +42,7 @@ public static class Program
 		{ "game", new[] { "GameRestarter,GameLevelController,HelicopterController,CarManager,StoryManager,Story,People,CrowdGenerator,ParkingSlotManager,GarbageManager,AnimalManager",
 			"GameLevelController[StartPoint]=#StartPoint", "GameLevelController[walkmesh]=PolyNav2D", "GameLevelController[intercom]=Intercom", "StoryManager.radioNPC=-StoryNPC,Actor,-BehaviorTree,-PolyNavAgent",
 			"@TrafficLanes/SlowLeftLane/Waypoint 0", "@TrafficLanes/SlowLeftLane/Waypoint 1", "@TrafficLanes/FastLeftLane/Waypoint 0", "@TrafficLanes/FastLeftLane/Waypoint 1",
-			"@TrafficLanes/FastRightLane/Waypoint 0", "@TrafficLanes/FastRightLane/Waypoint 1", "TrafficManager", "PayWall", "PuddleManager", "PuddleManager.prefab=SpriteRenderer,Puddle", "SpawnPointsPool", "PropMaster", "InteriorsManager", "InteriorsManager[diner,pawnshop,tenement]=BoxCollider2D,InteriorNPC",
+			"@TrafficLanes/FastRightLane/Waypoint 0", "@TrafficLanes/FastRightLane/Waypoint 1", "TrafficManager", "GarbageContainer", "SpriteRenderer,Animator,Cat", "PayWall", "PuddleManager", "PuddleManager.prefab=SpriteRenderer,Puddle", "SpawnPointsPool", "PropMaster", "PropMaster[closed_sign,police_tape]=SpriteRenderer,StoryProp,Inactive", "InteriorsManager", "InteriorsManager[diner,pawnshop,tenement]=BoxCollider2D,InteriorNPC",
 			"InteriorsManager[casino]=BoxCollider2D,InteriorNPC,MGPoker,InteriorCasino", "InteriorCasino.allCards[card*52]=Sprite", "InteriorCasino.playerCards[player*5]=SpriteRenderer",
 			"InteriorCasino.opponentCards[opponent*5]=SpriteRenderer", "@InteriorsManager/casino/interiorObject/player", "@InteriorsManager/casino/interiorObject/middle", "@InteriorsManager/casino/interiorObject/actor",
 			"@InteriorsManager/diner/interiorObject/player", "@InteriorsManager/diner/interiorObject/middle", "@InteriorsManager/diner/interiorObject/actor", "@InteriorsManager/pawnshop/interiorObject/player", "@InteriorsManager/pawnshop/interiorObject/middle", "@InteriorsManager/pawnshop/interiorObject/actor", "@InteriorsManager/tenement/interiorObject/player", "@InteriorsManager/tenement/interiorObject/middle", "@InteriorsManager/tenement/interiorObject/actor" } },
@@ -134,6 +134,8 @@ public static class Program
 	{
 		Engine.DataPath = dataPath;
 		Directory.CreateDirectory(dataPath);
+		// A screen as wide as the street: the game scene's camera (half height 140) shows 1200 units across, a unit a pixel.
+		Screen.SetResolution(1200, 280, true);
 		Engine.SceneComponents = SceneTypes;
 		Engine.SceneWired = FillPlaceholders;
 		UnityEngine.SceneManagement.SceneManager.LoadScene("start");
@@ -153,6 +155,9 @@ public static class Program
 				Engine.Frame();
 				return true;
 			case "mouse":
+				// "mouse N X Y": the button pressed with the pointer at that screen point.
+				string[] point = command.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+				if (point.Length == 4) Engine.SetMousePosition(new Vector3(float.Parse(point[2]), float.Parse(point[3]), 0f));
 				Engine.PressMouse(int.Parse(words[1]));
 				Engine.Frame();
 				return true;
@@ -162,7 +167,7 @@ public static class Program
 			case "quit":
 				return false;
 			default:
-				Console.Error.WriteLine("[Host] Unknown command: " + words[0] + " (frames N, key NAME, mouse N, call Type.Method [arg], quit)");
+				Console.Error.WriteLine("[Host] Unknown command: " + words[0] + " (frames N, key NAME, mouse N [X Y], call Type.Method [arg], quit)");
 				return true;
 		}
 	}
@@ -292,6 +297,7 @@ public static class Program
 				else parent = (GameObject.Find(name) ?? new GameObject(name)).transform;
 			}
 		}
+		if (scene == "game") StreetLayout();
 	}
 
 	// The trunk search's prefab, with blank art: a 7x5 grid of 32 px cells, pieces 1 (3x3), 2 (2x2), 3-4 (2x1), 5-7 (1x1)
@@ -306,6 +312,76 @@ public static class Program
 		trunk.trunkElements = Enumerable.Range(1, 7).Select(n => TrunkPiece("piece" + n, sizes[2 * n - 2], sizes[2 * n - 1], "MGTrunkElement")).ToList();
 		trunk.trunkElements.ForEach(piece => piece.GetComponent<MGTrunkElement>().presetElementType = piece.name.Substring(5));
 		trunk.hiddenElementPrefabs = new List<GameObject> { TrunkPiece("Contraband_gun", 2, 1, "#MGTrunkContrabandItem,Animator") };
+	}
+
+	// The street the camera shows from the start point (x -600 to 600): the three lanes, parking slots "Slot 01" to
+	// "Slot 11" with meters along the parking lane (x = 100 * number - 600), 17 middle slots 75 apart, the spawn points by
+	// the tags SpawnPointsPool reads, the crowd's ends past the screen's, the garbage container and a burning building (aux 1) with two windows and the ledge where the cat
+	// waits for the pigeons.
+	static void StreetLayout()
+	{
+		foreach (string lane in new[] { "SlowLeftLane,800,-1000,40", "FastLeftLane,800,-1000,80", "FastRightLane,-1000,800,110" })
+		{
+			float[] at = lane.Split(',').Skip(1).Select(float.Parse).ToArray();
+			GameObject.Find("TrafficLanes/" + lane.Split(',')[0] + "/Waypoint 0").transform.position = new Vector3(at[0], at[2], 0f);
+			GameObject.Find("TrafficLanes/" + lane.Split(',')[0] + "/Waypoint 1").transform.position = new Vector3(at[1], at[2], 0f);
+		}
+		Transform slots = new GameObject("ParkingSlots").transform;
+		UnityEngine.Object.FindObjectOfType<ParkingSlotManager>().parkingSlotArr = Enumerable.Range(1, 11).Select(n => ParkingSlot(slots, n, 100f * n - 600f)).ToArray();
+		UnityEngine.Object.FindObjectOfType<TrafficManager>().middleSlots = Enumerable.Range(0, 17).Select(i => Point(null, "Middle " + i, 75f * i - 600f, 60f).gameObject).ToList();
+		Transform pool = UnityEngine.Object.FindObjectOfType<SpawnPointsPool>().transform;
+		foreach (string spawn in new[] { "Spawn:-500:left_1,left_2,left_3,left_4,left_5", "Spawn:500:right_1,right_2,right_3,right_4,right_5", "RandomSpawn:100:bus_stop", "RandomSpawn:-450:left",
+			"RandomSpawn:450:right", "RandomSpawn:200:pizza", "RandomSpawn:-200:diner", "RandomSpawn:300:pawnshop", "AttractionSpawn:0:attraction_square", "PreacherSpawn:-300:preacher_1",
+			"PreacherSpawn:-100:preacher_2", "GraffitiSpawn:-350:diner_graffiti", "StoryItemSpawn:-150:item_alley" })
+			foreach (string name in spawn.Split(':')[2].Split(','))
+				Point(pool, name, float.Parse(spawn.Split(':')[1]), 0f).gameObject.tag = spawn.Split(':')[0];
+		CrowdGenerator crowd = UnityEngine.Object.FindObjectOfType<CrowdGenerator>();
+		crowd.left.position = new Vector3(-650f, 0f, 0f);
+		crowd.right.position = new Vector3(650f, 0f, 0f);
+		UnityEngine.Object.FindObjectOfType<GarbageContainer>().transform.position = new Vector3(20f, -120f, 0f);
+		Transform house = Point(null, "building_611", 0f, 100f);
+		Apply(Point(house, "ledge", 0f, -100f).gameObject, "BoxCollider2D,Ledge");
+		FireBuilding building = Apply(Point(house, "fire", 0f, 0f).gameObject, "FireBuilding,Inactive").GetComponent<FireBuilding>();
+		for (int i = 0; i < 2; i++)
+		{
+			FireWindow window = Apply(Child(building.transform, "window_" + i), "FireWindow").GetComponent<FireWindow>();
+			window.individualNumber = i;
+			window.fireBuilding = building;
+			foreach (ParticleSystem ps in new[] { window.PSSparks, window.PSTopFire, window.PSSmoke, window.PSBottomFire }) Apply(ps.gameObject, "ParticleSystemRenderer");
+			building.windows.Add(window);
+		}
+		UnityEngine.Object.FindObjectOfType<InteriorsManager>().fireBuildings = new List<FireBuilding> { building };
+	}
+
+	// A parking slot with its meter, the spots and paths its car and driver take, and its colliders.
+	static ParkingSlot ParkingSlot(Transform slots, int n, float x)
+	{
+		GameObject go = Apply(Point(slots, "Slot " + n.ToString("00"), x, 0f).gameObject, "#ParkingSlot,PolygonCollider2D,BoxCollider2D,ParkingSlot");
+		ParkingSlot slot = go.GetComponent<ParkingSlot>();
+		slot.number = n;
+		slot.address = n + " Main St";
+		slot.hasParkingMeter = true;
+		slot.gotoSlot = Point(go.transform, "goto", 0f, -60f);
+		slot.parkingPosition = Point(go.transform, "park", 0f, 0f);
+		slot.parkingPath = SlotPath(go.transform, "parking", 40f, 0f);
+		slot.unparkingPath = SlotPath(go.transform, "unparking", 0f, 40f);
+		slot.driverExits = new[] { Point(go.transform, "exit", 0f, -200f) };
+		return slot;
+	}
+
+	static SWS.PathManager SlotPath(Transform parent, string name, float dx, float dy)
+	{
+		SWS.PathManager path = Apply(Point(parent, name, 0f, 0f).gameObject, "PathManager").GetComponent<SWS.PathManager>();
+		path.waypoints = new[] { Point(path.transform, "Waypoint 0", dx, dy), Point(path.transform, "Waypoint 1", 0f, 0f) };
+		return path;
+	}
+
+	// A plain object at that place under parent (a root of the scene when there is none).
+	static Transform Point(Transform parent, string name, float x, float y)
+	{
+		Transform made = parent == null ? new GameObject(name).transform : Child(parent, name).transform;
+		made.localPosition = new Vector3(x, y, 0f);
+		return made;
 	}
 
 	// The debriefing's stat rows, one per stat it shows, each with its text.

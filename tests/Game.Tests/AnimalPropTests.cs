@@ -3,8 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The cat on a ledge (G25), the teleport (G23) and the story props (G22): the street of NpcTests plus the scene pieces
-// these look up (a ledge and its cat, the props under the prop master).
+// The cat on a ledge (G25), the teleport (G23) and the story props (G22) on the street of NpcTests.
 public partial class NpcTests
 {
 	static bool Playing(Component c, string anim) { return c.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName(anim); }
@@ -16,7 +15,7 @@ public partial class NpcTests
 	public void ACatOnItsLedgeCatchesThePigeonsThatSitOnIt()
 	{
 		Random.InitState(6);
-		Street(1, "r_01_wait_lunch", false, true, "AnimalManager", "BoxCollider2D,Ledge", "SpriteRenderer,Animator,Cat");
+		Street(1, "r_01_wait_lunch");
 		err.GetStringBuilder().Clear();
 		Cat cat = World.Live<Cat>();
 		Ledge ledge = World.Live<Ledge>();
@@ -67,7 +66,7 @@ public partial class NpcTests
 	[Fact]
 	public void StoryPropsFollowTheirRowsConditions()
 	{
-		Street(1, "r_01_wait_lunch", false, true, "PropMaster", "PropMaster[closed_sign,police_tape]=SpriteRenderer,StoryProp,Inactive");
+		Street(1, "r_01_wait_lunch");
 		err.GetStringBuilder().Clear();
 		SpriteRenderer sign = GameObject.Find("closed_sign").GetComponent<SpriteRenderer>();
 		SpriteRenderer tape = GameObject.Find("police_tape").GetComponent<SpriteRenderer>();

@@ -4,32 +4,14 @@ using PathologicalGames;
 using UnityEngine;
 using Xunit;
 
-// Story events with more than one person (G6, G7, G18-G20): arrests, the robbery, spectators, interiors, the fire. The
-// street of NpcTests plus the traffic lanes and the middle slot the police, robbers and firemen park at.
+// Story events with more than one person (G6, G7, G18-G20): arrests, the robbery, spectators, interiors, the fire, on
+// the street of NpcTests with its lanes and the middle slots the police, robbers and firemen park at.
 public partial class NpcTests
 {
-	static readonly string[] Traffic = { "CarManager", "TrafficManager", "@TrafficLanes/SlowLeftLane/Waypoint 0", "@TrafficLanes/SlowLeftLane/Waypoint 1",
-		"@TrafficLanes/FastLeftLane/Waypoint 0", "@TrafficLanes/FastLeftLane/Waypoint 1", "@TrafficLanes/FastRightLane/Waypoint 0", "@TrafficLanes/FastRightLane/Waypoint 1" };
-
 	// No exception on the event's path (the saves it triggers are SaveTests' part and may meet other tests' platform state).
 	static void NoFaults()
 	{
 		Assert.DoesNotContain(err.ToString().Split('\n'), line => line.Contains("Exception") && !line.Contains("InGameSaveManager"));
-	}
-
-	// The lanes across the street, the middle slot the police, robbers and firemen stop at.
-	static void Lanes()
-	{
-		Game.Instance.gameCamera.viewportLeft = -600f;
-		Game.Instance.gameCamera.viewportRight = 600f;
-		foreach (string lane in new[] { "SlowLeftLane", "FastLeftLane", "FastRightLane" })
-		{
-			GameObject.Find("TrafficLanes/" + lane + "/Waypoint 0").transform.position = new Vector3(800f, -100f, 0f);
-			GameObject.Find("TrafficLanes/" + lane + "/Waypoint 1").transform.position = new Vector3(-800f, -100f, 0f);
-		}
-		GameObject slot = new GameObject("Slot 09");
-		slot.transform.position = new Vector3(0f, -100f, 0f);
-		TrafficManager.Instance.middleSlots = new List<GameObject> { slot };
 	}
 
 	// G6: the fleeing shoplifter is highlighted near the player, detained with the handcuffs, the squad car comes, the
@@ -38,8 +20,7 @@ public partial class NpcTests
 	public void AFleeingShoplifterIsArrestedAndTakenToThePoliceCar()
 	{
 		Random.InitState(3);
-		Street(2, "r_02_shoplifter", false, true, Traffic);
-		Lanes();
+		Street(2, "r_02_shoplifter");
 		err.GetStringBuilder().Clear();
 		int police = Globals.Police;
 		Assert.True(World.RunUntil(() => World.Log.Contains("[ShoplifterNPC] Fleeing from: pizza"), 1500));
@@ -68,13 +49,14 @@ public partial class NpcTests
 	public void ARobberyEndsWithOneRobberShotAndOneEscaped()
 	{
 		Random.InitState(5);
-		Street(2, "r_02_robbery", false, true, Traffic);
-		Lanes();
+		Street(2, "r_02_robbery");
 		err.GetStringBuilder().Clear();
 		Assert.True(World.RunUntil(() => story.GetComponent<Robbery>() != null, 60));
 		Robbery robbery = story.GetComponent<Robbery>();
 		Assert.True(World.RunUntil(() => robbery.Robbers.Count == 2 && robbery.Robbers.TrueForAll(r => r.CurrentState == RobberNPCState.Hide), 900));
 		Assert.True(Holds("daily:robbery_start"));
+		// The player near the middle slot the car stops at, as the robbery needs him to play it.
+		pc.transform.position = new Vector3(225f, 0f, 0f);
 		Globals.Rewards(new List<string> { "flag:f_robbery_start" });
 		Assert.True(World.RunUntil(() => Robbery.IsActive, 300));
 		RobberNPC first = robbery.CurrentRobber;

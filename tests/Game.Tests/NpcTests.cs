@@ -4,8 +4,8 @@ using PathologicalGames;
 using UnityEngine;
 using Xunit;
 
-// People and story events on the street (G6-G8, G10, G18): the smallest street the NPC classes look up (spawn points
-// tagged as SpawnPointsPool reads them), then the story manager starts the event from its row of the day's data.
+// People and story events on the street (G6-G8, G10, G18): the game scene's spawn points, then the story manager starts
+// the event from its row of the day's data.
 public partial class NpcTests : System.IDisposable
 {
 	static StoryManager story;
@@ -19,24 +19,8 @@ public partial class NpcTests : System.IDisposable
 		Globals.CurrentDay = day;
 		Globals.ProcessingEnabled = true;
 		pc = Game.Instance.PC;
-		// The game state is entered as the day starts it, with this street standing in for the game scene.
-		string[] level = Program.Scenes["game"];
-		Program.Scenes["game"] = new[] { "StoryManager,Story", "People", "CrowdGenerator", "PolyNav2D", "SpawnPointsPool", "HelicopterController", "InteriorsManager",
-			"InteriorsManager[diner,pawnshop,tenement]=BoxCollider2D,InteriorNPC" }.Concat(level.Where(e => e.StartsWith("@InteriorsManager/"))).Concat(scene).ToArray();
-		try { Game.Instance.CurrentState = GameState.Game; }
-		finally { Program.Scenes["game"] = level; }
-		pc.walkmesh = World.Live<PolyNav2D>();
-		World.Live<CrowdGenerator>().enabled = crowd;
-		Transform pool = World.Live<SpawnPointsPool>().transform;
-		if (leftSpawns) Spawn(pool, "Spawn", -500f, "left_1", "left_2", "left_3", "left_4", "left_5");
-		Spawn(pool, "Spawn", 500f, "right_1", "right_2", "right_3", "right_4", "right_5");
-		Spawn(pool, "RandomSpawn", 100f, "bus_stop");
-		Spawn(pool, "RandomSpawn", -450f, "left");
-		Spawn(pool, "RandomSpawn", 450f, "right");
-		Spawn(pool, "RandomSpawn", 200f, "pizza");
-		Spawn(pool, "RandomSpawn", -200f, "diner");
-		Spawn(pool, "RandomSpawn", 300f, "pawnshop");
-		Spawn(pool, "AttractionSpawn", 0f, "attraction_square");
+		StreetTests.GameScene(crowd, scene);
+		if (!leftSpawns) foreach (int n in Enumerable.Range(1, 5)) Object.DestroyImmediate(GameObject.Find("left_" + n));
 		Game game = Game.Instance;
 		game.ResetTimer(0);
 		game.ResetTimer(1800);
@@ -54,17 +38,6 @@ public partial class NpcTests : System.IDisposable
 	public NpcTests() { System.Console.SetError(err = new System.IO.StringWriter()); }
 	public void Dispose() { System.Console.SetError(System.IO.TextWriter.Null); Globals.CurrentDay = day; }
 	static System.IO.StringWriter err;
-
-	static void Spawn(Transform pool, string tag, float x, params string[] names)
-	{
-		foreach (string name in names)
-		{
-			GameObject go = new GameObject(name);
-			go.tag = tag;
-			go.transform.SetParent(pool);
-			go.transform.position = new Vector3(x, 0f, 0f);
-		}
-	}
 
 	static bool Holds(params string[] conditions) { return Globals.CheckConditions(new List<string>(conditions)); }
 

@@ -26,9 +26,7 @@ public partial class NpcTests
 		Assert.Empty(story.ActiveWalkersToSave);
 		NoFaults();
 
-		ev = Street(2, "r_02_preacher", false, true, "SpawnPointsPool[preacher_1,preacher_2]=#PreacherSpawn");
-		GameObject.Find("preacher_1").transform.position = new Vector3(-300f, 0f, 0f);
-		GameObject.Find("preacher_2").transform.position = new Vector3(-100f, 0f, 0f);
+		ev = Street(2, "r_02_preacher");
 		pc.transform.position = new Vector3(400f, 0f, 0f);
 		err.GetStringBuilder().Clear();
 		int people = Globals.People;
@@ -53,8 +51,7 @@ public partial class NpcTests
 		foreach (bool seen in new[] { true, false })
 		{
 			Random.InitState(5);
-			Story.Event ev = Street(2, "r_02_tagger", false, true, "SpawnPointsPool[diner_graffiti]=#GraffitiSpawn");
-			GameObject.Find("diner_graffiti").transform.position = new Vector3(-350f, 0f, 0f);
+			Story.Event ev = Street(2, "r_02_tagger");
 			pc.transform.position = new Vector3(100f, 0f, 0f);
 			err.GetStringBuilder().Clear();
 			int gang = Globals.Gang;
@@ -85,7 +82,7 @@ public partial class NpcTests
 	{
 		foreach (string row in new[] { "r_01_dispatch", "r_01_weather" })
 		{
-			Story.Event ev = Street(1, row, false, true, "StoryManager.radioNPC=-StoryNPC,Actor,-BehaviorTree,-PolyNavAgent");
+			Story.Event ev = Street(1, row);
 			err.GetStringBuilder().Clear();
 			Assert.True(World.RunUntil(() => ev.component != null, 60));
 			StoryNPC radio = (StoryNPC)ev.component;

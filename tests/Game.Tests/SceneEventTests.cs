@@ -3,8 +3,8 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Interiors, the intercom and the fire (G19, G20, G25): the street of NpcTests plus the pieces of the game scene these
-// paths look up (a burning building with its windows, a ledge of pigeons).
+// Interiors, the intercom and the fire (G19, G20, G25) on the street of NpcTests, with its burning building and ledge of
+// pigeons.
 public partial class NpcTests
 {
 	// The player clicks a door: the state the door asks for, as the click handler sets it on reaching it.
@@ -51,7 +51,7 @@ public partial class NpcTests
 	[Fact]
 	public void AnIntercomCallIsAnsweredAndItsConversationRuns()
 	{
-		Street(1, "r_01_honesty", false, true, Traffic.Append("Intercom").ToArray());
+		Street(1, "r_01_honesty");
 		IntercomGUI gui = Game.Instance.intercomGUI;
 		err.GetStringBuilder().Clear();
 		// As the player finds it when the game scene (with its start point) is loaded.
@@ -83,30 +83,6 @@ public partial class NpcTests
 		NoFaults();
 	}
 
-	// The burning building of the row's AUX[0] (the first of InteriorsManager's list): two windows of fire, the
-	// firemen's spots before it; a ledge of pigeons (the scene's, at the origin) below it.
-	static FireBuilding Building()
-	{
-		GameObject house = new GameObject("building_611");
-		house.transform.position = new Vector3(0f, 100f, 0f);
-		FireBuilding building = new GameObject("fire").AddComponent<FireBuilding>();
-		building.transform.SetParent(house.transform, false);
-		building.gameObject.SetActive(false);
-		Engine.Wire(building);
-		for (int i = 0; i < 2; i++)
-		{
-			FireWindow window = new GameObject("window_" + i).AddComponent<FireWindow>();
-			window.transform.SetParent(building.transform, false);
-			window.individualNumber = i;
-			window.fireBuilding = building;
-			Engine.Wire(window);
-			foreach (ParticleSystem ps in new[] { window.PSSparks, window.PSTopFire, window.PSSmoke, window.PSBottomFire }) ps.gameObject.AddComponent<ParticleSystemRenderer>();
-			building.windows.Add(window);
-		}
-		InteriorsManager.Instance.fireBuildings = new List<FireBuilding> { building };
-		return building;
-	}
-
 	// G20: the fire starts from its row, the fire engine comes to the row's slot, three firemen put the windows out
 	// (sooner than they would burn out), the building's rewards are given, the truck leaves and the event ends with
 	// its done rewards. G25: the pigeons on the building's ledge fly off and its ledges close while it burns.
@@ -114,11 +90,9 @@ public partial class NpcTests
 	public void AFireIsPutOutByTheFiremenOfTheFireEngine()
 	{
 		Random.InitState(4);
-		Street(2, "r_02_fire", false, true, Traffic.Concat(new[] { "AnimalManager", "GarbageManager", "PuddleManager", "PuddleManager.prefab=SpriteRenderer,Puddle", "BoxCollider2D,Ledge" }).ToArray());
-		Lanes();
-		TrafficManager.Instance.middleSlots = Enumerable.Range(0, 7).Select(i => new GameObject("Slot " + i)).ToList();
-		TrafficManager.Instance.middleSlots[6].transform.position = new Vector3(100f, -100f, 0f);
-		FireBuilding building = Building();
+		Street(2, "r_02_fire");
+		// The burning building of the row's AUX[0] (the first of InteriorsManager's list).
+		FireBuilding building = InteriorsManager.Instance.fireBuildings[0];
 		err.GetStringBuilder().Clear();
 		int people = Globals.People;
 		Pigeon[] pigeons = Object.FindObjectsOfType<Pigeon>();

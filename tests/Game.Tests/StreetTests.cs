@@ -1,84 +1,45 @@
 using System.Collections.Generic;
+using System.Linq;
 using BehaviorDesigner.Runtime;
 using SWS;
 using UnityEngine;
 using Xunit;
 
-// The street (G1-G5, G16, G17, G21): the smallest street the traffic and parking classes look up, then the player's own
-// handlers driven as the clicks and belt buttons do.
+// The street (G1-G5, G16, G17, G21): the game scene's traffic and parking slots, then the player's own handlers driven as
+// the clicks and belt buttons do.
 public class StreetTests
 {
 	static TrafficManager traffic;
 	static Player pc;
 
-	// A scene holding the street's managers, the three lanes, a start point and slots "Slot 01".."Slot 11" along the
-	// parking lane (x = 100 * number), each with its meter, paths and colliders.
-	static void Street(bool hasMeters = true)
+	// The game scene as a day loads it, the story manager running no rows (as at a launch: a played day or the NPC tests
+	// leave it on) and the clock at 08:00: slots "Slot 01".."Slot 11" along the parking lane (x = 100 * number - 600).
+	static void Street()
 	{
 		RulesTests.Boot();
 		DaysHandler.SetupDay();
-		// As at a launch: the story manager runs no rows (a played day or the NPC tests leave it on).
 		Globals.ProcessingEnabled = false;
 		GarbageManager.IsActive = false;
-		Program.Scenes["street"] = new[] { "CarManager,People,StoryManager,Story,ParkingSlotManager,GarbageManager,PolyNav2D", "TrafficManager", "InteriorsManager", "CarManager[StartPoint]=#StartPoint", "GarbageContainer",
-			"@TrafficLanes/SlowLeftLane/Waypoint 0", "@TrafficLanes/SlowLeftLane/Waypoint 1", "@TrafficLanes/FastLeftLane/Waypoint 0", "@TrafficLanes/FastLeftLane/Waypoint 1",
-			"@TrafficLanes/FastRightLane/Waypoint 0", "@TrafficLanes/FastRightLane/Waypoint 1" };
 		pc = Game.Instance.PC;
-		Game.Instance.gameCamera.viewportLeft = 0f;
-		Game.Instance.gameCamera.viewportRight = 1200f;
-		UnityEngine.SceneManagement.SceneManager.LoadScene("street");
-		Lane("SlowLeftLane", 1400f, -400f, 40f);
-		Lane("FastLeftLane", 1400f, -400f, 80f);
-		Lane("FastRightLane", -400f, 1400f, 110f);
-		List<ParkingSlot> slots = new List<ParkingSlot>();
-		for (int n = 1; n <= 11; n++) slots.Add(Slot(n, 100f * n, hasMeters));
-		Object.FindObjectOfType<ParkingSlotManager>().parkingSlotArr = slots.ToArray();
+		GameScene(false);
 		Game.Instance.ResetTimer(0);
 		Game.Instance.ResetTimer(1800);
 		Game.Instance.SkipToTime(Game.MilitaryTimeToSeconds(800, 800));
 		Engine.Frames(2);
+		pc.ChangeState(PlayerState.Idle);
 		traffic = TrafficManager.Instance;
 	}
 
-	static void Lane(string name, float from, float to, float y)
+	// The game state entered as the day starts it, with these roots added to the game scene; its level controller, which
+	// would speed the first seconds up and park the first cars, and the crowd (unless asked for) are switched off.
+	internal static void GameScene(bool crowd, params string[] extra)
 	{
-		GameObject.Find("TrafficLanes/" + name + "/Waypoint 0").transform.position = new Vector3(from, y, 0f);
-		GameObject.Find("TrafficLanes/" + name + "/Waypoint 1").transform.position = new Vector3(to, y, 0f);
-	}
-
-	// A parking slot at x with its meter (or none), paths and colliders.
-	internal static ParkingSlot Slot(int n, float x, bool hasMeter)
-	{
-		GameObject go = new GameObject("Slot " + n.ToString("00"));
-		go.tag = "ParkingSlot";
-		go.transform.position = new Vector3(x, 0f, 0f);
-		go.AddComponent<PolygonCollider2D>();
-		go.AddComponent<BoxCollider2D>();
-		ParkingSlot slot = go.AddComponent<ParkingSlot>();
-		slot.number = n;
-		slot.address = n + " Main St";
-		slot.hasParkingMeter = hasMeter;
-		slot.gotoSlot = Point(go, "goto", 0f, -60f);
-		slot.parkingPosition = Point(go, "park", 0f, 0f);
-		slot.parkingPath = Path(go, "parking", 40f, 0f);
-		slot.unparkingPath = Path(go, "unparking", 0f, 40f);
-		slot.driverExits = new[] { Point(go, "exit", 0f, -200f) };
-		return slot;
-	}
-
-	static Transform Point(GameObject parent, string name, float x, float y)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		go.transform.localPosition = new Vector3(x, y, 0f);
-		return go.transform;
-	}
-
-	static PathManager Path(GameObject parent, string name, float dx, float dy)
-	{
-		PathManager path = Point(parent, name, 0f, 0f).gameObject.AddComponent<PathManager>();
-		path.waypoints = new[] { Point(path.gameObject, "Waypoint 0", dx, dy), Point(path.gameObject, "Waypoint 1", 0f, 0f) };
-		return path;
+		string[] level = Program.Scenes["game"];
+		Program.Scenes["game"] = level.Concat(extra).ToArray();
+		try { Game.Instance.CurrentState = GameState.Game; }
+		finally { Program.Scenes["game"] = level; }
+		World.Live<GameLevelController>().enabled = false;
+		World.Live<CrowdGenerator>().enabled = crowd;
 	}
 
 	// As TrafficManager.PopulateParkingSlots parks a car, with the car named.
@@ -133,7 +94,9 @@ public class StreetTests
 	public void RunningLastsByStaminaThenThePlayerIsWindedAndWalksOn()
 	{
 		Street();
-		Vector3 far = new Vector3(1100f, -60f, 0f);
+		// From the street's left end to its right end.
+		pc.transform.position = new Vector3(-550f, 0f, 0f);
+		Vector3 far = new Vector3(550f, -60f, 0f);
 		Click(far);
 		Assert.Equal(PlayerState.Move, pc.CurrentState);
 		Assert.Equal(50f, pc.currentSpeed);
@@ -159,6 +122,7 @@ public class StreetTests
 
 		// Stamina speeds the walk up and lengthens the run.
 		Street();
+		pc.transform.position = new Vector3(-550f, 0f, 0f);
 		Globals.Stamina = 5;
 		Click(far);
 		Assert.Equal(57.5f, pc.currentSpeed);
@@ -395,16 +359,7 @@ public class StreetTests
 	public void TheGarbageTruckEmptiesAFullContainerAndLeaves()
 	{
 		Street();
-		// The street's middle slots.
-		List<GameObject> middle = new List<GameObject>();
-		for (int n = 1; n <= 3; n++)
-		{
-			middle.Add(new GameObject("Middle " + n));
-			middle[n - 1].transform.position = new Vector3(300f * n, 60f, 0f);
-		}
-		traffic.middleSlots = middle;
 		GarbageContainer container = World.Live<GarbageContainer>();
-		container.transform.position = new Vector3(620f, -120f, 0f);
 		container.shownBagsAmount = 2;
 		// As the story's reward switches collection on; the manager's timer adds the third bag.
 		Globals.Rewards(new List<string> { "garbage:enable" });
@@ -414,7 +369,7 @@ public class StreetTests
 		DumpTruck truck = garbage.truck;
 		Assert.True(World.RunUntil(() => truck.garbageManNPC != null, 1200), "arrive: " + State<DumpTruckState>(truck));
 		Assert.Equal(DumpTruckState.Work, State<DumpTruckState>(truck));
-		Assert.True(Mathf.Abs(truck.transform.position.x + 60f - 600f) < 1f);
+		Assert.True(Mathf.Abs(truck.transform.position.x + 60f) < 1f);
 		GarbagemanNPC man = truck.garbageManNPC;
 		List<GarbagemanNPCState> states = new List<GarbagemanNPCState>();
 		Assert.True(World.RunUntil(() => { GarbagemanNPCState now = State<GarbagemanNPCState>(man); if (!states.Contains(now)) states.Add(now); return truck.garbageManNPC == null; }, 3000), "job: " + string.Join(",", states));

@@ -1,20 +1,10 @@
 using UnityEngine;
 using Xunit;
 
-// G8 car and radio thieves: the NPC street with its lanes, one parking slot (as StreetTests builds them) with a parked
-// car; the story manager starts the row, the thief finds the car, does its theft and gets away unseen.
+// G8 car and radio thieves: the NPC street with a car parked in slot 4; the story manager starts the row, the thief
+// finds the car, does its theft and gets away unseen.
 public partial class NpcTests
 {
-	// A slot at x with a sedan parked in it as TrafficManager.PopulateParkingSlots parks one; its driver walks off.
-	static ParkingSlot ParkedSlot(int number, float x)
-	{
-		ParkingSlot slot = StreetTests.Slot(number, x, false);
-		TrafficManager.Instance.slots[number] = slot;
-		Engine.Frame();
-		StreetTests.Park(number, "sedan", 240, 240);
-		return slot;
-	}
-
 	// The car thief works on the car unseen and drives it off; the radio thief takes the radio and walks back to where
 	// it came from. Either way the thief is missed and the row's penalty is given; the car is no target any more.
 	[Fact]
@@ -23,11 +13,11 @@ public partial class NpcTests
 		foreach (string row in new[] { "r_02_carthief", "r_02_radiothief" })
 		{
 			Random.InitState(4);
-			Street(2, row, false, true, Traffic);
-			Lanes();
-			ParkingSlot slot = ParkedSlot(4, 300f);
+			Street(2, row);
+			ParkingSlot slot = TrafficManager.Instance.slots[4];
+			StreetTests.Park(4, "sedan", 240, 240);
 			Assert.NotNull(slot.driver);
-			pc.transform.position = new Vector3(-400f, 0f, 0f);
+			pc.transform.position = new Vector3(0f, -400f, 0f);
 			err.GetStringBuilder().Clear();
 			int police = Globals.Police;
 			Assert.True(World.RunUntil(() => Holds("daily:" + row), 60), row);
