@@ -95,6 +95,8 @@ namespace PathologicalGames
 		{
 			Transform inst = Take(prefabName);
 			inst.SetParent(parent, false);
+			// A copy taken again faces the way a new one does, whatever turn it had before.
+			inst.localRotation = Quaternion.identity;
 			return Activate(inst);
 		}
 
