@@ -32,7 +32,7 @@ public static class Program
 			"Markers/offscreen_left,offscreen_right,marker_npc,marker_story=SpriteRenderer,NPCMarker",
 			"People/man,woman,kid,fireman,garbageman,policewoman1=%People,SpriteRenderer,Animator,Actor,-AutoAnimate,-PolyNavAgent,-BehaviorTree,-StoryNPC,-PassingNPC,-SpectatorNPC,-DriverNPC",
 			"People/policewoman1=PolicemanNPC", "People/garbageman=GarbagemanNPC", "People/fireman/water_final=ParticleSystem,ParticleSystemRenderer", "People/fireman/puddle=SpriteRenderer",
-			"Resources/Gameplay/HandcuffsIcon=HandcuffsIcon", "Resources/CrossSight=CrossSight", "Player.arrestCloudPrefab=SpriteRenderer", "Animals/pigeonpoop=SpriteRenderer,Autosort,PigeonPoop",
+			"Resources/Gameplay/HandcuffsIcon=HandcuffsIcon", "Resources/CrossSight=CrossSight", "Player.arrestCloudPrefab=SpriteRenderer", "Animals/pigeonpoop=SpriteRenderer,Autosort,PigeonPoop", "StoryItems/wallet=SpriteRenderer,Animator,BoxCollider2D,StoryItem",
 			"IntercomGUI.buttons[tenant_1,tenant_2,tenant_3,tenant_4,tenant_5,tenant_6,tenant_7,tenant_8,tenant_9,tenant_10]=Button",
 			"IntercomGUI.names[name_1,name_2,name_3,name_4,name_5,name_6,name_7,name_8,name_9,name_10]=TextMeshProUGUI" } },
 		{ "splash", new[] { "GameRestarter,SplashScreens,VideoPlayer" } },
@@ -329,12 +329,15 @@ public static class Program
 		Transform slots = new GameObject("ParkingSlots").transform;
 		UnityEngine.Object.FindObjectOfType<ParkingSlotManager>().parkingSlotArr = Enumerable.Range(1, 11).Select(n => ParkingSlot(slots, n, 100f * n - 600f)).ToArray();
 		UnityEngine.Object.FindObjectOfType<TrafficManager>().middleSlots = Enumerable.Range(0, 17).Select(i => Point(null, "Middle " + i, 75f * i - 600f, 60f).gameObject).ToList();
+		// Named as InteriorsManager finds the spot before a shop's door: "SpawnPoints/RandomSpawns/<interior>".
 		Transform pool = UnityEngine.Object.FindObjectOfType<SpawnPointsPool>().transform;
+		pool.name = "SpawnPoints";
+		Transform random = Point(pool, "RandomSpawns", 0f, 0f);
 		foreach (string spawn in new[] { "Spawn:-500:left_1,left_2,left_3,left_4,left_5", "Spawn:500:right_1,right_2,right_3,right_4,right_5", "RandomSpawn:100:bus_stop", "RandomSpawn:-450:left",
 			"RandomSpawn:450:right", "RandomSpawn:200:pizza", "RandomSpawn:-200:diner", "RandomSpawn:300:pawnshop", "AttractionSpawn:0:attraction_square", "PreacherSpawn:-300:preacher_1",
-			"PreacherSpawn:-100:preacher_2", "GraffitiSpawn:-350:diner_graffiti", "StoryItemSpawn:-150:item_alley" })
+			"PreacherSpawn:-100:preacher_2", "GraffitiSpawn:-350:diner_graffiti", "StoryItemSpawn:-560:item_alley" })
 			foreach (string name in spawn.Split(':')[2].Split(','))
-				Point(pool, name, float.Parse(spawn.Split(':')[1]), 0f).gameObject.tag = spawn.Split(':')[0];
+				Point(spawn.StartsWith("RandomSpawn:") ? random : pool, name, float.Parse(spawn.Split(':')[1]), 0f).gameObject.tag = spawn.Split(':')[0];
 		CrowdGenerator crowd = UnityEngine.Object.FindObjectOfType<CrowdGenerator>();
 		crowd.left.position = new Vector3(-650f, 0f, 0f);
 		crowd.right.position = new Vector3(650f, 0f, 0f);
