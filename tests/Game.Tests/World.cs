@@ -11,13 +11,15 @@ public static class World
 
 	public static string Log { get { return log.ToString(); } }
 
-	// Each start is a first launch: the menu's statics that outlive a restart are put back.
+	// Each start is a first launch: the statics of the menu and the text emitter that outlive a restart are put back.
 	public static void Start()
 	{
 		Engine.Reset();
 		const BindingFlags statics = BindingFlags.NonPublic | BindingFlags.Static;
 		typeof(MainMenu).GetField("StartApp", statics).SetValue(null, false);
 		typeof(MainMenu).GetField("firstTimeInWaitForFadeIn", statics).SetValue(null, true);
+		((System.Collections.IList)typeof(TextEmitter).GetField("texts", statics).GetValue(null)).Clear();
+		typeof(TextEmitter).GetField("flush", statics).SetValue(null, false);
 		Globals.ActualGame = false;
 		if (Directory.Exists(Data)) Directory.Delete(Data, true);
 		log = new StringWriter();
