@@ -15,7 +15,7 @@ public static class Program
 	// and the placeholders completed as FillPlaceholders says.
 	public static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]>()
 	{
-		{ "start", new[] { "Game,GameScenesManager,ScreenFader,Strings,Conversations,ExBTrees,PoolCleaner,CustomCursor",
+		{ "start", new[] { "Game,GameScenesManager,ScreenFader,Strings,Conversations,ExBTrees,CustomCursor",
 			"GameCamera,GameCameraPost,Camera,ShadowEffect,ColorCorrectionController,ProCamera2D,ProCamera2DForwardFocus,ProCamera2DCameraWindow,ProCamera2DNumericBoundaries,ProCamera2DShake,Persistent",
 			"Player,PolyNavAgent,MoveVector,BehaviorTree,splineMove,Persistent",
 			"Replay,Persistent", "ConfirmationWindow,Persistent", "RewindTimeMenu,Persistent", "CarLights,Persistent", "EventSystem,Persistent",
@@ -279,6 +279,8 @@ public static class Program
 			Apply(entry.Contains(">") ? Child(holder.transform, sides[1]) : holder, sides[1]);
 		}
 		if (scene == "start") TrunkPrefab();
+		// People walk in one scene only: the PoolCleaner beside their pool empties it at each scene change.
+		if (scene == "start") Apply(GameObject.Find("People"), "PoolCleaner");
 		if (scene == "debrief") StatRows();
 		foreach (string entry in entries.Where(e => e.StartsWith("@")))
 		{
