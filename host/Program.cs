@@ -278,9 +278,12 @@ public static class Program
 			if (holder == null) { Console.Error.WriteLine("[Host] No placeholder for " + sides[0]); continue; }
 			Apply(entry.Contains(">") ? Child(holder.transform, sides[1]) : holder, sides[1]);
 		}
-		if (scene == "start") TrunkPrefab();
-		// People walk in one scene only: the PoolCleaner beside their pool empties it at each scene change.
-		if (scene == "start") Apply(GameObject.Find("People"), "PoolCleaner");
+		if (scene == "start")
+		{
+			TrunkPrefab();
+			// People walk in one scene only: the PoolCleaner beside their pool empties it at each scene change.
+			Apply(GameObject.Find("People"), "PoolCleaner");
+		}
 		if (scene == "debrief") StatRows();
 		foreach (string entry in entries.Where(e => e.StartsWith("@")))
 		{
@@ -324,9 +327,9 @@ public static class Program
 	{
 		foreach (string lane in new[] { "SlowLeftLane,800,-1000,40", "FastLeftLane,800,-1000,80", "FastRightLane,-1000,800,110" })
 		{
-			float[] at = lane.Split(',').Skip(1).Select(float.Parse).ToArray();
-			GameObject.Find("TrafficLanes/" + lane.Split(',')[0] + "/Waypoint 0").transform.position = new Vector3(at[0], at[2], 0f);
-			GameObject.Find("TrafficLanes/" + lane.Split(',')[0] + "/Waypoint 1").transform.position = new Vector3(at[1], at[2], 0f);
+			string[] parts = lane.Split(',');
+			GameObject.Find("TrafficLanes/" + parts[0] + "/Waypoint 0").transform.position = new Vector3(float.Parse(parts[1]), float.Parse(parts[3]), 0f);
+			GameObject.Find("TrafficLanes/" + parts[0] + "/Waypoint 1").transform.position = new Vector3(float.Parse(parts[2]), float.Parse(parts[3]), 0f);
 		}
 		Transform slots = new GameObject("ParkingSlots").transform;
 		UnityEngine.Object.FindObjectOfType<ParkingSlotManager>().parkingSlotArr = Enumerable.Range(1, 11).Select(n => ParkingSlot(slots, n, 100f * n - 600f)).ToArray();
@@ -338,8 +341,11 @@ public static class Program
 		foreach (string spawn in new[] { "Spawn:-500:left_1,left_2,left_3,left_4,left_5", "Spawn:500:right_1,right_2,right_3,right_4,right_5", "RandomSpawn:100:bus_stop", "RandomSpawn:-450:left",
 			"RandomSpawn:450:right", "RandomSpawn:200:pizza", "RandomSpawn:-200:diner", "RandomSpawn:300:pawnshop", "AttractionSpawn:0:attraction_square", "PreacherSpawn:-300:preacher_1",
 			"PreacherSpawn:-100:preacher_2", "GraffitiSpawn:-350:diner_graffiti", "StoryItemSpawn:-560:item_alley" })
-			foreach (string name in spawn.Split(':')[2].Split(','))
-				Point(spawn.StartsWith("RandomSpawn:") ? random : pool, name, float.Parse(spawn.Split(':')[1]), 0f).gameObject.tag = spawn.Split(':')[0];
+		{
+			string[] parts = spawn.Split(':');
+			foreach (string name in parts[2].Split(','))
+				Point(parts[0] == "RandomSpawn" ? random : pool, name, float.Parse(parts[1]), 0f).gameObject.tag = parts[0];
+		}
 		CrowdGenerator crowd = UnityEngine.Object.FindObjectOfType<CrowdGenerator>();
 		crowd.left.position = new Vector3(-650f, 0f, 0f);
 		crowd.right.position = new Vector3(650f, 0f, 0f);

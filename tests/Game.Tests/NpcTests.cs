@@ -12,14 +12,14 @@ public partial class NpcTests : System.IDisposable
 	static Player pc;
 
 	// The day's rows are loaded as the game loads them; only the row under test is kept, and the clock is put at its time.
-	static Story.Event Street(int day, string row, bool crowd = false, bool leftSpawns = true, params string[] scene)
+	static Story.Event Street(int day, string row, bool crowd = false, bool leftSpawns = true)
 	{
 		RulesTests.Boot();
 		Globals.EndDay = Game.EndDayReasons.None;
 		Globals.CurrentDay = day;
 		Globals.ProcessingEnabled = true;
 		pc = Game.Instance.PC;
-		StreetTests.GameScene(crowd, scene);
+		StreetTests.GameScene(crowd);
 		if (!leftSpawns) foreach (int n in Enumerable.Range(1, 5)) Object.DestroyImmediate(GameObject.Find("left_" + n));
 		Game game = Game.Instance;
 		game.ResetTimer(0);

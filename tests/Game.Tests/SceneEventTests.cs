@@ -55,7 +55,7 @@ public partial class NpcTests
 		IntercomGUI gui = Game.Instance.intercomGUI;
 		err.GetStringBuilder().Clear();
 		// As the player finds it when the game scene (with its start point) is loaded.
-		Intercom intercom = pc.intercom = World.Live<Intercom>();
+		Intercom intercom = pc.intercom;
 		InteriorNPC house = InteriorsManager.interiors["tenement"];
 		Assert.True(World.RunUntil(() => house.attachedEvent != null, 120));
 		EnterDoor(house);

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using System.Linq;
 using BehaviorDesigner.Runtime;
-using SWS;
 using UnityEngine;
 using Xunit;
 
@@ -30,14 +28,11 @@ public class StreetTests
 		traffic = TrafficManager.Instance;
 	}
 
-	// The game state entered as the day starts it, with these roots added to the game scene; its level controller, which
-	// would speed the first seconds up and park the first cars, and the crowd (unless asked for) are switched off.
-	internal static void GameScene(bool crowd, params string[] extra)
+	// The game state entered as the day starts it; the game scene's level controller, which would speed the first
+	// seconds up and park the first cars, and the crowd (unless asked for) are switched off.
+	internal static void GameScene(bool crowd)
 	{
-		string[] level = Program.Scenes["game"];
-		Program.Scenes["game"] = level.Concat(extra).ToArray();
-		try { Game.Instance.CurrentState = GameState.Game; }
-		finally { Program.Scenes["game"] = level; }
+		Game.Instance.CurrentState = GameState.Game;
 		World.Live<GameLevelController>().enabled = false;
 		World.Live<CrowdGenerator>().enabled = crowd;
 	}
