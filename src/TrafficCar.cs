@@ -735,7 +735,7 @@ public class TrafficCar : StateKitLite<TrafficCarState>
 
     void Unpark_Enter()
     {
-        if (slot.driver != null) {
+        if (slot.driver != null && slot.driver.slot == slot) {
             slot.driver.CurrentState = DriverNPCState.Done;
         }
 
