@@ -21,7 +21,8 @@ public static class Program
 			"Replay,Persistent", "ConfirmationWindow,Persistent", "RewindTimeMenu,Persistent", "CarLights,Persistent", "EventSystem,Persistent",
 			"IntercomGUI,Persistent", "BCAchievements,Persistent", "MiniGamesManager,Persistent", "Menus,Persistent", "Persistent,Notebook", "Persistent,LoadGameMenu", "Belt", "GUIHelpers,Persistent", "TextEmitter,Persistent", "DebugConsole,Persistent", "ShowFPS,Persistent",
 			"Menus.optionsMenu=OptionsMenu", "@Menus/Backdrop/ConfirmationWindow", "LoadGameMenu.loadGameScrollView=ScrollRect", "LoadGameMenu.loadButtonPrefab=Asset,RectTransform,Button,LoadButton", "Menus.topMenu=Button,Image,TopMenu", "TopMenu.achievementsButton>TextMeshProUGUI", "TopMenu.loadGameButton>TextMeshProUGUI",
-			"Player.avatar=Animator,Actor,ParkedSort,Autosort", "Player.slotMenu=ParkingSlotMenu", "Player.slotMenu>RectTransform", "Player.meter=ParkingMeterDisplay,Inactive", "Player.carTicketMenu=Ticket", "Player.ticket=Ticket", "TextEmitter.carrier=Inactive,Rigidbody2D,FlyingText", "TextEmitter.content=Inactive,Image", "TextEmitter.content>TextMeshProUGUI",
+			"Player.avatar=Animator,Actor,ParkedSort,Autosort", "Player.slotMenu=ParkingSlotMenu", "Player.slotMenu>RectTransform", "Player.meter=ParkingMeterDisplay,Inactive", "Player.carTicketMenu=Ticket", "Player.ticket=Ticket", "Player.tiresRefs[g,b]=SpriteRenderer",
+			"@Player.registrationsParent/NY", "@Player.registrationsParent/NJ", "@Player.registrationsParent/PA", "@Player.registrationsParent/CT", "TextEmitter.carrier=Inactive,Rigidbody2D,FlyingText", "TextEmitter.content=Inactive,Image", "TextEmitter.content>TextMeshProUGUI",
 			"ExBTrees.externalTrees[empty,npc_radio,npc_car,npc_goto_wait_leave,npc_goto_wait_stay,npc_goto_spawn_wait_stay,npc_goto_leave,npc_goto_despawn,npc_idle_leave,npc_goto_repeat_leave,"
 				+ "player_check_lights,player_check_plates,player_check_tires,player_check_tires_return,player_place_ticket,player_search_car,driver_approach,driver_leave,driver_return,"
 				+ "fireman_approach,fireman_return,garbageman_approach,garbageman_leave,garbageman_throw,policeman_arrest_begin,policeman_arrest_return,prisoner_arrest_return,towdriver_approach,towdriver_return]=ExternalBehaviorTree",
@@ -65,6 +66,24 @@ public static class Program
 		{ "npc_goto_wait_leave,npc_goto_repeat_leave", "goal=SharedVector3,despawn=SharedVector3,speed=SharedFloat" },
 		{ "npc_goto_wait_stay", "goal=SharedVector3,speed=SharedFloat" },
 		{ "npc_idle_leave", "despawn=SharedVector3,speed=SharedFloat" },
+	};
+
+	// The tasks of the trees that a job's result goes through, in order, each "Task field=value": a value that names one
+	// of the tree's variables binds the field to it, any other is the field's own. The other trees hold no task.
+	const string CheckStart = "SWSStart walkerObject=Player pathObject=CurrentPath waitForWaypointIndex=";
+	const string CheckResume = "SWSResume walkerObject=Player waitForWaypointIndex=";
+	static readonly Dictionary<string, string> TreeTasks = new Dictionary<string, string>()
+	{
+		{ "npc_goto_wait_leave", "PolyNavGoTo destination=goal;StoryNPCReady;WaitForNPCDone;PolyNavGoTo destination=despawn" },
+		{ "npc_goto_wait_stay", "PolyNavGoTo destination=goal;StoryNPCReady;WaitForNPCDone" },
+		{ "player_check_plates", CheckStart + "-1;CommenCarCheck;ShowPlates" },
+		// Tires 1 and 2 on the left pair of the tires path, 3 and 4 on the right pair.
+		{ "player_check_tires", CheckStart + "0;ShowTire tire=1;" + CheckResume + "2;ShowTire tire=2;" + CheckResume + "3;ShowTire tire=3;" + CheckResume + "5;ShowTire tire=4" },
+		{ "player_check_tires_return", CheckStart + "-1" },
+		// The lights path goes front left, front right, rear right, rear left (lamps 3, 0, 2, 1 of ShowLight).
+		{ "player_check_lights", CheckStart + "0;ShowLight light=3;" + CheckResume + "1;ShowLight light=0;" + CheckResume + "2;ShowLight light=2;" + CheckResume + "3;ShowLight light=1;CommenCarCheck" },
+		{ "player_search_car", CheckStart + "-1;Wait waitTime=Wait" },
+		{ "player_place_ticket", CheckStart + "-1;Wait waitTime=Wait" },
 	};
 
 	static readonly Assembly game = typeof(GameScenesManager).Assembly;
@@ -198,7 +217,21 @@ public static class Program
 		return entries.Where(e => !e.Contains("=") && !e.Contains(">") && !e.StartsWith("@")).Select(e => e.Split(',').Select(n => Find(n)).ToArray()).ToArray();
 	}
 
-	static readonly string[] namespaces = { "", "UnityEngine.", "UnityEngine.UI.", "UnityEngine.EventSystems.", "UnityEngine.Video.", "TMPro.", "Com.LuisPedroFonseca.ProCamera2D.", "BehaviorDesigner.Runtime.", "SWS." };
+	static readonly string[] namespaces = { "", "UnityEngine.", "UnityEngine.UI.", "UnityEngine.EventSystems.", "UnityEngine.Video.", "TMPro.", "Com.LuisPedroFonseca.ProCamera2D.", "BehaviorDesigner.Runtime.", "BehaviorDesigner.Runtime.Tasks.", "BehaviorDesigner.Runtime.Tasks.SimpleWaypointSystem.", "SWS." };
+
+	static BehaviorDesigner.Runtime.Tasks.Task Task(string[] step, BehaviorDesigner.Runtime.BehaviorSource tree)
+	{
+		var task = (BehaviorDesigner.Runtime.Tasks.Task)Activator.CreateInstance(Find(step[0]));
+		foreach (string[] value in step.Skip(1).Select(v => v.Split('=')))
+		{
+			FieldInfo field = task.GetType().GetField(value[0]);
+			var shared = (BehaviorDesigner.Runtime.SharedVariable)Activator.CreateInstance(field.FieldType);
+			if (tree.GetVariable(value[1]) != null) shared.Name = value[1];
+			else shared.SetValue(Convert.ChangeType(value[1], field.FieldType.GetProperty("Value").PropertyType, System.Globalization.CultureInfo.InvariantCulture));
+			field.SetValue(task, shared);
+		}
+		return task;
+	}
 
 	static Type Find(string name, bool required = true)
 	{
@@ -256,6 +289,8 @@ public static class Program
 					foreach (string variable in TreeVariables.Where(t => t.Key.Split(',').Contains(names[i])).SelectMany(t => t.Value.Split(',')))
 						((BehaviorDesigner.Runtime.ExternalBehavior)item).GetBehaviorSource().SetVariable(variable.Split('=')[0],
 							(BehaviorDesigner.Runtime.SharedVariable)Activator.CreateInstance(Find(variable.Split('=')[1])));
+					if (TreeTasks.ContainsKey(names[i])) foreach (string step in TreeTasks[names[i]].Split(';'))
+						((BehaviorDesigner.Runtime.ExternalBehavior)item).GetBehaviorSource().Tasks.Add(Task(step.Split(' '), ((BehaviorDesigner.Runtime.ExternalBehavior)item).GetBehaviorSource()));
 					items.SetValue(item, i);
 				}
 				field.SetValue(live, field.FieldType.IsArray ? items : Activator.CreateInstance(field.FieldType, items));
@@ -283,6 +318,8 @@ public static class Program
 			TrunkPrefab();
 			// People walk in one scene only: the PoolCleaner beside their pool empties it at each scene change.
 			Apply(GameObject.Find("People"), "PoolCleaner");
+			// The TV pointer on its own canvas (off TV it removes the canvas and keeps its place for the trunk's pieces).
+			Apply(Child(Apply(new GameObject("PointerCanvas"), "RectTransform").transform, "Pointer"), "RectTransform,Image,MouseEmulatorScript");
 		}
 		if (scene == "debrief") StatRows();
 		foreach (string entry in entries.Where(e => e.StartsWith("@")))
@@ -321,7 +358,7 @@ public static class Program
 
 	// The street the camera shows from the start point (x -600 to 600): the three lanes, parking slots "Slot 01" to
 	// "Slot 11" with meters along the parking lane (x = 100 * number - 600), 17 middle slots 75 apart, the spawn points by
-	// the tags SpawnPointsPool reads, the crowd's ends past the screen's, the garbage container and a burning building
+	// the tags SpawnPointsPool reads (the bus stop on the sidewalk before the slots), the crowd's ends past the screen's, the garbage container and a burning building
 	// (aux 1) with two windows and the ledge where the cat waits for the pigeons.
 	static void StreetLayout()
 	{
@@ -338,13 +375,13 @@ public static class Program
 		Transform pool = UnityEngine.Object.FindObjectOfType<SpawnPointsPool>().transform;
 		pool.name = "SpawnPoints";
 		Transform random = Point(pool, "RandomSpawns", 0f, 0f);
-		foreach (string spawn in new[] { "Spawn:-500:left_1,left_2,left_3,left_4,left_5", "Spawn:500:right_1,right_2,right_3,right_4,right_5", "RandomSpawn:100:bus_stop", "RandomSpawn:-450:left",
+		foreach (string spawn in new[] { "Spawn:-500:left_1,left_2,left_3,left_4,left_5", "Spawn:500:right_1,right_2,right_3,right_4,right_5", "RandomSpawn:100:bus_stop:-60", "RandomSpawn:-450:left",
 			"RandomSpawn:450:right", "RandomSpawn:200:pizza", "RandomSpawn:-200:diner", "RandomSpawn:300:pawnshop", "AttractionSpawn:0:attraction_square", "PreacherSpawn:-300:preacher_1",
 			"PreacherSpawn:-100:preacher_2", "GraffitiSpawn:-350:diner_graffiti", "StoryItemSpawn:-560:item_alley" })
 		{
 			string[] parts = spawn.Split(':');
 			foreach (string name in parts[2].Split(','))
-				Point(parts[0] == "RandomSpawn" ? random : pool, name, float.Parse(parts[1]), 0f).gameObject.tag = parts[0];
+				Point(parts[0] == "RandomSpawn" ? random : pool, name, float.Parse(parts[1]), parts.Length > 3 ? float.Parse(parts[3]) : 0f).gameObject.tag = parts[0];
 		}
 		CrowdGenerator crowd = UnityEngine.Object.FindObjectOfType<CrowdGenerator>();
 		crowd.left.position = new Vector3(-650f, 0f, 0f);

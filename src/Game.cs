@@ -339,12 +339,12 @@ public class Game : MonoBehaviour
 		cutsceneManager.Init(cutsceneName);
 	}
 
-	// Stops every enabled behaviour tree; EnableBehaviors restarts the same ones.
+	// Stops every running behaviour tree; EnableBehaviors restarts the same ones.
 	public void DisableBehaviors()
 	{
 		foreach (Behavior behavior in FindObjectsOfType<Behavior>())
 		{
-			if (behavior.enabled)
+			if (behavior.enabled && behavior.ExecutionStatus == BehaviorDesigner.Runtime.Tasks.TaskStatus.Running)
 			{
 				behavior.DisableBehavior();
 				behavior.enabled = false;

@@ -1,5 +1,7 @@
-// Stand-in for BehaviorDesigner.Runtime: trees, external trees and shared variables as data holders; trees are not authored here, so a tree runs no tasks.
+// Stand-in for BehaviorDesigner.Runtime: trees, external trees and shared variables. A tree runs its external tree's
+// tasks in order, one at a time; there are no composites.
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using BehaviorDesigner.Runtime.Tasks;
 
@@ -10,6 +12,8 @@ namespace BehaviorDesigner.Runtime
 		public string behaviorName;
 
 		public List<SharedVariable> Variables = new List<SharedVariable>();
+
+		public List<Task> Tasks = new List<Task>();
 
 		public SharedVariable GetVariable(string name)
 		{
@@ -46,12 +50,16 @@ namespace BehaviorDesigner.Runtime
 	{
 		private BehaviorSource source;
 		private ExternalBehavior external;
+		private List<Task> tasks = new List<Task>();
+		private int current;
+		private bool started, awake;
 
 		public bool StartWhenEnabled { get; set; } = true;
 
 		public TaskStatus ExecutionStatus { get; set; } = TaskStatus.Inactive;
 
-		// The variables of an external tree are copied into the behaviour that runs it.
+		// The variables and tasks of an external tree are copied into the behaviour that runs it. A task's shared field
+		// takes the variable that the asset names for it, else the one of the field's name, letter case aside.
 		public ExternalBehavior ExternalBehavior
 		{
 			get { return external; }
@@ -59,6 +67,9 @@ namespace BehaviorDesigner.Runtime
 			{
 				external = value;
 				source = new BehaviorSource();
+				tasks = new List<Task>();
+				awake = false;
+				ExecutionStatus = TaskStatus.Inactive;
 				if (value != null)
 				{
 					BehaviorSource from = value.GetBehaviorSource();
@@ -66,6 +77,25 @@ namespace BehaviorDesigner.Runtime
 					foreach (SharedVariable v in from.Variables)
 					{
 						source.Variables.Add(v.Copy());
+					}
+					foreach (Task t in from.Tasks)
+					{
+						Task task = t.Copy();
+						task.Owner = this;
+						task.ID = tasks.Count;
+						task.FriendlyName = task.FriendlyName ?? task.GetType().Name;
+						foreach (FieldInfo f in task.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+						{
+							if (!typeof(SharedVariable).IsAssignableFrom(f.FieldType))
+							{
+								continue;
+							}
+							SharedVariable given = (SharedVariable)f.GetValue(task);
+							string name = given != null && given.Name != null ? given.Name : f.Name;
+							SharedVariable v = source.Variables.Find(x => string.Equals(x.Name, name, System.StringComparison.OrdinalIgnoreCase) && f.FieldType.IsInstanceOfType(x));
+							f.SetValue(task, v ?? (given != null ? given.Copy() : System.Activator.CreateInstance(f.FieldType)));
+						}
+						tasks.Add(task);
 					}
 				}
 			}
@@ -110,14 +140,51 @@ namespace BehaviorDesigner.Runtime
 			}
 		}
 
-		// No task is authored, so the tree completes as soon as it is enabled.
+		// A tree with no task completes as soon as it is enabled; a running tree goes on.
 		public void EnableBehavior()
 		{
 			if (BehaviorManager.instance == null)
 			{
 				new GameObject("Behavior Manager").AddComponent<BehaviorManager>();
 			}
-			ExecutionStatus = TaskStatus.Success;
+			if (ExecutionStatus == TaskStatus.Running)
+			{
+				return;
+			}
+			if (!awake)
+			{
+				awake = true;
+				tasks.ForEach(t => t.OnAwake());
+			}
+			current = 0;
+			started = false;
+			ExecutionStatus = tasks.Count == 0 ? TaskStatus.Success : TaskStatus.Running;
+		}
+
+		private void Update()
+		{
+			while (ExecutionStatus == TaskStatus.Running)
+			{
+				if (!started)
+				{
+					started = true;
+					tasks[current].OnStart();
+				}
+				TaskStatus status = tasks[current].OnUpdate();
+				if (status == TaskStatus.Running)
+				{
+					return;
+				}
+				End(status);
+			}
+		}
+
+		// The running task ends: the next one begins, or the tree ends.
+		internal void End(TaskStatus status)
+		{
+			started = false;
+			current++;
+			ExecutionStatus = status == TaskStatus.Failure ? TaskStatus.Failure : current < tasks.Count ? TaskStatus.Running : TaskStatus.Success;
 		}
 
 		public void DisableBehavior()
@@ -130,7 +197,7 @@ namespace BehaviorDesigner.Runtime
 
 		public List<Task> GetActiveTasks()
 		{
-			return new List<Task>();
+			return ExecutionStatus == TaskStatus.Running ? new List<Task> { tasks[current] } : new List<Task>();
 		}
 	}
 
@@ -147,8 +214,13 @@ namespace BehaviorDesigner.Runtime
 			instance = this;
 		}
 
+		// The interrupted task fails, and with it the tree.
 		public void Interrupt(Behavior behavior, Task task)
 		{
+			if (behavior.GetActiveTasks().Contains(task))
+			{
+				behavior.End(TaskStatus.Failure);
+			}
 		}
 	}
 

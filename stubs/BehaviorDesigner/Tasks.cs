@@ -1,4 +1,5 @@
-// Stand-in for BehaviorDesigner.Runtime.Tasks: the task base classes, TaskStatus and the task attributes.
+// Stand-in for BehaviorDesigner.Runtime.Tasks: the task base classes, TaskStatus, the task attributes, the library's Wait
+// task and a walk to a point with the PolyNav agent.
 using System;
 using UnityEngine;
 
@@ -45,6 +46,50 @@ namespace BehaviorDesigner.Runtime.Tasks
 
 		public virtual void OnReset()
 		{
+		}
+
+		internal Task Copy()
+		{
+			return (Task)MemberwiseClone();
+		}
+	}
+
+	public class Wait : Action
+	{
+		public SharedFloat waitTime = 1f;
+
+		private float startTime;
+
+		public override void OnStart()
+		{
+			startTime = Time.time;
+		}
+
+		public override TaskStatus OnUpdate()
+		{
+			return Time.time - startTime < waitTime.Value ? TaskStatus.Running : TaskStatus.Success;
+		}
+	}
+
+	// Walks the agent to the point at the given speed; fails if the point is off the walk mesh.
+	public class PolyNavGoTo : Action
+	{
+		public SharedVector3 destination;
+		public SharedFloat speed;
+
+		private TaskStatus status;
+
+		public override void OnStart()
+		{
+			PolyNavAgent agent = GetComponent<PolyNavAgent>();
+			agent.maxSpeed = speed.Value;
+			status = TaskStatus.Running;
+			agent.SetDestination(destination.Value, reached => status = reached ? TaskStatus.Success : TaskStatus.Failure);
+		}
+
+		public override TaskStatus OnUpdate()
+		{
+			return status;
 		}
 	}
 

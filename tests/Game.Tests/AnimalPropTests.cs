@@ -51,7 +51,7 @@ public partial class NpcTests
 		Assert.True(World.RunUntil(() => pc.CurrentState == PlayerState.Teleport, 5));
 		Assert.True(World.RunUntil(() => fader.IsBlack(), 120));
 		Assert.NotEqual(100f, pc.transform.position.x);
-		Assert.True(World.RunUntil(() => pc.transform.position == new Vector3(100f, 0f, 0f), 30));
+		Assert.True(World.RunUntil(() => pc.transform.position == new Vector3(100f, -60f, 0f), 30));
 		Assert.False(fader.IsClear());
 		Assert.True(World.RunUntil(() => pc.CurrentState == PlayerState.Idle, 300));
 		Assert.True(fader.IsClear());

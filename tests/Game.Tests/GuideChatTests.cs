@@ -74,7 +74,7 @@ public partial class NpcTests
 		StoryNPC ed = (StoryNPC)meet.component;
 		Engine.Frames(30);
 		Assert.Null(ev.component);
-		ed.GetReady();
+		Assert.True(World.RunUntil(() => ed.IsClickable, 900));
 		ed.EnterConversation();
 		// The player's answer in the meeting gives daily:guide_ready (the talk is not clicked through here).
 		Globals.SetDailyFlag("guide_ready");

@@ -50,16 +50,16 @@ public partial class NpcTests : System.IDisposable
 		StoryNPC kid = (StoryNPC)ev.component;
 		Assert.True(kid.enabled && kid.gameObject.activeSelf);
 		Assert.Equal(-500f, kid.transform.position.x);
-		Assert.Equal(new Vector3(100f, 0f, 0f), kid.tree.GetVariable("goal").GetValue());
+		Assert.Equal(new Vector3(100f, -60f, 0f), kid.tree.GetVariable("goal").GetValue());
 		Assert.Contains("[Story Manager] NPC kid_tommy spawned with action: npc_goto_wait_leave", World.Log);
 
-		kid.GetReady();
-		Assert.True(kid.IsClickable);
+		Assert.True(World.RunUntil(() => kid.IsClickable, 900));
+		Assert.True(Vector3.Distance(kid.transform.position, new Vector3(100f, -60f, 0f)) < 15f);
 		Assert.True(Holds("active:r_01_lost_kid"));
 		kid.EnterConversation();
 		kid.ExitConversation();
 		Assert.Contains("[Story NPC] Done NPC: kid_tommy for event: r_01_lost_kid", World.Log);
-		Assert.True(World.RunUntil(() => !kid.gameObject.activeSelf, 30));
+		Assert.True(World.RunUntil(() => !kid.gameObject.activeSelf, 600));
 		Assert.Contains("[Story Manager] Removing NPC: kid_tommy for event: r_01_lost_kid", World.Log);
 		Assert.True(Holds("flag:kid_found", "daily:r_01_lost_kid", "inactive:r_01_lost_kid"));
 		Assert.Contains(ev.no, InGameSaveManager.doneEvents);

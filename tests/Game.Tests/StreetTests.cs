@@ -167,24 +167,36 @@ public class StreetTests
 		pc.SetMenuSelection("plates");
 		Assert.Equal(PlayerState.CheckPlates, pc.CurrentState);
 		Assert.True(traffic.slots[5].isInteractingWithPC);
-		Engine.Frames(2);
-		Assert.Equal(PlayerState.Idle, pc.CurrentState);
+		// The player walks round the car (the check's tree), shows the plate and says its number.
+		Assert.True(World.RunUntil(() => pc.CurrentState == PlayerState.Idle, 300));
+		Assert.Contains("[PLATES] FULL PLATES: " + car.info.registration, World.Log);
+		Assert.Contains("[Bubble] " + string.Format(Strings.GetCodeString("M_REGISTRATION"), CarManager.Instance.GetRegistrationNumber(car.info.registration)).ToUpper(), World.Log);
 		Assert.True(car.isChecked);
 		Assert.Equal(1, Globals.Police);
 
-		OpenMenu(5);
-		pc.SetMenuSelection("tires");
-		Engine.Frames(2);
+		// Tires and lamps: their images are shown one by one, then hidden.
+		CarLights.LightRef lamps = pc.carLights.lightSets["default"];
+		foreach (string check in new[] { "tires", "lights" })
+		{
+			OpenMenu(5);
+			pc.SetMenuSelection(check);
+			int shown = 0;
+			Assert.True(World.RunUntil(() => { if (pc.tires["g"].gameObject.activeSelf || lamps.frontGood.activeSelf || lamps.frontBad.activeSelf) shown++; return pc.CurrentState == PlayerState.Idle; }, 900));
+			Assert.True(shown > 0 && !pc.tires["g"].gameObject.activeSelf && !lamps.frontGood.activeSelf && !lamps.frontBad.activeSelf, check);
+		}
 		Assert.Equal(2, Globals.People);
-		OpenMenu(5);
-		pc.SetMenuSelection("lights");
-		Engine.Frames(2);
 		Assert.Equal(money + 5, Globals.Money);
-		Assert.Equal(PlayerState.Idle, pc.CurrentState);
 		Assert.False(traffic.slots[5].isInteractingWithPC);
 
+		// A search opens the trunk; the trunk's end ends the search.
+		OpenMenu(5);
+		pc.SetMenuSelection("search");
+		Assert.True(World.RunUntil(() => MiniGamesManager.Instance.currentMiniGame != null, 300));
+		Engine.Frame();
+		((MGTrunk)MiniGamesManager.Instance.currentMiniGame).GameOver(MiniGame.ResultType.TrunkNoMoreMoves);
+		Assert.True(World.RunUntil(() => pc.CurrentState == PlayerState.Idle, 120));
+
 		// The lamp images the lights check shows follow the car's lamps.
-		CarLights.LightRef lamps = pc.carLights.lightSets["default"];
 		car.info.lightSet = new CarInfo.LightSet { frontR = false };
 		ShowLight show = new ShowLight { slot = new SharedGameObject { Value = traffic.slots[5].gameObject }, light = new SharedInt { Value = 0 }, wait = new SharedFloat { Value = 1f } };
 		show.OnStart();
@@ -206,7 +218,7 @@ public class StreetTests
 		car.info.disputeChance = 0;
 		Clock(831);
 		WriteTicket(5, false, false, true);
-		Assert.True(World.RunUntil(() => pc.CurrentState == PlayerState.Idle, 30));
+		Assert.True(World.RunUntil(() => pc.CurrentState == PlayerState.Idle, 150));
 		Assert.Equal(1, Globals.TicketsIssued);
 		Assert.Equal(1, Globals.TicketsValid);
 		Assert.True(RulesTests.Holds("lua: tickets.parking >= goals.parking and tickets.tires == 0", "valid==1", "invalid==0"));
@@ -255,7 +267,7 @@ public class StreetTests
 		car.info.towRewards = new List<string> { "police:3" };
 		Clock(831);
 		WriteTicket(5, false, false, true);
-		Assert.True(World.RunUntil(() => pc.CurrentState == PlayerState.Idle, 30));
+		Assert.True(World.RunUntil(() => pc.CurrentState == PlayerState.Idle, 150));
 		pc.TowBtnHandler();
 		Engine.Frame();
 		Assert.Equal(PlayerState.ChooseCarForTow, pc.CurrentState);
@@ -314,8 +326,8 @@ public class StreetTests
 		paid.info.leaveRewards = new List<string> { "money:3" };
 		Clock(831);
 		WriteTicket(5, false, false, true);
-		Assert.True(World.RunUntil(() => pc.CurrentState == PlayerState.Idle, 30));
-		// The player_place_ticket tree (an authored asset, no tasks run here) shows the ticket on the car.
+		Assert.True(World.RunUntil(() => pc.CurrentState == PlayerState.Idle, 150));
+		// No task of the player_place_ticket tree shows the ticket on the car.
 		over.ticket.SetActive(true);
 		Assert.True(over.CanBeTowed() && traffic.CheckVisibleCarsWithTickets());
 		int money = Globals.Money;
@@ -335,8 +347,7 @@ public class StreetTests
 		Engine.Frames(60);
 		Assert.Equal(TrafficCarState.Parked, otc.CurrentState);
 		pc.SetMenuSelection("plates");
-		Engine.Frames(2);
-		Assert.Equal(PlayerState.Idle, pc.CurrentState);
+		Assert.True(World.RunUntil(() => pc.CurrentState == PlayerState.Idle, 300));
 		int frames = 0;
 		Assert.True(World.RunUntil(() => { frames++; return otc.CurrentState != TrafficCarState.Parked; }, 300));
 		Assert.InRange(frames, 145, 155);
