@@ -358,8 +358,9 @@ public static class Program
 
 	// The street the camera shows from the start point (x -600 to 600): the three lanes, parking slots "Slot 01" to
 	// "Slot 11" with meters along the parking lane (x = 100 * number - 600), 17 middle slots 75 apart, the spawn points by
-	// the tags SpawnPointsPool reads (the bus stop on the sidewalk before the slots), the crowd's ends past the screen's, the garbage container and a burning building
-	// (aux 1) with two windows and the ledge where the cat waits for the pigeons.
+	// the tags SpawnPointsPool reads (the bus stop on the sidewalk before the slots), the crowd's ends past the screen's,
+	// the garbage container and a burning building (aux 1) with two windows and the ledge where the cat waits for the
+	// pigeons.
 	static void StreetLayout()
 	{
 		foreach (string lane in new[] { "SlowLeftLane,800,-1000,40", "FastLeftLane,800,-1000,80", "FastRightLane,-1000,800,110" })
