@@ -286,11 +286,10 @@ public static class Program
 					UnityEngine.Object item;
 					if (typeof(Component).IsAssignableFrom(element)) item = Apply(Child(live.transform, names[i]), sides[1]).GetComponent(element);
 					else (item = (UnityEngine.Object)Activator.CreateInstance(element)).name = names[i];
+					BehaviorDesigner.Runtime.BehaviorSource tree = (item as BehaviorDesigner.Runtime.ExternalBehavior)?.GetBehaviorSource();
 					foreach (string variable in TreeVariables.Where(t => t.Key.Split(',').Contains(names[i])).SelectMany(t => t.Value.Split(',')))
-						((BehaviorDesigner.Runtime.ExternalBehavior)item).GetBehaviorSource().SetVariable(variable.Split('=')[0],
-							(BehaviorDesigner.Runtime.SharedVariable)Activator.CreateInstance(Find(variable.Split('=')[1])));
-					if (TreeTasks.ContainsKey(names[i])) foreach (string step in TreeTasks[names[i]].Split(';'))
-						((BehaviorDesigner.Runtime.ExternalBehavior)item).GetBehaviorSource().Tasks.Add(Task(step.Split(' '), ((BehaviorDesigner.Runtime.ExternalBehavior)item).GetBehaviorSource()));
+						tree.SetVariable(variable.Split('=')[0], (BehaviorDesigner.Runtime.SharedVariable)Activator.CreateInstance(Find(variable.Split('=')[1])));
+					if (TreeTasks.ContainsKey(names[i])) foreach (string step in TreeTasks[names[i]].Split(';')) tree.Tasks.Add(Task(step.Split(' '), tree));
 					items.SetValue(item, i);
 				}
 				field.SetValue(live, field.FieldType.IsArray ? items : Activator.CreateInstance(field.FieldType, items));

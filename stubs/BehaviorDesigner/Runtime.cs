@@ -52,14 +52,15 @@ namespace BehaviorDesigner.Runtime
 		private ExternalBehavior external;
 		private List<Task> tasks = new List<Task>();
 		private int current;
-		private bool started, awake;
+		private bool started;
 
 		public bool StartWhenEnabled { get; set; } = true;
 
 		public TaskStatus ExecutionStatus { get; set; } = TaskStatus.Inactive;
 
-		// The variables and tasks of an external tree are copied into the behaviour that runs it. A task's shared field
-		// takes the variable that the asset names for it, else the one of the field's name, letter case aside.
+		// The variables and tasks of an external tree are copied into the behaviour that runs it, and the tasks wake. A
+		// task's shared field takes the variable that the asset names for it, else the one of the field's name, letter
+		// case aside.
 		public ExternalBehavior ExternalBehavior
 		{
 			get { return external; }
@@ -68,7 +69,6 @@ namespace BehaviorDesigner.Runtime
 				external = value;
 				source = new BehaviorSource();
 				tasks = new List<Task>();
-				awake = false;
 				ExecutionStatus = TaskStatus.Inactive;
 				if (value != null)
 				{
@@ -97,6 +97,7 @@ namespace BehaviorDesigner.Runtime
 						}
 						tasks.Add(task);
 					}
+					tasks.ForEach(t => t.OnAwake());
 				}
 			}
 		}
@@ -150,11 +151,6 @@ namespace BehaviorDesigner.Runtime
 			if (ExecutionStatus == TaskStatus.Running)
 			{
 				return;
-			}
-			if (!awake)
-			{
-				awake = true;
-				tasks.ForEach(t => t.OnAwake());
 			}
 			current = 0;
 			started = false;
