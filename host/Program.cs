@@ -180,15 +180,37 @@ public static class Program
 				Engine.PressMouse(int.Parse(words[1]));
 				Engine.Frame();
 				return true;
+			case "drag":
+				// "drag X1 Y1 X2 Y2": a mouse drag between those screen points; "drag" alone only shows the trunk's board.
+				string[] ends = command.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+				if (ends.Length == 5 && !Engine.Drag(new Vector2(float.Parse(ends[1]), float.Parse(ends[2])), new Vector2(float.Parse(ends[3]), float.Parse(ends[4]))))
+					Console.WriteLine("[Host] Nothing to drag at " + ends[1] + "," + ends[2]);
+				Board();
+				return true;
 			case "call":
 				Call(words[1], words.Length > 2 ? words[2] : null);
 				return true;
 			case "quit":
 				return false;
 			default:
-				Console.Error.WriteLine("[Host] Unknown command: " + words[0] + " (frames N, key NAME, mouse N [X Y], call Type.Method [arg], quit)");
+				Console.Error.WriteLine("[Host] Unknown command: " + words[0] + " (frames N, key NAME, mouse N [X Y], drag [X1 Y1 X2 Y2], call Type.Method [arg], quit)");
 				return true;
 		}
+	}
+
+	// The trunk's board as the screen shows it: five rows of seven cells, each the number of the piece on it or 0.
+	static void Board()
+	{
+		MGTrunk trunk = MiniGamesManager.Instance.currentMiniGame as MGTrunk;
+		if (trunk == null) { Console.WriteLine("[Host] No trunk open"); return; }
+		int[,] cells = new int[trunk.height, trunk.width];
+		foreach (MGTrunkElement piece in trunk.container.GetComponentsInChildren<MGTrunkElement>())
+		{
+			int column = Mathf.RoundToInt(piece.rect.anchoredPosition.x / trunk.cellSize), row = Mathf.RoundToInt(-piece.rect.anchoredPosition.y / trunk.cellSize);
+			for (int y = row; y < row + piece.elementHeightInCells; y++)
+				for (int x = column; x < column + piece.elementWidthInCells; x++) cells[y, x] = int.Parse(piece.presetElementType);
+		}
+		for (int y = 0; y < trunk.height; y++) Console.WriteLine("[Host] Trunk " + string.Join(" ", Enumerable.Range(0, trunk.width).Select(x => cells[y, x])));
 	}
 
 	// What a button wired to that public method does: calls it on the live component of that type.
@@ -341,12 +363,16 @@ public static class Program
 		if (scene == "game") StreetLayout();
 	}
 
-	// The trunk search's prefab, with blank art: a 7x5 grid of 32 px cells, pieces 1 (3x3), 2 (2x2), 3-4 (2x1), 5-7 (1x1)
-	// and the hidden gun, each sized in cells.
+	// The trunk search's prefab, with blank art: a 7x5 grid of 32 px cells centred on it, pieces 1 (3x3), 2 (2x2), 3-4
+	// (2x1), 5-7 (1x1) and the hidden gun, each sized in cells from its top-left. The mini-games' canvas fills the screen,
+	// so their manager sits at the screen's centre.
 	static void TrunkPrefab()
 	{
 		MGTrunk trunk = Apply(Resources.Load<GameObject>("Prefabs/MGTrunkPrefab"), "RectTransform,MGTrunk").GetComponent<MGTrunk>();
-		UnityEngine.Object.FindObjectOfType<MiniGamesManager>().MGTrunkPrefab = trunk.gameObject;
+		MiniGamesManager manager = UnityEngine.Object.FindObjectOfType<MiniGamesManager>();
+		manager.MGTrunkPrefab = trunk.gameObject;
+		manager.transform.position = new Vector3(600f, 140f, 0f);
+		trunk.container.transform.localPosition = new Vector3(-112f, 80f, 0f);
 		Apply(trunk.bingo, "Animator");
 		Apply(trunk.fail, "Animator");
 		int[] sizes = { 3, 3, 2, 2, 2, 1, 2, 1, 1, 1, 1, 1, 1, 1, 2, 1 };
@@ -447,6 +473,7 @@ public static class Program
 	{
 		GameObject piece = Apply(Resources.Load<GameObject>("Prefabs/MGTrunk/" + name), "RectTransform,BoxCollider2D," + types);
 		piece.GetComponent<RectTransform>().sizeDelta = new Vector2(width * 32, height * 32);
+		piece.GetComponent<RectTransform>().pivot = new Vector2(0f, 1f);
 		piece.GetComponent<BoxCollider2D>().size = new Vector2(width * 32, height * 32);
 		piece.GetComponent<BoxCollider2D>().offset = new Vector2(width * 16, -height * 16);
 		return piece;

@@ -69,27 +69,51 @@ public class MiniGameTests
 		return car;
 	}
 
+	// The screen point of a board cell's centre (column, row from the top-left).
+	static Vector2 Cell(MGTrunk trunk, int column, int row)
+	{
+		Transform board = trunk.container.transform;
+		return (Vector2)board.position + board.lossyScale.x * trunk.cellSize * new Vector2(column + 0.5f, -row - 0.5f);
+	}
+
+	static int CellOf(MGTrunkElement piece)
+	{
+		return (int)(-piece.rect.anchoredPosition.y / 32) * 7 + (int)(piece.rect.anchoredPosition.x / 32);
+	}
+
+	// M2: seed 3 gives difficulty 4 and the preset p_7_0, the gun one cell below piece 1's top-left; the pieces are
+	// dragged as the host drags them, and six drags uncover the gun.
 	[Fact]
 	public void TrunkIsFilledFromItsPresetsAndTheResultReachesTheCarAndStats()
 	{
 		ToMenu();
 		var manager = World.Live<MiniGamesManager>();
 		var car = SearchedCar();
+		Random.InitState(3);
 		manager.ShowMiniGame(MiniGamesManager.MiniGameName.MGTrunk);
 		var trunk = (MGTrunk)manager.currentMiniGame;
 		Engine.Frame();
-		Assert.InRange(trunk.difficulty, 0, 5);
-		int group = System.Math.Min(trunk.difficulty + 4, 7);
-		var pieces = trunk.container.GetComponentsInChildren<MGTrunkElement>();
-		var layouts = new MGTrunkPresets().GetType().GetFields().Where(f => f.Name.StartsWith("p_" + group + "_")).Select(f => (string)f.GetValue(new MGTrunkPresets()));
-		Assert.Contains(layouts, layout => pieces.Length == layout.Where(c => c != '0').Distinct().Count() && pieces.All(p =>
-			layout.IndexOf(p.presetElementType[0]) == (int)(-p.rect.anchoredPosition.y / 32) * 7 + (int)(p.rect.anchoredPosition.x / 32)));
+		const string layout = "44070220111022011100061113305000000";
+		var pieces = trunk.container.GetComponentsInChildren<MGTrunkElement>().ToDictionary(p => p.presetElementType);
+		Assert.Equal(7, pieces.Count);
+		Assert.All(pieces.Values, p => Assert.Equal(layout.IndexOf(p.presetElementType[0]), CellOf(p)));
 		Assert.Equal("Contraband", trunk.container.transform.GetChild(0).name);
+
+		// A drag from an empty cell, or of piece 1 up into pieces 4 and 7, moves nothing and counts no move.
+		Assert.False(Engine.Drag(Cell(trunk, 0, 1), Cell(trunk, 0, 2)));
+		Assert.True(Engine.Drag(Cell(trunk, 2, 2), Cell(trunk, 2, 0)));
+		Assert.Equal(8, CellOf(pieces["1"]));
+		Assert.Equal(0, trunk.Moves);
+		Assert.True(Engine.Drag(Cell(trunk, 2, 2), Cell(trunk, 2, 4)));
+		Assert.Equal(15, CellOf(pieces["1"]));
+		Assert.Equal(1, trunk.Moves);
 		Assert.False(trunk.IsContrabandItemUncovered());
 
 		int money = Globals.Money;
-		foreach (var p in pieces) p.rect.anchoredPosition += new Vector2(0, -1000);
-		trunk.CheckEndGameConditions();
+		foreach (var (from, to) in new[] { ((4, 3), (5, 3)), ((3, 0), (2, 0)), ((5, 0), (3, 0)), ((5, 3), (5, 1)), ((2, 3), (4, 3)) })
+			Engine.Drag(Cell(trunk, from.Item1, from.Item2), Cell(trunk, to.Item1, to.Item2));
+		Assert.Equal(6, trunk.Moves);
+		Assert.Contains("[Bubble] Not much time left.", World.Log);
 		Assert.True(trunk.isBlocked);
 		Assert.True(World.RunUntil(() => manager.currentMiniGame == null, 200));
 		Assert.Equal(money + 50, Globals.Money);

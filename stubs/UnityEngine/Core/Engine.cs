@@ -185,6 +185,45 @@ namespace UnityEngine
 			Input.mousePos = p;
 		}
 
+		// A mouse drag as the event system delivers it: the topmost active drag handler whose rect holds the start point
+		// (the last made is drawn on top) gets OnBeginDrag, then OnDrag once a frame as the pointer moves to the end point
+		// in steps of at most 8 px ("Mouse X" and "Mouse Y" give each step), and OnEndDrag there. False when no handler is
+		// under the start point.
+		public static bool Drag(Vector2 from, Vector2 to)
+		{
+			MonoBehaviour handler = null;
+			foreach (MonoBehaviour b in behaviours)
+			{
+				if (b is EventSystems.IBeginDragHandler && Ready(b) && b.transform is RectTransform && RectTransformUtility.RectangleContainsScreenPoint((RectTransform)b.transform, from))
+				{
+					handler = b;
+				}
+			}
+			if (handler == null)
+			{
+				return false;
+			}
+			EventSystems.PointerEventData data = new EventSystems.PointerEventData(EventSystems.EventSystem.current) { position = from };
+			SetMousePosition(from);
+			((EventSystems.IBeginDragHandler)handler).OnBeginDrag(data);
+			Frame();
+			int steps = Mathf.CeilToInt(Vector2.Distance(from, to) / 8f);
+			for (int i = 1; i <= steps; i++)
+			{
+				Vector2 p = Vector2.Lerp(from, to, (float)i / steps);
+				SetAxis("Mouse X", p.x - data.position.x);
+				SetAxis("Mouse Y", p.y - data.position.y);
+				SetMousePosition(data.position = p);
+				(handler as EventSystems.IDragHandler)?.OnDrag(data);
+				Frame();
+			}
+			SetAxis("Mouse X", 0f);
+			SetAxis("Mouse Y", 0f);
+			(handler as EventSystems.IEndDragHandler)?.OnEndDrag(data);
+			Frame();
+			return true;
+		}
+
 		// ---- objects and components ----
 
 		internal static void Register(GameObject g)
