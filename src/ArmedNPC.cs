@@ -137,7 +137,7 @@ public class ArmedNPC : StateKitLite<ArmedNPCState>
         aimCooldown = 1f;
         // This makes the crowd panic around the midpoint between the NPC and the player, with an
         // argument of 500.
-        Game.Instance.people.Panic((transform.position-Game.Instance.PC.transform.position) * 0.5f, 500);
+        Game.Instance.people.Panic((transform.position+Game.Instance.PC.transform.position) * 0.5f, 500);
     }
 
     void Aim_Tick()

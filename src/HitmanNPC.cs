@@ -97,9 +97,9 @@ public class HitmanNPC : StateKitLite<HitmanNPCStates>
         else
             animator.Play("DrawLeft");
 
-        // Scares nearby people, using a vector half the offset between the hitman and the player,
-        // with 500 as the second argument to Panic.
-        Game.Instance.people.Panic((this.transform.position - Game.Instance.PC.transform.position) * 0.5f, 500f);
+        // Scares nearby people around the midpoint between the hitman and the player, with 500 as
+        // the second argument to Panic.
+        Game.Instance.people.Panic((this.transform.position + Game.Instance.PC.transform.position) * 0.5f, 500f);
         // Flees 2 seconds later, giving the draw animation time to play.
         this.Invoke("FleeNow", 2f);
     }

@@ -2071,7 +2071,7 @@ public class Player : StateKitLite<PlayerState>
         conversations.Say(Strings.GetCodeString("M_FREEZE"), false);
         // Bystanders flee from a point halfway between the player and the robbery, within 500
         // units.
-        Game.Instance.people.Panic((transform.position - robbery.transform.position) * 0.5f, 500f);
+        Game.Instance.people.Panic((transform.position + robbery.transform.position) * 0.5f, 500f);
         ChangeState(PlayerState.Aim);
     }
 
@@ -2123,7 +2123,7 @@ public class Player : StateKitLite<PlayerState>
         else
             PlayAnimation(Animations.ShootRight);
         gun.Shoot(bulletTargetPos, aimLeft, ShootCallback, "Play_Magnum");
-        Game.Instance.people.Panic((transform.position - robbery.transform.position) * 0.5f, 500f);
+        Game.Instance.people.Panic((transform.position + robbery.transform.position) * 0.5f, 500f);
     }
 
     private void ShootCallback(bool isReached)
