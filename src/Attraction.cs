@@ -55,12 +55,11 @@ public class Attraction : MonoBehaviour
         colliders = new List<Collider2D>(Physics2D.OverlapCircleAll(spawn.transform.position, maxDistance));
         foreach (Collider2D c in colliders)
         {
-            // Read before the name filter, so a collider without a parent throws even if it would
-            // be skipped.
-            GameObject npc = c.transform.parent.gameObject;
-
-            if (c.transform.name != "Feet")
+            // Read after the name filter, and only for colliders that have a parent.
+            if (c.transform.name != "Feet" || c.transform.parent == null)
                 continue;
+
+            GameObject npc = c.transform.parent.gameObject;
 
             // Skips the object that shares this attraction's name.
             if (gameObject.name == npc.name)
