@@ -21,7 +21,7 @@ class BCAchievements_steam : MonoBehaviour
             this.name = name;
             this.description = description;
             this.isAchieved = false;
-            this.typeID = string.Empty;
+            this.typeID = type.ToString();
            
         }
     }
