@@ -54,12 +54,13 @@ namespace BehaviorDesigner.Runtime.Tasks.SimpleWaypointSystem
             if (pathObject.Value != null && splineMove != null)
             {
                 SWS.PathManager waypoints = pathObject.Value as SWS.PathManager;
+                Transform[] originalWaypoints = waypoints.waypoints;
 
                 // Both 0 and -1 mean the whole path is used.
                 if (startFromWaypointIndex.Value != -1 && startFromWaypointIndex.Value != 0)
                 {
-                    // This edits the waypoints array of the shared PathManager itself, so every
-                    // later user of that path sees the shortened list.
+                    // This swaps the waypoints array of the shared PathManager only until
+                    // StartMove has read it; the full list is put back right after.
                     ArrayList properties = new ArrayList(waypoints.waypoints);
                     if (!reverse)
                     {
@@ -80,6 +81,7 @@ namespace BehaviorDesigner.Runtime.Tasks.SimpleWaypointSystem
                 // Events are rebuilt after StartMove, so they match the waypoints the move was
                 // started with.
                 splineMove.StartMove();
+                waypoints.waypoints = originalWaypoints;
 
                 if (splineMove.events == null)
                 {
