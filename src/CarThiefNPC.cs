@@ -133,7 +133,7 @@ public class CarThiefNPC : StateKitLite<CarThiefNPCStates>, IArrestable
         {
             currentState = CarThiefNPCStates.PrepareToLeave;
         }
-        if (parkedCarSlot.trafficCar.CurrentState != TrafficCarState.Parked)
+        if (parkedCarSlot.trafficCar != null && parkedCarSlot.trafficCar.CurrentState != TrafficCarState.Parked)
         {
             currentState = CarThiefNPCStates.PrepareToLeave;
         }
@@ -154,7 +154,7 @@ public class CarThiefNPC : StateKitLite<CarThiefNPCStates>, IArrestable
         parkedCarSlot.parkedCar.OpenCloseAnimation(0.5f);
         parkedCarSlot.isDriverInside = true;
         parkedCarSlot.driver.CurrentState = DriverNPCState.Done;
-        // trafficCar is checked for null here, but Attack_Tick reads it without a check.
+        // trafficCar is checked for null here, as in Attack_Tick.
         if (parkedCarSlot.trafficCar != null)
         {
             parkedCarSlot.trafficCar.RemovePassengers();
