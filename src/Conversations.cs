@@ -431,7 +431,7 @@ public class Conversations : MonoBehaviour
         do {
             if (conversation.Count == 0) {
                 Debug.LogError("[Conversations] Empty conversation label");
-                continue;
+                break;
             }
 
             for (int i = 0; i < conversation.Count; i++) {
@@ -687,29 +687,28 @@ public class Conversations : MonoBehaviour
     }
 
     private void ShowActor(InteriorNPC interior, string actorToShow) {
-        // A missing actor is only logged. The lookup below is still done for any name other than
-        // "player".
-        if(interior.GetInteriorActor(actorToShow) == null) {
+        // A missing actor is only logged and then skipped, for any name other than "player".
+        if(interior != null && interior.GetInteriorActor(actorToShow) == null) {
             Debug.LogWarning("[Conversations] No such actor position as" + actorToShow);
         }
 
         if (actorToShow == "player") {
             Game.Instance.PC.avatar.GetComponent<SpriteRenderer>().enabled = true;
         }
-        else {
+        else if (interior != null && interior.GetInteriorActor(actorToShow) != null) {
             interior.GetInteriorActor(actorToShow).go.GetComponent<SpriteRenderer>().enabled = true;
         }
     }
 
     private void HideActor(InteriorNPC interior, string actorToHide) {
-        if (interior.GetInteriorActor(actorToHide) == null) {
+        if (interior != null && interior.GetInteriorActor(actorToHide) == null) {
             Debug.LogWarning("[Conversations] No such actor position as" + actorToHide);
         }
 
         if(actorToHide == "player") {
             Game.Instance.PC.avatar.GetComponent<SpriteRenderer>().enabled = false;
         }
-        else {
+        else if (interior != null && interior.GetInteriorActor(actorToHide) != null) {
             interior.GetInteriorActor(actorToHide).go.GetComponent<SpriteRenderer>().enabled = false;
         }
     }
