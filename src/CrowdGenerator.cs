@@ -75,15 +75,12 @@ public class CrowdGenerator : MonoBehaviour
             Transform destPosition;
 
 
-            // Loops until a different spawn point comes up, so it never ends if the pool has only
-            // one spawn point.
-            while (true)
+            // Tries several times for a different spawn point; if the pool has only one spawn
+            // point, that same point is kept.
+            destPosition = GetRandomSpawn(spawnPosition);
+            for (int attempt = 0; attempt < 10 && destPosition == spawnPosition; attempt++)
             {
                 destPosition = GetRandomSpawn(spawnPosition);
-                if (destPosition != spawnPosition)
-                {
-                    break;
-                }
             }
             destPos = destPosition.position;
             passingNPC.spawn = spawnPosition;
