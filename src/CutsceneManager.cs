@@ -221,6 +221,11 @@ public class CutsceneManager : StateKitLite<CutsceneManagerStates> {
 		Game.Instance.EnableBehaviors();
 		Game.Instance.trafficManager.IsParkingLaneStopped = false;
 		Game.Instance.PauseTime(false);
+		Game.Instance.screenFader.FadeIn();
+		Belt.Instance.IsActive = true;
+		if (this.cutscenePrefab != null) {
+			Destroy(this.cutscenePrefab);
+		}
 
 		Time.timeScale = 1f;
 		currentState = CutsceneManagerStates.Idle;
