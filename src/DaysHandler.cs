@@ -158,6 +158,10 @@ public static class DaysHandler
 	{
 		string dayDescription = string.Empty;
 		
+		if (days.Count == 0) {
+			InitializeDays();
+		}
+
 		if (days.ContainsKey(dayNum)) {
 			dayDescription = Strings.GetString(days[dayNum].descStringID, days[dayNum].description);
 			Debug.Log(string.Format("[Days Handler] DESC: {0}", dayDescription));
