@@ -212,20 +212,23 @@ public class Debrief : StateKitLite<DebrifingStates>
 	private void UpdateMoney()
 	{
 		// Check if the ticket quota was met
-		if (Globals.TicketsIssued >= 2 * Globals.TicketsRequired)
+		if (Globals.TicketsRequired > 0)
 		{
-			// Doubling
-			Globals.Money += Mathf.RoundToInt(GameSettings.Paycheck * GameSettings.MoneyBonus);
-		}
-		if (Globals.TicketsIssued >= Globals.TicketsRequired)
-		{
-			// Quota Reached
-			Globals.Police += GameSettings.TicketQuotaPoliceBonus;
-		}
-		else
-		{
-			// Quota Not Reached
-			Globals.Police += GameSettings.NoTicketQuotaPolicePenalty;
+			if (Globals.TicketsIssued >= 2 * Globals.TicketsRequired)
+			{
+				// Doubling
+				Globals.Money += Mathf.RoundToInt(GameSettings.Paycheck * GameSettings.MoneyBonus);
+			}
+			if (Globals.TicketsIssued >= Globals.TicketsRequired)
+			{
+				// Quota Reached
+				Globals.Police += GameSettings.TicketQuotaPoliceBonus;
+			}
+			else
+			{
+				// Quota Not Reached
+				Globals.Police += GameSettings.NoTicketQuotaPolicePenalty;
+			}
 		}
 
 		// Check to see if player reported

@@ -67,6 +67,11 @@ public class DebriefTests
 			Assert.Contains("[Debrief] Required tasks failed", World.Log);
 			Assert.Equal(1090, Globals.Money);
 			Assert.Equal(7, Globals.Police);
+
+			// No quota: the pay alone, with no bonus and no quota change to the police stat.
+			Finish(2, 0, 0);
+			Assert.Equal(1200, Globals.Money);
+			Assert.Equal(0, Globals.Police);
 		}
 		finally { Restore(); }
 	}
