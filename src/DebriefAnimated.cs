@@ -307,9 +307,9 @@ public class DebriefAnimated : MonoBehaviour {
                 }
                 if (statTexts.ContainsKey(type)) {
                     if (type == StatsChange.StatChangeType.People) {
-                        // This reads statValues from the last loop step, not commentFinalValues,
-                        // so People can end slightly short of its exact final value.
-                        peopleStats = Mathf.Clamp(Mathf.RoundToInt(statValues[type]), -100, 100);
+                        // This reads commentFinalValues, not statValues from the last loop step,
+                        // so People ends on its exact final value.
+                        peopleStats = Mathf.Clamp(Mathf.RoundToInt(commentFinalValues[type]), -100, 100);
                         statsUI[type].statText.text = GetPeopleStandingsText();
                     }
                     else if (type == StatsChange.StatChangeType.Money) {
