@@ -41,7 +41,7 @@ public class DemoCanvasController : MonoBehaviour {
 
         RedLight.color = new Color(RedLight.color.r, RedLight.color.g, RedLight.color.b, Mathf.Clamp01(alpha));
         // Blue is the inverse of red, so one light fades in while the other fades out.
-        BlueLight.color = new Color(RedLight.color.r, RedLight.color.g, RedLight.color.b, 1-Mathf.Clamp01(alpha));
+        BlueLight.color = new Color(BlueLight.color.r, BlueLight.color.g, BlueLight.color.b, 1-Mathf.Clamp01(alpha));
 
 
     }
@@ -62,10 +62,10 @@ public class DemoCanvasController : MonoBehaviour {
 
 		// Loops until alpha goes below 0, so the last frame is clamped to 0.
 		while (alpha >= 0) {
-			Blocker.color = new Color(Blocker.color.r, Blocker.color.r, Blocker.color.r, Mathf.Clamp01(alpha));
-			RedLight.color = new Color(RedLight.color.r, RedLight.color.r, RedLight.color.r, Mathf.Clamp01(alpha));
-			BlueLight.color = new Color(BlueLight.color.r, BlueLight.color.r, BlueLight.color.r, Mathf.Clamp01(alpha));
-			textContainer.color = new Color(textContainer.color.r, textContainer.color.r, textContainer.color.r, Mathf.Clamp01(alpha));
+			Blocker.color = new Color(Blocker.color.r, Blocker.color.g, Blocker.color.b, Mathf.Clamp01(alpha));
+			RedLight.color = new Color(RedLight.color.r, RedLight.color.g, RedLight.color.b, Mathf.Clamp01(alpha));
+			BlueLight.color = new Color(BlueLight.color.r, BlueLight.color.g, BlueLight.color.b, Mathf.Clamp01(alpha));
+			textContainer.color = new Color(textContainer.color.r, textContainer.color.g, textContainer.color.b, Mathf.Clamp01(alpha));
 			tapToContinue.color = new Color(tapToContinue.color.r, tapToContinue.color.g, tapToContinue.color.b, Mathf.Clamp01(alpha));
 
 			alpha -= Time.deltaTime * 2;
@@ -79,7 +79,7 @@ public class DemoCanvasController : MonoBehaviour {
 		float alpha = 0;
 
 		while (alpha <= 1) {
-			tapToContinue.color = new Color(tapToContinue.color.r, tapToContinue.color.r, tapToContinue.color.r, Mathf.Clamp01(alpha));
+			tapToContinue.color = new Color(tapToContinue.color.r, tapToContinue.color.g, tapToContinue.color.b, Mathf.Clamp01(alpha));
 
 			alpha += Time.deltaTime * 2;
 			yield return null;
