@@ -72,7 +72,8 @@ public class DumpTruck : StateKitLite<DumpTruckState> {
 			if( car != null && car.isActiveAndEnabled ) car.StopAllCoroutines();
 		
 		} else {
-			currentTween.play();
+			if( currentState == DumpTruckState.Move ) currentTween.destroy();
+			else currentTween.play();
 		
 			// Cycling through Inactive re-runs Move_Enter, which restarts the tween and the Stop
 			// animation timer that pausing cancelled.

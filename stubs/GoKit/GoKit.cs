@@ -93,6 +93,11 @@ public class GoTween : AbstractGoTween
 	internal float elapsed;
 	internal bool started;
 
+	public void destroy()
+	{
+		Go.Remove(this);
+	}
+
 	// Returns true once the tween has finished.
 	internal bool Advance(float dt)
 	{
@@ -187,6 +192,14 @@ public class Go : MonoBehaviour
 		GoTween tween = new GoTween { target = target, duration = duration, config = config };
 		instance.tweens.Add(tween);
 		return tween;
+	}
+
+	internal static void Remove(GoTween tween)
+	{
+		if (instance != null)
+		{
+			instance.tweens.Remove(tween);
+		}
 	}
 
 	public static void killAllTweensWithTarget(object target)
