@@ -73,6 +73,7 @@ public class EngineSound : MonoBehaviour {
 			if( running )
 			{
 				running = false;
+				Sounds.PostEvent( stopEvent, gameObject );
 			}
 			if( idle )
 			{
