@@ -84,6 +84,8 @@ public class GameCamera : MonoBehaviour
 
 	private float currentAvgFPS;
 
+	private Scenes lastSceneOverride = Scenes.Normal;
+
 	public Camera Camera
 	{
 		get
@@ -156,6 +158,14 @@ public class GameCamera : MonoBehaviour
 
 	public void ResetCamera(Scenes sceneOverride)
 	{
+		if (sceneOverride == Scenes.Last)
+		{
+			sceneOverride = lastSceneOverride;
+		}
+		else
+		{
+			lastSceneOverride = sceneOverride;
+		}
 		width = Screen.width;
 		height = Screen.height;
 		// Integer scale of floor(height / 360), at least 1. For example, 1080 gives 3, and
