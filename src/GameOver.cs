@@ -87,7 +87,7 @@ public class GameOver: StateKitLite<GameOverStates>
             papers[name].SetActive(false);
         }
         // Setting up text data
-        if (Globals.EndDay != Game.EndDayReasons.DemoEnd && entries.ContainsKey(Globals.GameOverReason))
+        if (Globals.EndDay != Game.EndDayReasons.DemoEnd && entries.ContainsKey(Globals.GameOverReason.ToLower()))
         {
             string type = Globals.GameOverReason.ToLower();
             #region ANALYTICS
