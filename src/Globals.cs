@@ -2398,13 +2398,14 @@ end
             {
                 Debug.LogError("[Globals] Not boolean expression: " + condition);
             }
-            // Only snippets that compiled and ran get stored. The generated name is returned
-            // either way, and CheckConditions indexes luaConditions with it.
+            // Snippets that fail to compile or run are stored as a function returning false. The
+            // generated name is returned either way, and CheckConditions indexes luaConditions with it.
             luaConditions[functionName] = lua.Globals.Get(functionName);
         }
         catch (MoonSharp.Interpreter.InterpreterException)
         {
             Debug.LogError("[Globals] Condition Lua error in: " + condition);
+            luaConditions[functionName] = DynValue.NewCallback((ctx, args) => DynValue.False);
         }
         return functionName;
     }

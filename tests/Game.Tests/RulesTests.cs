@@ -185,5 +185,6 @@ public class RulesTests
 		Assert.Equal(9, Globals.LocalVariables["l_lua"]);
 		Assert.Equal(-100, Globals.Mafia);
 		Assert.True(Holds("lua: globals.g_lua == 4 and not flags.f_none"));
+		Assert.False(Holds("lua: game.money >="));
 	}
 }
