@@ -50,9 +50,10 @@ public class Gun : MonoBehaviour
 		this.bulletPrefabObj.transform.rotation = Quaternion.Euler(0f, 0f, z);
 		Sounds.PostEvent(wwiseEvent, base.gameObject);
 		VibrationSystem.VibrationManager.Vibrate(VibrationSystem.VibrationType.Fast_Pop);
-		Go.to(this.bulletPrefabObj.transform, this.GetBulletSpeed(targetPos), new GoTweenConfig().position(targetPos, false).onComplete(delegate(AbstractGoTween c)
+		GameObject bullet = this.bulletPrefabObj;
+		Go.to(bullet.transform, this.GetBulletSpeed(targetPos), new GoTweenConfig().position(targetPos, false).onComplete(delegate(AbstractGoTween c)
 		{
-			this.ShotComplete(this.bulletPrefabObj);
+			this.ShotComplete(bullet);
 		}));
 		// Shooting is not blocked at zero ammo; the count only stops decreasing, so callers check
 		// HasAmmo.
