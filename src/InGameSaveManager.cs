@@ -257,7 +257,11 @@ public static class InGameSaveManager
     /// </summary>
     static void DeleteSaveOnCloud(TelteVel.Interface.GameSaveDescription saveDesc)
     {
-        // saveDesc must not be null. CreateSaveDescForSave returns null for a missing file.
+        // CreateSaveDescForSave returns null for a missing file, and then there is nothing to delete.
+        if (saveDesc == null)
+        {
+            return;
+        }
         string title = saveDesc.Title;
         Debug.LogError("DeleteSaveOnCloud");
         if (CloudConnectionState == TelteVel.ConnectionState.Disconnected)
@@ -266,7 +270,7 @@ public static class InGameSaveManager
         }
         if (PlatformConnected && TelteVel.GamingPlatformManager.GameSaves.Initialized)
         {
-            Debug.Log("[InGameSaveManager]Delete save: " + title + " " + _gSaves.Count);
+            Debug.Log("[InGameSaveManager]Delete save: " + title + " " + (_gSaves == null ? 0 : _gSaves.Count));
             if (title.Contains("/") || title.Contains("" + Path.DirectorySeparatorChar))
             {
                 title = title.Replace("/", "__").Replace(Path.DirectorySeparatorChar + "" , "__");
@@ -289,7 +293,7 @@ public static class InGameSaveManager
         }
         if (PlatformConnected && TelteVel.GamingPlatformManager.GameSaves.Initialized)
         {
-            Debug.Log("[InGameSaveManager]Modificate save: " + saveDesc.Title + " " + _gSaves.Count);
+            Debug.Log("[InGameSaveManager]Modificate save: " + saveDesc.Title + " " + (_gSaves == null ? 0 : _gSaves.Count));
             AddSaveToCloud(saveDesc);
         }
     }
@@ -312,8 +316,12 @@ public static class InGameSaveManager
         }
         if (PlatformConnected && TelteVel.GamingPlatformManager.GameSaves.Initialized)
         {
-            Debug.Log("[InGameSaveManager]Add save: " + saveDesc.Title + " " + _gSaves.Count);
-            // File.ReadAllBytes throws if the file is missing. Nothing here catches that.
+            Debug.Log("[InGameSaveManager]Add save: " + saveDesc.Title + " " + (_gSaves == null ? 0 : _gSaves.Count));
+            // A missing local file is skipped, since there is nothing to upload.
+            if (!File.Exists(Application.persistentDataPath + Path.DirectorySeparatorChar + "Profiles" + Path.DirectorySeparatorChar + saveDesc.Title))
+            {
+                return;
+            }
             byte[] data = File.ReadAllBytes(Application.persistentDataPath + Path.DirectorySeparatorChar + "Profiles" + Path.DirectorySeparatorChar + saveDesc.Title);
             Debug.Log("[InGameSaveManager]Wysylam " + data.Length + " bytow");
             TelteVel.Interface.GameSave mynewSave = new TelteVel.Interface.GameSave();
@@ -1301,7 +1309,7 @@ public static class InGameSaveManager
         }
         else
         {
-            Debug.LogError("[InGameSaveManager] File: " + saveFile.FullName + " does not exist.");
+            Debug.LogError("[InGameSaveManager] File: " + (saveFile != null ? saveFile.FullName : "null") + " does not exist.");
             return null;
         }
         return new TelteVel.Interface.GameSaveDescription() { Title = title, TextDescription = title };
@@ -2237,7 +2245,11 @@ public static class InGameSaveManager
             // GetLastAutoSave is called twice. The cloud delete runs first while the file still
             // exists, because CreateSaveDescForSave checks that it does.
             updateSaveAndProfileInfoOnCloud(InGameSaveManager.CloudChangeMode.Delete, GetLastAutoSave("NO"));
-            File.Delete(GetLastAutoSave("NO").FullName);
+            FileInfo lastAutoSave = GetLastAutoSave("NO");
+            if (lastAutoSave != null)
+            {
+                File.Delete(lastAutoSave.FullName);
+            }
         }
     }
     /// <summary>
