@@ -210,9 +210,9 @@ public class InteriorsManager : MonoBehaviour {
 					// Build event from data row
 					InteriorEvent e = new InteriorEvent();
 					if(String.IsNullOrEmpty(row.NAME)) {
-						// Unnamed events are named interior:first-conversation; this runs before
-						// the empty-list check, so an empty CONVERSATIONS list fails here.
-						e.name = row.INTERIOR.ToLower() + ":" + row.CONVERSATIONS[0].ToLower();
+						// Unnamed events are named interior:first-conversation; with an empty
+						// CONVERSATIONS list the conversation part is left empty.
+						e.name = row.INTERIOR.ToLower() + ":" + (row.CONVERSATIONS.Count > 0 ? row.CONVERSATIONS[0].ToLower() : "");
 					} else {
 						e.name = row.NAME.ToLower();
 					}
