@@ -228,8 +228,7 @@ public class MGPokerHandsCalculator
         if (isFlush == false)
             return null;
 
-        // All five ranks are stored in descending order, but CompareFlush reads only the first
-        // two.
+        // All five ranks are stored in descending order, and CompareFlush reads them all.
         return new MGPokerHandsCalculator.Result(MGPokerHandsCalculator.Hands.Flush, (int)tempHand[0].rank, (int)tempHand[1].rank, (int)tempHand[2].rank, (int)tempHand[3].rank, (int)tempHand[4].rank);
     }
 
@@ -318,7 +317,7 @@ public class MGPokerHandsCalculator
         List<MGPokerCard> tempHand = new List<MGPokerCard>(currentHand);
         tempHand = tempHand.OrderByDescending(s => (int)s.rank).ToList();
 
-        // All five ranks are stored high to low; CompareHighCard uses only value1 and value2.
+        // All five ranks are stored high to low; CompareHighCard uses all five.
         return new MGPokerHandsCalculator.Result(MGPokerHandsCalculator.Hands.HighCard, (int)tempHand[0].rank, (int)tempHand[1].rank, (int)tempHand[2].rank, (int)tempHand[3].rank, (int)tempHand[4].rank);
     }
 
@@ -385,7 +384,7 @@ public class MGPokerHandsCalculator
     }
 
     /// <summary>
-    /// Only the two highest cards decide. For example, A-K-9-5-2 against A-K-8-6-3 is a draw.
+    /// Compares all five ranks in order, highest first. For example, A-K-9-5-2 beats A-K-8-6-3.
     /// </summary>
     private MGPoker.FinalGameResult CompareFlush(MGPokerHandsCalculator.Result playerResult, MGPokerHandsCalculator.Result opponentResult)
     {
@@ -407,6 +406,9 @@ public class MGPokerHandsCalculator
             return MGPoker.FinalGameResult.Loss;
         }
         
+        int cmp = new[] { playerResult.value3 - opponentResult.value3, playerResult.value4 - opponentResult.value4, playerResult.value5 - opponentResult.value5 }.FirstOrDefault(d => d != 0);
+        if (cmp != 0)
+            return cmp > 0 ? MGPoker.FinalGameResult.Win : MGPoker.FinalGameResult.Loss;
         return MGPoker.FinalGameResult.Draw;
     }
 
@@ -473,7 +475,7 @@ public class MGPokerHandsCalculator
     }
 
     /// <summary>
-    /// Only the top two ranks are compared; the remaining three never break a tie.
+    /// Compares all five ranks in order, highest first; a draw only if all of them match.
     /// </summary>
     private MGPoker.FinalGameResult CompareHighCard(MGPokerHandsCalculator.Result playerResult, MGPokerHandsCalculator.Result opponentResult)
     {
@@ -496,6 +498,9 @@ public class MGPokerHandsCalculator
             return MGPoker.FinalGameResult.Loss;
         }
         
+        int cmp = new[] { playerResult.value3 - opponentResult.value3, playerResult.value4 - opponentResult.value4, playerResult.value5 - opponentResult.value5 }.FirstOrDefault(d => d != 0);
+        if (cmp != 0)
+            return cmp > 0 ? MGPoker.FinalGameResult.Win : MGPoker.FinalGameResult.Loss;
         return MGPoker.FinalGameResult.Draw;
     }
 

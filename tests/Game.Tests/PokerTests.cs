@@ -33,5 +33,8 @@ public class PokerTests
 		Assert.Equal(MGPoker.FinalGameResult.Win, calc.CompareSimilarHands(kings, queens));
 		Assert.Equal(MGPoker.FinalGameResult.Loss, calc.CompareSimilarHands(queens, kings));
 		Assert.Equal(MGPoker.FinalGameResult.Draw, calc.CompareSimilarHands(kings, calc.CalculateHand(Hand((R.King, S.Spades), (R.King, S.Diamonds), (R.Two, S.Clubs), (R.Five, S.Clubs), (R.Nine, S.Clubs)))));
+		var nine = calc.CalculateHand(Hand((R.Ace, S.Hearts), (R.King, S.Clubs), (R.Nine, S.Hearts), (R.Five, S.Spades), (R.Two, S.Hearts)));
+		var eight = calc.CalculateHand(Hand((R.Ace, S.Spades), (R.King, S.Diamonds), (R.Eight, S.Clubs), (R.Six, S.Clubs), (R.Three, S.Hearts)));
+		Assert.Equal(MGPoker.FinalGameResult.Win, calc.CompareSimilarHands(nine, eight));
 	}
 }
