@@ -395,11 +395,11 @@ public class MGTrunk : MiniGame {
 
                 if (hiddenElement == null) {
                     Debug.LogWarning("[MGTrunk] There is no such a hidden element " + id);
+                    hiddenElement = Instantiate(hiddenElementPrefabs[UnityEngine.Random.Range(0, hiddenElementPrefabs.Count)]) as GameObject;
                 }
             }
 
-            // If no prefab matched, hiddenElement is still null here, and this line throws after
-            // the warning.
+            // If no prefab matched, a random hidden prefab was used after the warning.
             hiddenElement.name = "Contraband";
             hiddenElement.transform.SetParent(container.transform);
             hiddenElement.transform.localScale = Vector3.one;
@@ -523,7 +523,7 @@ public class MGTrunk : MiniGame {
 
         // exceeds the grid area
         if (rect.anchoredPosition.x <= (width - 1) * cellSize) {
-            if (rect.anchoredPosition.y <= (height - 1) * height) {
+            if (rect.anchoredPosition.y >= -(height - 1) * cellSize) {
                 if (rect.anchoredPosition.x >= 0) {
                     if (rect.anchoredPosition.y <= 0) {
                         return true;
