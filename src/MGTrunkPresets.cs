@@ -64,13 +64,13 @@ public class MGTrunkPresets {
         // Values outside 2..7 are clamped because only those groups exist.
         minMoves = Mathf.Clamp(minMoves, 2, 7);
         
-        // This replaces the dictionary with the chosen group, so later calls only see that group.
-        presets = (from preset in presets
+        // This selects the chosen group into a local dictionary, leaving all presets for later calls.
+        Dictionary<string, string> group = (from preset in presets
             where preset.Key.StartsWith(PRESET_PREFIX + minMoves)
             select preset).ToDictionary(k => k.Key, v => v.Value);
 
         // Indices must run from 0 with no gaps, or the built key will not exist.
-        string randPresets = presets[PRESET_PREFIX + minMoves + "_" + Random.Range(0, presets.Count)];
+        string randPresets = group[PRESET_PREFIX + minMoves + "_" + Random.Range(0, group.Count)];
             
         char[] symbols = randPresets.ToCharArray();
         int x = 0;
