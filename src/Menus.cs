@@ -603,13 +603,13 @@ public class Menus : StateKitLite<InGameMenuState>
 				{
 					if ((GetCurrentState() == InGameMenuState.Initialized || GetCurrentState() == InGameMenuState.Hidden) && !Game.IsPaused)
 					{
-						// When the menu is already open, or the game is paused, Escape quits the
-						// application instead of closing the menu.
+						// When the menu is already open, or the game is paused, Escape closes the
+						// menu and resumes the game instead.
 						ChangeState(InGameMenuState.TopMenu); 
 					}
 					else
 					{
-						Application.Quit();
+						ChangeState(InGameMenuState.Hidden);
 					}
 				}
 			}

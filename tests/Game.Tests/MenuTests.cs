@@ -82,7 +82,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void ShiftRQuitsToTheMenuAndEscapeOnAnOpenMenuQuits()
+	public void ShiftRQuitsToTheMenuAndEscapeClosesAnOpenMenu()
 	{
 		var menus = ToBriefing();
 		Engine.PressKey(KeyCode.LeftShift);
@@ -99,7 +99,9 @@ public class MenuTests
 		Engine.Frame();
 		Engine.PressKey(KeyCode.Escape);
 		Engine.Frame();
-		Assert.True(Engine.QuitRequested);
+		Assert.False(Engine.QuitRequested);
+		Assert.Equal(InGameMenuState.Hidden, menus.GetCurrentState());
+		Assert.False(Game.IsPaused);
 	}
 
 	[Fact]
