@@ -10,6 +10,7 @@ public class MobileDisabler : MonoBehaviour {
     /// </summary>
     void Awake()
     {
+        if (!Application.isMobilePlatform) return;
         for (int i = 0; i < toDisable.Length; i++)
         {
             toDisable[i].enabled = false;
