@@ -364,14 +364,14 @@ public class People : MonoBehaviour
 		{
 			ActorDefinition actorDefinition = new ActorDefinition();
 			// Names, models, materials and attachments are lowercased, so lookups must use
-			// lowercase keys; a null field in the data throws here. Duplicate names overwrite
+			// lowercase keys; a null name, model or material in the data throws here. Duplicate names overwrite
 			// earlier rows but still add their weight to totalRandom.
 			actorDefinition.name = row.NAME.ToLower();
 			actorDefinition.model = row.MODEL.ToLower();
 			actorDefinition.material = row.MATERIAL.ToLower();
 			actorDefinition.random = row.RANDOM;
 			actorDefinition.speed = row.SPEED;
-			actorDefinition.attachment = row.ATTACHMENT.ToLower();
+			actorDefinition.attachment = row.ATTACHMENT == null ? null : row.ATTACHMENT.ToLower();
 
 			totalRandom += actorDefinition.random;
 
