@@ -449,10 +449,11 @@ public class Precinct:StateKitLite<PrecinctStates>
 
 		if(activeQueue == null)
 		{
-			// Only the inner loop breaks after a removal; the outer loop keeps going over entries,
-			// so a later actor's auto chain can replace activeQueue in the same frame.
+			// The outer loop stops once a chain has been taken, so only one auto chain starts per
+			// frame and the others wait for a later frame.
 			foreach(var c in entries)
 			{
+				if(activeQueue != null) {break;}
 				var lines = c.Value;
 				foreach(var e in lines)
 				{
