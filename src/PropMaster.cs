@@ -64,7 +64,7 @@ public class PropMaster : MonoBehaviour
 			}
 			// A row lacking either condition list is logged and dropped. Its key still exists,
 			// possibly with an empty list.
-			if (propData.showConditions.Count == 0 || propData.hideConditions.Count == 0)
+			if (propData.showConditions == null || propData.hideConditions == null || propData.showConditions.Count == 0 || propData.hideConditions.Count == 0)
 			{
 				Debug.LogError("[Prop Master] Both show and hide conditions need to set for:" + key);
 			}
