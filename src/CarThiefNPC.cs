@@ -455,8 +455,11 @@ public class CarThiefNPC : StateKitLite<CarThiefNPCStates>, IArrestable
 			Globals.Rewards(attachedEvent.rewards);
 		}
 
-		// attachedEvent is dereferenced here without the null checks used above.
-		Globals.Rewards(attachedEvent.done);
+		// The done rewards are given in every case when there is an event.
+		if (attachedEvent != null)
+		{
+			Globals.Rewards(attachedEvent.done);
+		}
 		collider2d.enabled = false;
         // Cleanup order: unregister the arrestable, return the person to the pool, release the
         // chaser, then clear the car's target flag. Destroy(this) removes only this component.

@@ -208,9 +208,9 @@ public class RadioThiefNPC : StateKitLite<RadioThiefNPCStates>, IArrestable
     {
         if (attachedEvent.despawns.Count > 0)
         {   
-            // With despawns set, the destination is picked only once; destination was reset in
-            // Init, then set by the Appear callback.
-            if (destination != null)
+            // With despawns set, the destination is picked only once; until then it is still the
+            // car's passenger spawn set by the Appear callback.
+            if (destination != null && destination != parkedCarSlot.parkedCar.passengerSpawns[0])
             {
                 return;
             }
@@ -396,9 +396,11 @@ public class RadioThiefNPC : StateKitLite<RadioThiefNPCStates>, IArrestable
             Globals.Rewards(attachedEvent.rewards);
             }
 
-        // The done rewards are given in every case; this uses attachedEvent without checking it
-        // for null.
-        Globals.Rewards(attachedEvent.done);
+        // The done rewards are given in every case when there is an event.
+        if (attachedEvent != null)
+        {
+            Globals.Rewards(attachedEvent.done);
+        }
         collider2d.enabled = false;
         ArrestableDespawned();
         People.DisposePerson(gameObject);
