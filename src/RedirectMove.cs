@@ -21,8 +21,7 @@ public class RedirectMove : MonoBehaviour {
 	Selectable standardRightS;
 	void Awake () {
 		thisButton = GetComponent<Button> ();
-		// Static events are subscribed but never unsubscribed, so a destroyed button stays in the
-		// event lists.
+		// Static events are subscribed here and unsubscribed in OnDestroy.
 		OptionsMenu.CheckButtonEnabled += CheckButtonsEnabled;
 		OptionsMenu.ResetButtonsNavigation += ReturnToStandard;
 		// These are the editor defaults that ReturnToStandard restores.
@@ -32,6 +31,11 @@ public class RedirectMove : MonoBehaviour {
 		standardRightS = thisButton.navigation.selectOnRight;
 	}
 	
+	void OnDestroy () {
+		OptionsMenu.CheckButtonEnabled -= CheckButtonsEnabled;
+		OptionsMenu.ResetButtonsNavigation -= ReturnToStandard;
+	}
+
 	// Update is called once per frame
 	void Update () {
 	}
