@@ -98,7 +98,13 @@ public class ShowLight : BehaviorDesigner.Runtime.Tasks.Action
         {
             Game.Instance.gameCamera.RemoveShadowOccluder(lightImage.gameObject);
             lightImage.SetActive(false);
+            lightImage = null;
         }
+    }
+
+    public override void OnEnd()
+    {
+        Hide();
     }
     
     public override TaskStatus OnUpdate()

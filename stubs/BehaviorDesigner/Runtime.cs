@@ -175,9 +175,10 @@ namespace BehaviorDesigner.Runtime
 			}
 		}
 
-		// The running task ends: the next one begins, or the tree ends.
+		// The running task ends, and is told so: the next one begins, or the tree ends.
 		internal void End(TaskStatus status)
 		{
+			tasks[current].OnEnd();
 			started = false;
 			current++;
 			ExecutionStatus = status == TaskStatus.Failure ? TaskStatus.Failure : current < tasks.Count ? TaskStatus.Running : TaskStatus.Success;
@@ -187,6 +188,10 @@ namespace BehaviorDesigner.Runtime
 		{
 			if (ExecutionStatus == TaskStatus.Running)
 			{
+				if (started)
+				{
+					tasks[current].OnEnd();
+				}
 				ExecutionStatus = TaskStatus.Inactive;
 			}
 		}

@@ -48,6 +48,10 @@ namespace BehaviorDesigner.Runtime.Tasks
 		{
 		}
 
+		public virtual void OnEnd()
+		{
+		}
+
 		internal Task Copy()
 		{
 			return (Task)MemberwiseClone();
