@@ -351,9 +351,9 @@ public class SpawnPointsPool : MonoBehaviour
 				break;
 			}
 		}
-		// Checks spawnWeights but then indexes randomPoints. A table name with no matching scene
-		// object throws here.
-		if (spawnWeights.ContainsKey(spawnKey))
+		// Checks spawnWeights and randomPoints before indexing. A table name with no matching scene
+		// object logs an error and returns null.
+		if (spawnWeights.ContainsKey(spawnKey) && randomPoints.ContainsKey(spawnKey))
 		{
 			return randomPoints[spawnKey].transform;
 		}
