@@ -148,8 +148,9 @@ public class Story : MonoBehaviour {
 	// Load and return all stories for a specific day.
     public List<Event> GetStories() {
 
-        // LoadStories only adds to dayStories and never clears it, so each call appends another
-        // copy of the events for day 0 and the current day.
+        // LoadStories only adds to dayStories, so it is cleared first and each call holds a
+        // single copy of the events for day 0 and the current day.
+        dayStories.Clear();
         LoadStories();
         Game.Instance.conversations.LoadConversations();
 
@@ -169,7 +170,7 @@ public class Story : MonoBehaviour {
 
         // Events are numbered 1..n in the order added, everyday stories first and then the current
         // day's. Event is a class, so this writes "no" into the objects kept in dayStories, and a
-        // later call renumbers the same objects.
+        // later call numbers freshly loaded objects.
         List<Event> tmp = new List<Event>();
         int i = 1;
         foreach(Event ev in ret) {
