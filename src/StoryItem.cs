@@ -57,6 +57,8 @@ public class StoryItem : InterfaceBase, IClickable, ISelectable
 
     private bool highlight;
 
+    private bool leaving;
+
 
     public bool IsSelected { get; set; }
 
@@ -166,6 +168,7 @@ public class StoryItem : InterfaceBase, IClickable, ISelectable
         // Squared once here so the per-frame distance test can compare squared magnitudes without
         // a square root. With the default of 25 the threshold is 625.
         findDistanceSqrt = findDistance * findDistance;
+        leaving = false;
         SetActive(false);
 
         // An empty or missing activation list activates at once; otherwise a poll keeps checking
@@ -509,13 +512,15 @@ public class StoryItem : InterfaceBase, IClickable, ISelectable
         
         // Leave and fail conditions are checked every frame even before activation, as long as
         // their lists are non-empty.
-        if (AttachedEvent.conditionsLeave.Count > 0 && Globals.CheckConditions(AttachedEvent.conditionsLeave))
+        if (!leaving && AttachedEvent.conditionsLeave.Count > 0 && Globals.CheckConditions(AttachedEvent.conditionsLeave))
         {
+            leaving = true;
             Leave();
         }
         
-        if (AttachedEvent.conditionsFail.Count > 0 && Globals.CheckConditions(AttachedEvent.conditionsFail))
+        if (!leaving && AttachedEvent.conditionsFail.Count > 0 && Globals.CheckConditions(AttachedEvent.conditionsFail))
         {
+            leaving = true;
             Fail();
         }
         
