@@ -897,7 +897,7 @@ public class StoryManager: MonoBehaviour
 
         // The hitman appears at whichever of the spawns "left" and "right" is farther from the
         // player. On a tie, it uses left.
-        if (Vector3.Distance(Game.Instance.PC.AvatarTransform.position, left.position) > Vector3.Distance(Game.Instance.PC.AvatarTransform.position, right.position))
+        if (Vector3.Distance(Game.Instance.PC.AvatarTransform.position, left.position) < Vector3.Distance(Game.Instance.PC.AvatarTransform.position, right.position))
         {
             Debug.Log("[Story Manager] Hitman NPC spawned right");
             obj.transform.position = right.position;
@@ -1090,7 +1090,7 @@ public class StoryManager: MonoBehaviour
 
     /// <summary>
     /// Wait events are rebuilt from the save under the same type and day rules as walkers. The
-    /// rebuilt ones are not re-added to activeWaitEvents.
+    /// rebuilt ones are added to activeWaitEvents.
     /// </summary>
     private void LoadWaitNPCEvents()
     {
@@ -1115,6 +1115,7 @@ public class StoryManager: MonoBehaviour
                         obj.transform.SetParent(this.transform);
                         wait.attachedEvent = _event;
                         wait.Run(item);
+                        activeWaitEvents.Add(wait);
                     }
                 }
                 else Debug.Log("<color=\"red\">[FORCEEVENT] tego eventu nie obslugujesz" + item.ETS.type + "</color>");
@@ -1534,9 +1535,9 @@ public class StoryManager: MonoBehaviour
             lastEventCount = events.Count;
         }
         // Round-robin scan over the event list, walking backwards from eventPointer. When the
-        // pointer reaches 0 or below, it wraps to the last index. This assignment also resets
+        // pointer goes below 0, it wraps to the last index. This assignment also resets
         // eventPointer itself.
-        int newEventPointer = (eventPointer <= 0) ? eventPointer = (events.Count-1) : eventPointer;
+        int newEventPointer = (eventPointer < 0) ? eventPointer = (events.Count-1) : eventPointer;
         int start = newEventPointer;
         // Each tick covers about half the list, from start down to end inclusive. Example: 9
         // events gives currentPartCount = ceil(9/2) = 5. The first pass covers 8..3 and the next

@@ -118,4 +118,15 @@ public partial class NpcTests
 		Assert.Empty(InGameSaveManager.timerNPCs);
 		NoFaults();
 	}
+
+	// The story manager scans about half its list a frame from the end and wraps below the first event, so with four
+	// events waiting the first one in the list starts as well.
+	[Fact]
+	public void TheFirstEventInTheListIsReachedByTheScan()
+	{
+		Street(2, "r_00_quota_check");
+		foreach (int n in Enumerable.Range(0, 3)) story.events.Add(World.Live<Story>().GetStories().Find(e => e.name == "r_00_hitman"));
+		Assert.True(World.RunUntil(() => World.Log.Contains("[Story Manager] Check event: r_00_quota_check"), 60));
+		Assert.Equal(3, story.events.Count);
+	}
 }
