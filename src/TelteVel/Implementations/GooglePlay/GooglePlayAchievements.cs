@@ -143,15 +143,15 @@ namespace TelteVel.Implementations.GooglePlay
 		}
 
 		/// <summary>
-		/// Not gated by the enable flags. GetAchievement's result is dereferenced directly, so an
-		/// achievement the service has not loaded makes this throw.
+		/// Not gated by the enable flags. An achievement the service has not loaded is reported as
+		/// not unlocked.
 		/// </summary>
 		public bool IsAchievementUnlocked(string achievementId)
 		{
 		    string googlePlayAchievementId = ConvertGameIdToGooglePlayId(achievementId);
 			GPAchievement gpAchievement = SA.Common.Pattern.Singleton<GooglePlayManager>.Instance.GetAchievement(googlePlayAchievementId);
 
-			return gpAchievement.State == GPAchievementState.STATE_UNLOCKED;
+			return gpAchievement != null && gpAchievement.State == GPAchievementState.STATE_UNLOCKED;
 		}
 
 		#endregion // Public methods
