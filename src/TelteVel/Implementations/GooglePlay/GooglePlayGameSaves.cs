@@ -494,12 +494,12 @@ namespace TelteVel.Implementations.GooglePlay
 		}
 
 		/// <summary>
-		/// A load whose title matches the stored conflict is reported as a Resolve result;
-		/// lastConflict is never cleared, so later loads of that title keep being treated that way.
+		/// A load whose title matches the stored conflict is reported as a Resolve result only while
+		/// a Resolve action is running; other loads of that title are reported as Load results.
 		/// </summary>
 		private void OnActionGameSaveLoaded (GP_SpanshotLoadResult result)
 		{
-            if (lastConflict != null && lastConflict.Snapshot.meta.Title == result.Snapshot.meta.Title)
+            if (lastConflict != null && currentAction != null && currentAction.type == QueueOperationType.Resolve && lastConflict.Snapshot.meta.Title == result.Snapshot.meta.Title)
             {
                 callbacks.Add(new GPQueueElement() { type = QueueOperationType.Resolve, success = result.IsSucceeded });
             }
