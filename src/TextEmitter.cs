@@ -70,6 +70,7 @@ public class TextEmitter : MonoBehaviour
 
     private void Start()
     {
+        texts.Clear();
         for (int i = 0; i < maxTexts; ++i)
         {
             Pair pair = new Pair();
