@@ -295,6 +295,7 @@ public class TrafficCar : StateKitLite<TrafficCarState>
         
         // The slot is marked full as soon as parking starts, so other approaching cars drive past.
         slot.IsFull = true;
+        waitForParkCooldown = 10.0f;
 
         SpawnTireMarks();
     }
@@ -387,8 +388,7 @@ public class TrafficCar : StateKitLite<TrafficCarState>
     void Park_Tick()
     {
         // A finished or failed tree counts as parked. After about 10 seconds the car is also
-        // forced to Parked. The cooldown is never reset here, so a reused car that keeps it may
-        // park at once.
+        // forced to Parked. The cooldown is refilled in Park_Enter, not here.
         if (tree.ExecutionStatus != TaskStatus.Running) // Safety measure against cars not completing parking path
         {
             currentState = TrafficCarState.Parked;
@@ -845,6 +845,7 @@ public class TrafficCar : StateKitLite<TrafficCarState>
 
             if (passengers != null) RemovePassengers();
         }
+        passengers = null;
 
         if (isSpecificParkingCar)
         {
