@@ -217,7 +217,9 @@ public class TrafficManager : StateKitLite<TrafficManagerState>
     {
         if (specificEventCarNames.Contains(carname))
         {
-            specificEventCarNames.Remove(carname);
+            int index = specificEventCarNames.IndexOf(carname);
+            specificEventCarNames.RemoveAt(index);
+            specificEventCarComps.RemoveAt(index);
         }
     }
 
@@ -929,8 +931,8 @@ public class TrafficManager : StateKitLite<TrafficManagerState>
                     result = true;
                     CreateSpecificParkingCar(specificEventCarComps[index]);
                     // Both lists are changed at the same index. This assumes specificEventCarComps
-                    // and specificEventCarNames stay in step, which RemoveSpecificEventCar does
-                    // not keep, since it only removes from the names list.
+                    // and specificEventCarNames stay in step, which RemoveSpecificEventCar also
+                    // keeps by removing from both lists.
                     specificEventCarComps.RemoveAt(index);
                     specificEventCarNames.RemoveAt(index);
                     break;
