@@ -26,7 +26,7 @@ public class WaitForNPCDone : BehaviorDesigner.Runtime.Tasks.Action
 			return TaskStatus.Success;
 		}
 		
-		if (npc.ForcedBreak)
+		if (npc == null || npc.ForcedBreak)
 		{
 			return TaskStatus.Failure;
 		}
