@@ -440,7 +440,6 @@ public class Conversations : MonoBehaviour
                 done = true;
                 Token token = conversation[i];
 
-                //DOL-549 - cause the NPC for line display to be the actor, not the step
                 if (CutsceneManager.IsActive) {
                     // During a cutscene the bubble follows the actor named on the token, not the
                     // NPC passed in. This makes the cutscene manager resolve every token's actor.
@@ -619,7 +618,6 @@ public class Conversations : MonoBehaviour
                     bubbleHandle = PathologicalGames.PoolManager.Pools["Bubbles"].Spawn("OptionsBubble");
                     talkBubble = bubbleHandle.GetComponent<Bubble>();
                     talkBubble.AddOptions(
-                        //08.12.2020 - dirty fix for DOL-545
                         Strings.GetString(token.stringID[0], token.lines[0]),
                         Strings.GetString(token.stringID[1], token.lines[1])
                         );
