@@ -3,12 +3,12 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The cat on a ledge (G25), the teleport (G23) and the story props (G22) on the street of NpcTests.
+// The cat on a ledge, the teleport and the story props on the street of NpcTests.
 public partial class NpcTests
 {
 	static bool Playing(Component c, string anim) { return c.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName(anim); }
 
-	// G25: the animal manager puts its pigeons on the ledge; a pigeon's own once-a-second check finds the ledge's cat,
+	// The animal manager puts its pigeons on the ledge; a pigeon's own once-a-second check finds the ledge's cat,
 	// which creeps up and catches it (the others fly off) and licks itself; the one landing back on its ledge is caught
 	// too; a dead pigeon comes back flying after its 15 s.
 	[Fact]
@@ -36,7 +36,7 @@ public partial class NpcTests
 		NoFaults();
 	}
 
-	// G23: a teleport reward moves the player to its spawn point behind a fade and gives him back idle; an unknown
+	// A teleport reward moves the player to its spawn point behind a fade and gives him back idle; an unknown
 	// spawn moves nobody.
 	[Fact]
 	public void ATeleportRewardMovesThePlayerBehindAFade()
@@ -61,7 +61,7 @@ public partial class NpcTests
 		NoFaults();
 	}
 
-	// G22: the props under the prop master take their PropsDB rows: hidden while no show condition holds, shown when a
+	// The props under the prop master take their PropsDB rows: hidden while no show condition holds, shown when a
 	// story flag makes one hold, hidden by that row's hide conditions, each row once.
 	[Fact]
 	public void StoryPropsFollowTheirRowsConditions()

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// F1-F4, F16, D5: the start boots through Initialization and the splash to the main menu front end.
+// The start boots through Initialization and the splash to the main menu front end.
 public class BootTests
 {
 	static GameState Scene { get { return Game.Instance.sceneManager.GetCurrentState(); } }

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// G15: the day clock in HHMM, as GameLevelController, the parking meters, SkipTime and the debug skips use it.
+// The day clock in HHMM, as GameLevelController, the parking meters, SkipTime and the debug skips use it.
 public class ClockTests
 {
 	// What GameLevelController.Initialize_Exit does for a fresh day: the end time, then the start time (800 when unset).

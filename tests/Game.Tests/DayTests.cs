@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// F5, F8-F13, G9, G15, G24: a new game from the menu through the intro, the briefing, a working day and the debriefing.
+// A new game from the menu through the intro, the briefing, a working day and the debriefing.
 public class DayTests
 {
 	static GameState Scene { get { return Game.Instance.sceneManager.GetCurrentState(); } }
@@ -80,7 +80,7 @@ public class DayTests
 		Assert.Contains("[Analytics] Credits Finished", World.Log);
 	}
 
-	// F14: a custom launch starts on its own day (not behind the purchase wall) and time, with no saves; SkipBriefing goes
+	// A custom launch starts on its own day (not behind the purchase wall) and time, with no saves; SkipBriefing goes
 	// straight to the street.
 	[Fact]
 	public void ACustomLaunchGoesStraightToItsDayAndTime()

@@ -3,7 +3,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-// D1 console, D2 debug keys, D3 SROptions, D4 FPS counter, D5 version label, D8 the editor build script's version bump.
+// The console, the debug keys, SROptions, the FPS counter, the version label, the editor build script's version bump.
 public class DebugTests
 {
 	static void Started()

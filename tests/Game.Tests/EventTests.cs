@@ -4,7 +4,7 @@ using PathologicalGames;
 using UnityEngine;
 using Xunit;
 
-// Story events with more than one person (G6, G7, G18-G20): arrests, the robbery, spectators, interiors, the fire, on
+// Story events with more than one person: arrests, the robbery, spectators, interiors, the fire, on
 // the street of NpcTests with its lanes and the middle slots the police, robbers and firemen park at.
 public partial class NpcTests
 {
@@ -14,7 +14,7 @@ public partial class NpcTests
 		Assert.DoesNotContain(err.ToString().Split('\n'), line => line.Contains("Exception") && !line.Contains("InGameSaveManager"));
 	}
 
-	// G6: the fleeing shoplifter is highlighted near the player, detained with the handcuffs, the squad car comes, the
+	// The fleeing shoplifter is highlighted near the player, detained with the handcuffs, the squad car comes, the
 	// officer walks the prisoner to it and drives off; the thief counts as caught and the event's rewards are given.
 	[Fact]
 	public void AFleeingShoplifterIsArrestedAndTakenToThePoliceCar()
@@ -43,7 +43,7 @@ public partial class NpcTests
 		NoFaults();
 	}
 
-	// G7: the robbers leave their car for the shop; called out one by one, the first is shot in the shoot-out, the
+	// The robbers leave their car for the shop; called out one by one, the first is shot in the shoot-out, the
 	// other gets back in and the car flees: one killed, one fugitive, and the scene is cleared on its flag.
 	[Fact]
 	public void ARobberyEndsWithOneRobberShotAndOneEscaped()
@@ -80,7 +80,7 @@ public partial class NpcTests
 		NoFaults();
 	}
 
-	// G18/G10 Attraction: passers-by near the attraction stop to watch and chat; when its leave conditions hold it is
+	// Attraction: passers-by near the attraction stop to watch and chat; when its leave conditions hold it is
 	// removed and the spectators walk on to their despawn.
 	[Fact]
 	public void PassersByGatherAtAnAttractionAndWalkOnWhenItEnds()
@@ -101,7 +101,7 @@ public partial class NpcTests
 		NoFaults();
 	}
 
-	// G10 Timer: a countdown is shown from the event's label; its leave condition (a ticket written) before the time is
+	// Timer: a countdown is shown from the event's label; its leave condition (a ticket written) before the time is
 	// up gives the rewards and takes the display back.
 	[Fact]
 	public void ATimerEndsWithItsRewardsWhenItsConditionHoldsInTime()

@@ -1,12 +1,12 @@
 using UnityEngine;
 using Xunit;
 
-// Story events that need another event or a threshold first (G10): the hitman the mafia sends and the passers-by's
+// Story events that need another event or a threshold first: the hitman the mafia sends and the passers-by's
 // chat (everyday rows of day 0, taken on a working day: on day 0 itself they are listed twice), and the guide who leads
 // on from where an earlier event left him waiting.
 public partial class NpcTests
 {
-	// G10 hitman: at mafia -60 he comes from an edge of the street, walks up to the player and shoots; the player
+	// Hitman: at mafia -60 he comes from an edge of the street, walks up to the player and shoots; the player
 	// dies and the day is ended as a game over for the row's reason (go_terminated). The street has no level controller,
 	// so the newspaper that follows is DayTests' part.
 	[Fact]
@@ -32,7 +32,7 @@ public partial class NpcTests
 		Globals.EndDay = Game.EndDayReasons.None;
 	}
 
-	// G10 chat: at its time a passer-by of the row's group near the player talks to him, the next chat comes 30-49
+	// Chat: at its time a passer-by of the row's group near the player talks to him, the next chat comes 30-49
 	// minutes later, and after the row's three chats the event is over.
 	[Fact]
 	public void AChatTalksToNearPassersByUntilItsCountIsDone()
@@ -60,7 +60,7 @@ public partial class NpcTests
 		NoFaults();
 	}
 
-	// G10 guide: the person the meeting left waiting (parked for reuse) leads the player to the row's goal, the diner,
+	// Guide: the person the meeting left waiting (parked for reuse) leads the player to the row's goal, the diner,
 	// once the meeting's answer has set daily:guide_ready; there the player goes in and the guide is let go.
 	[Fact]
 	public void AGuideLeadsThePlayerFromTheMeetingIntoTheDiner()

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// U1 top menu, U2 options, U6 confirmation dialog, U7 TV selection helpers.
+// The top menu, the options, the confirmation dialog, the TV selection helpers.
 public class MenuTests
 {
 	static GameState Scene { get { return Game.Instance.sceneManager.GetCurrentState(); } }

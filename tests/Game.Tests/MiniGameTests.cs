@@ -5,7 +5,7 @@ using Xunit;
 using R = MGPokerDeck.Rank;
 using S = MGPokerDeck.Suit;
 
-// M1 poker at the game scene's casino (a day's talk), M2 trunk search through MiniGamesManager.
+// Poker at the game scene's casino (a day's talk), the trunk search through MiniGamesManager.
 public class MiniGameTests
 {
 	static void ToMenu()
@@ -28,7 +28,7 @@ public class MiniGameTests
 		hand.AddRange(cards.Select(c => new MGPokerCard(c.Item1, c.Item2)));
 	}
 
-	// M1: day 3's talk at the game scene's casino takes the stake and deals; the hands are then put as a heart flush for
+	// Day 3's talk at the game scene's casino takes the stake and deals; the hands are then put as a heart flush for
 	// the player and a pair of aces for the croupier, so the call shows his cards, wins and pays the pot of 40.
 	[Fact]
 	public void ACalledWinningHandAtTheCasinoPaysThePot()
@@ -81,7 +81,7 @@ public class MiniGameTests
 		return (int)(-piece.rect.anchoredPosition.y / 32) * 7 + (int)(piece.rect.anchoredPosition.x / 32);
 	}
 
-	// M2: seed 3 gives difficulty 4 and the preset p_7_0, the gun one cell below piece 1's top-left; the pieces are
+	// Seed 3 gives difficulty 4 and the preset p_7_0, the gun one cell below piece 1's top-left; the pieces are
 	// dragged as the host drags them, and six drags uncover the gun.
 	[Fact]
 	public void TrunkIsFilledFromItsPresetsAndTheResultReachesTheCarAndStats()

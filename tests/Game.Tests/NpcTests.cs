@@ -4,7 +4,7 @@ using PathologicalGames;
 using UnityEngine;
 using Xunit;
 
-// People and story events on the street (G6-G8, G10, G18): the game scene's spawn points, then the story manager starts
+// People and story events on the street: the game scene's spawn points, then the story manager starts
 // the event from its row of the day's data.
 public partial class NpcTests : System.IDisposable
 {
@@ -41,7 +41,7 @@ public partial class NpcTests : System.IDisposable
 
 	static bool Holds(params string[] conditions) { return Globals.CheckConditions(new List<string>(conditions)); }
 
-	// G10 NPC: the person walks to its goal (the tree's tasks), gets ready, talks, and the story manager lets it go.
+	// NPC: the person walks to its goal (the tree's tasks), gets ready, talks, and the story manager lets it go.
 	[Fact]
 	public void AStoryNpcSpawnsTalksAndIsRemovedWithItsDoneRewards()
 	{
@@ -78,7 +78,7 @@ public partial class NpcTests : System.IDisposable
 		Assert.DoesNotContain("Active story without AttachedEvent", err.ToString());
 	}
 
-	// G10 Wait: a wait gives its rewards when its minutes are up.
+	// Wait: a wait gives its rewards when its minutes are up.
 	[Fact]
 	public void AWaitEndsWhenItsMinutesAreUp()
 	{
@@ -90,7 +90,7 @@ public partial class NpcTests : System.IDisposable
 
 	}
 
-	// G8: a shoplifter walks to the shop, steals, flees with the shopkeeper after it, and escapes: a thief missed.
+	// A shoplifter walks to the shop, steals, flees with the shopkeeper after it, and escapes: a thief missed.
 	[Fact]
 	public void AShoplifterThatEscapesCountsAsMissed()
 	{
@@ -110,7 +110,7 @@ public partial class NpcTests : System.IDisposable
 		Assert.Empty(story.activeArrestableList);
 	}
 
-	// G5/G10 Wanted: one who walks off unreported gives the penalties; reported in sight, the rewards.
+	// Wanted: one who walks off unreported gives the penalties; reported in sight, the rewards.
 	[Fact]
 	public void AWantedPersonRewardsAReportAndPenalisesAnEscape()
 	{
@@ -136,7 +136,7 @@ public partial class NpcTests : System.IDisposable
 		}
 	}
 
-	// G18: passers-by and spectators come from the People pool into the crowd and go back to it at their despawn.
+	// Passers-by and spectators come from the People pool into the crowd and go back to it at their despawn.
 	[Fact]
 	public void TheCrowdSpawnsAndDespawnsThroughThePool()
 	{

@@ -2,7 +2,7 @@ using PathologicalGames;
 using UnityEngine;
 using Xunit;
 
-// Story people and calls that end by their own conditions (G8, G10): walker and preacher on their path, the tagger who
+// Story people and calls that end by their own conditions: walker and preacher on their path, the tagger who
 // gets away, the radio call and the comment that end with their conversation.
 public partial class NpcTests
 {
@@ -42,7 +42,7 @@ public partial class NpcTests
 		NoFaults();
 	}
 
-	// G8 tagger: he appears near the player, walks to a wall out of the player's sight and paints; the player coming
+	// Tagger: he appears near the player, walks to a wall out of the player's sight and paints; the player coming
 	// near makes him flee to the row's despawn (an arrestable while he runs) and, not detained, the row's penalties are
 	// given. Unseen, he paints his time out and goes of himself with the same penalties.
 	[Fact]
@@ -75,7 +75,7 @@ public partial class NpcTests
 		}
 	}
 
-	// G10 radio and comment: the call comes on the player's radio; the conversation held, the story manager lets the
+	// Radio and comment: the call comes on the player's radio; the conversation held, the story manager lets the
 	// radio go with the row's done rewards, and the next call may come.
 	[Fact]
 	public void ARadioCallAndACommentEndWhenTheirConversationIsOver()

@@ -5,7 +5,7 @@ using TelteVel;
 using UnityEngine;
 using Xunit;
 
-// P1, P2, U5: sign-in from the main menu, the store answering unpaid, the demo canvas, HideIfGameIsBought and the pay wall.
+// Sign-in from the main menu, the store answering unpaid, the demo canvas, HideIfGameIsBought and the pay wall.
 public class PlatformTests : IDisposable
 {
 	const BindingFlags Statics = BindingFlags.NonPublic | BindingFlags.Static;
@@ -55,7 +55,7 @@ public class PlatformTests : IDisposable
 		Assert.True(World.RunUntil(() => Menu == MainMenuStates.ShowMenu, 300));
 	}
 
-	// P3: once signed in, a flag or a counter BCAchievements polls unlocks its achievement through the platform, once.
+	// Once signed in, a flag or a counter BCAchievements polls unlocks its achievement through the platform, once.
 	[Fact]
 	public void AchievementsUnlockOnceThroughThePlatform()
 	{

@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// The settings file, the car info that parking rests on (G2, G3, G16, G17) and the conditions/rewards language (G11).
+// The settings file, the car info that parking rests on and the conditions/rewards language.
 public class RulesTests
 {
 	// A started game with its game, flag and variable state cleared.

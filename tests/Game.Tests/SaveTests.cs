@@ -7,7 +7,7 @@ using TelteVel;
 using UnityEngine;
 using Xunit;
 
-// S1-S5, F6, F7, U3, U4: day saves, in-day saves, pruning, the profile info, cloud sync; Continue, load a day, rewind, load game.
+// Day saves, in-day saves, pruning, the profile info, cloud sync; Continue, load a day, rewind, load game.
 // Each job fills the data folder in one start and is played in a second start on the same folder, as two host runs are.
 public class SaveTests : IDisposable
 {

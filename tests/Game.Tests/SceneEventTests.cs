@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Interiors, the intercom and the fire (G19, G20, G25) on the street of NpcTests, with its burning building and ledge of
+// Interiors, the intercom and the fire on the street of NpcTests, with its burning building and ledge of
 // pigeons.
 public partial class NpcTests
 {
@@ -20,7 +20,7 @@ public partial class NpcTests
 		return Object.FindObjectsOfType<Bubble>().FirstOrDefault(b => b.gameObject.activeInHierarchy && b.name.StartsWith("OptionsBubble"));
 	}
 
-	// G19: the pawnbroker's offer runs from its row; the envelope taken gives the conversation's rewards, the row's
+	// The pawnbroker's offer runs from its row; the envelope taken gives the conversation's rewards, the row's
 	// rewards and the interior's exit rewards, and a one-time event is closed.
 	[Fact]
 	public void AnInteriorConversationRunsToItsEndWithItsRewards()
@@ -46,7 +46,7 @@ public partial class NpcTests
 		NoFaults();
 	}
 
-	// G19 intercom: at the tenement's door the panel lists the tenants; an empty flat gives "nobody home", a tenant who
+	// Intercom: at the tenement's door the panel lists the tenants; an empty flat gives "nobody home", a tenant who
 	// sends the officer away leaves the panel open, one who lets him in takes him inside for the interior's talk.
 	[Fact]
 	public void AnIntercomCallIsAnsweredAndItsConversationRuns()
@@ -83,9 +83,9 @@ public partial class NpcTests
 		NoFaults();
 	}
 
-	// G20: the fire starts from its row, the fire engine comes to the row's slot, three firemen put the windows out
+	// The fire starts from its row, the fire engine comes to the row's slot, three firemen put the windows out
 	// (sooner than they would burn out), the building's rewards are given, the truck leaves and the event ends with
-	// its done rewards. G25: the pigeons on the building's ledge fly off and its ledges close while it burns.
+	// its done rewards. The pigeons on the building's ledge fly off and its ledges close while it burns.
 	[Fact]
 	public void AFireIsPutOutByTheFiremenOfTheFireEngine()
 	{

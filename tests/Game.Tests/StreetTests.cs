@@ -3,7 +3,7 @@ using BehaviorDesigner.Runtime;
 using UnityEngine;
 using Xunit;
 
-// The street (G1-G5, G16, G17, G21): the game scene's traffic and parking slots, then the player's own handlers driven as
+// The street: the game scene's traffic and parking slots, then the player's own handlers driven as
 // the clicks and belt buttons do.
 public class StreetTests
 {

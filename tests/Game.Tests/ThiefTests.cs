@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// G8 car and radio thieves: the NPC street with a car parked in slot 4; the story manager starts the row, the thief
+// Car and radio thieves: the NPC street with a car parked in slot 4; the story manager starts the row, the thief
 // finds the car, does its theft and gets away unseen.
 public partial class NpcTests
 {
