@@ -37,7 +37,7 @@ public class DemoCanvasController : MonoBehaviour {
 	void Update () {
 	   // Degrees to radians times frame count: at Speed 5 one cycle takes 72 frames; alpha stays
 	   // in 0..1.
-	   float alpha = (Mathf.Sin(0.017453292f*Time.frameCount*Speed)+1)/2;
+	   float alpha = (Mathf.Sin(Mathf.Deg2Rad*Time.frameCount*Speed)+1)/2;
 
         RedLight.color = new Color(RedLight.color.r, RedLight.color.g, RedLight.color.b, Mathf.Clamp01(alpha));
         // Blue is the inverse of red, so one light fades in while the other fades out.
