@@ -41,12 +41,11 @@ public class Gun : MonoBehaviour
 		this.bulletPrefabObj.transform.localScale = new Vector2(3f, 1f);
 		// The bullet starts 30 units to the side facing the target and 15 up; for example a left
 		// shot starts at (-30, 15) from the gun.
-		this.bulletPrefabObj.transform.position = base.transform.position + new Vector3((float)((!isLeftDir) ? 30 : -30), 15f, 0f);
-		Vector3 vector = targetPos - this.bulletPrefabObj.transform.position;
-		vector.Normalize();
-		// Converts the direction to degrees (57.29578 per radian) so the stretched bullet points
-		// along its path.
-		float z = Mathf.Atan2(vector.y, vector.x) * 57.29578f;
+		this.bulletPrefabObj.transform.position = base.transform.position + new Vector3((!isLeftDir) ? 30 : -30, 15f, 0f);
+		Vector3 direction = targetPos - this.bulletPrefabObj.transform.position;
+		direction.Normalize();
+		// Converts the direction to degrees so the stretched bullet points along its path.
+		float z = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg;
 		this.bulletPrefabObj.transform.rotation = Quaternion.Euler(0f, 0f, z);
 		Sounds.PostEvent(wwiseEvent, base.gameObject);
 		VibrationSystem.VibrationManager.Vibrate(VibrationSystem.VibrationType.Fast_Pop);
@@ -70,9 +69,9 @@ public class Gun : MonoBehaviour
 
 	private float GetBulletSpeed(Vector3 targetPos)
 	{
-		float num = Vector2.Distance(targetPos, base.transform.position);
+		float distance = Vector2.Distance(targetPos, base.transform.position);
 		// Flight time grows with distance: a target 500 units away takes 0.5 s.
-		return num * 0.001f;
+		return distance * 0.001f;
 	}
 
 	private void ShotComplete(GameObject obj)
