@@ -42,55 +42,55 @@ public class ColorCorrectionController : MonoBehaviour
 		correction2.enabled = false;
 		correction3.enabled = false;
 		correction4.enabled = false;
-		int num = Game.CurrentGameTime();
+		int time = Game.CurrentGameTime();
 		float lerpValue = 0f;
-		if (num < 945)
+		if (time < 945)
 		{
 			correction1.enabled = true;
 			correction1.lerpValue = 0f;
 		}
-		if (num >= 945 && num <= 1015)
+		if (time >= 945 && time <= 1015)
 		{
 			// Worked values: 945 gives 0, 959 gives about 0.47, 1000 gives 0.5, and 1015 gives 1.
-			lerpValue = ((num >= 1000) ? ((float)(num - 1000) / 30f + 0.5f) : ((float)(num - 945) / 30f));
+			lerpValue = ((time >= 1000) ? ((float)(time - 1000) / 30f + 0.5f) : ((float)(time - 945) / 30f));
 			correction1.enabled = true;
 			correction1.lerpValue = lerpValue;
 		}
-		if (num > 1015 && num < 1145)
+		if (time > 1015 && time < 1145)
 		{
 			correction2.enabled = true;
 			correction2.lerpValue = 0f;
 		}
-		if (num >= 1145 && num <= 1215)
+		if (time >= 1145 && time <= 1215)
 		{
-			lerpValue = ((num >= 1200) ? ((float)(num - 1200) / 30f + 0.5f) : ((float)(num - 1145) / 30f));
+			lerpValue = ((time >= 1200) ? ((float)(time - 1200) / 30f + 0.5f) : ((float)(time - 1145) / 30f));
 			correction2.enabled = true;
 			correction2.lerpValue = lerpValue;
 		}
-		if (num > 1215 && num < 1345)
+		if (time > 1215 && time < 1345)
 		{
 			correction3.enabled = true;
 			correction3.lerpValue = 0f;
 		}
-		if (num >= 1345 && num <= 1415)
+		if (time >= 1345 && time <= 1415)
 		{
-			lerpValue = ((num >= 1400) ? ((float)(num - 1400) / 30f + 0.5f) : ((float)(num - 1345) / 30f));
+			lerpValue = ((time >= 1400) ? ((float)(time - 1400) / 30f + 0.5f) : ((float)(time - 1345) / 30f));
 			correction3.enabled = true;
 			correction3.lerpValue = lerpValue;
 		}
-		if (num > 1415 && num < 1545)
+		if (time > 1415 && time < 1545)
 		{
 			correction4.enabled = true;
 			correction4.lerpValue = 0f;
 		}
-		if (num >= 1545 && num <= 1615)
+		if (time >= 1545 && time <= 1615)
 		{
-			lerpValue = ((num >= 1600) ? ((float)(num - 1600) / 30f + 0.5f) : ((float)(num - 1545) / 30f));
+			lerpValue = ((time >= 1600) ? ((float)(time - 1600) / 30f + 0.5f) : ((float)(time - 1545) / 30f));
 			correction4.enabled = true;
 			correction4.lerpValue = lerpValue;
 		}
 		// After 1615 the last ramp stays fully blended at 1.
-		if (num > 1615)
+		if (time > 1615)
 		{
 			correction4.enabled = true;
 			correction4.lerpValue = 1f;

@@ -171,8 +171,8 @@ public class GameCamera : MonoBehaviour
 		// Integer scale of floor(height / 360), at least 1. For example, 1080 gives 3, and
 		// 1440x1080 (ratio 1.33) drops to 2.
 		Game.DisplayScale = ((Screen.height >= Constants.height) ? Mathf.FloorToInt(Screen.height / Constants.height) : 1);
-		float num = (float)Screen.width / (float)Screen.height;
-		if (num <= 1.59f && Game.DisplayScale > 1)
+		float aspect = (float)Screen.width / Screen.height;
+		if (aspect <= 1.59f && Game.DisplayScale > 1)
 		{
 			Game.DisplayScale--;
 		}

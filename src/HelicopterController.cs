@@ -60,11 +60,11 @@ public class HelicopterController : MonoBehaviour
 		this.minHeliAmount = Mathf.Clamp(this.minHeliAmount, 0, this.maxHeliAmount);
 		// The upper bound is exclusive for ints, so the +1 makes maxHeliAmount reachable; here 1
 		// to 4 flights.
-		int num = UnityEngine.Random.Range(this.minHeliAmount, this.maxHeliAmount + 1);
+		int flights = UnityEngine.Random.Range(this.minHeliAmount, this.maxHeliAmount + 1);
 		this.currentArrivalTimes = new List<int>();
 		if (!InGameSaveManager.tryToLoad)
 		{
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < flights; i++)
 			{
 				if (this.allArrivalTimes.Count > 0)
 				{

@@ -71,14 +71,13 @@ public class InteractiveProp : InterfaceBase, IClickable, ISelectable
 	public Vector3 GetDestination(PolyNav2D walkmesh)
 	{
 		Vector3 position = base.transform.position;
-		Vector3 position2 = Game.PlayerTransform.position;
+		Vector3 playerPosition = Game.PlayerTransform.position;
 		Vector3 result = position;
 		// A player at or right of the prop (player.x >= prop.x) uses the right-hand sequence.
-		int[] array = ((!(position2.x >= position.x)) ? approachLeftSequence : approachRightSequence);
-		for (int i = 0; i < array.Length; i++)
+		int[] sequence = ((!(playerPosition.x >= position.x)) ? approachLeftSequence : approachRightSequence);
+		for (int i = 0; i < sequence.Length; i++)
 		{
-			Vector3 vector = approachVectors[array[i]];
-			result = position + vector;
+			result = position + approachVectors[sequence[i]];
 			if (walkmesh.PointIsValid(result))
 			{
 				return result;

@@ -180,21 +180,21 @@ public class InteriorCasino : MonoBehaviour, IOptionalInterior
 
 	private void ShowPlayerCards(bool reversed = false)
 	{
-		int num = 0;
+		int index = 0;
 		foreach (MGPokerCard mgpokerCard in this.mgPoker.GetPlayerCards())
 		{
-			this.playerCards[num].sprite = this.GetCardSprite(mgpokerCard.rank, mgpokerCard.suit);
-			num++;
+			this.playerCards[index].sprite = this.GetCardSprite(mgpokerCard.rank, mgpokerCard.suit);
+			index++;
 		}
 	}
 
 	private void ShowOpponentCards(bool reversed = false)
 	{
-		int num = 0;
+		int index = 0;
 		foreach (MGPokerCard mgpokerCard in this.mgPoker.GetOpponentCards())
 		{
-			this.opponentCards[num].sprite = this.GetCardSprite(mgpokerCard.rank, mgpokerCard.suit);
-			num++;
+			this.opponentCards[index].sprite = this.GetCardSprite(mgpokerCard.rank, mgpokerCard.suit);
+			index++;
 		}
 	}
 
@@ -202,23 +202,23 @@ public class InteriorCasino : MonoBehaviour, IOptionalInterior
 	{
 		// Sprite order in allCards is spades 0-12, clubs 13-25, hearts 26-38, diamonds 39-51; the
 		// ace of hearts with rank 0 would be 26.
-		int num = (int)rank;
+		int spriteIndex = (int)rank;
 		switch (suit)
 		{
 		case MGPokerDeck.Suit.Clubs:
-			num += 13;
+			spriteIndex += 13;
 			break;
 		case MGPokerDeck.Suit.Diamonds:
-			num += 39;
+			spriteIndex += 39;
 			break;
 		case MGPokerDeck.Suit.Hearts:
-			num += 26;
+			spriteIndex += 26;
 			break;
 		case MGPokerDeck.Suit.Spades:
-			num += 0;
+			spriteIndex += 0;
 			break;
 		}
-		return this.allCards[num];
+		return this.allCards[spriteIndex];
 	}
 
 	public void SetActive(bool isActive)

@@ -70,8 +70,7 @@ public class Intro : StateKitLite<IntroStates>
 	private void ShowDisclaimer_Enter()
 	{
 		// The disclaimer stays up for 80% of the usual reading time for its length.
-		float num = Game.TextVisibleTime(this.disclaimer.text.Length) * 0.8f;
-		base.Invoke("FinishDisclaimer", num);
+		base.Invoke("FinishDisclaimer", Game.TextVisibleTime(this.disclaimer.text.Length) * 0.8f);
 	}
 
 	private void FinishDisclaimer()

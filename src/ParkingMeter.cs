@@ -26,10 +26,10 @@ public class ParkingMeter : MonoBehaviour
 	private void Update()
 	{
 		// Expired exactly when no paid time is left.
-		bool flag = slot.GetTimeLeftToPaidTimerComplete() == 0;
-		if (expired != flag)
+		bool nowExpired = slot.GetTimeLeftToPaidTimerComplete() == 0;
+		if (expired != nowExpired)
 		{
-			if (flag)
+			if (nowExpired)
 			{
 				animator.Play(expiredState);
 			}
@@ -37,7 +37,7 @@ public class ParkingMeter : MonoBehaviour
 			{
 				animator.Play(validState);
 			}
-			expired = flag;
+			expired = nowExpired;
 		}
 	}
 }

@@ -19,15 +19,15 @@ public static class TimeOfDay
 	{
 		// Game time is read as HHMM, for example 1030 is hour 10, minute 30. That gives indices 2
 		// and 3 and t = 0.5, so for cars Lerp(1, 0.5, 0.5) = 0.75.
-		int num = Game.CurrentGameTime();
-		int num2 = num / 100;
-		int num3 = num % 100;
-		float num4 = (float)num3 / 60f;
+		int time = Game.CurrentGameTime();
+		int hour = time / 100;
+		int minute = time % 100;
+		float t = minute / 60f;
 		// Hours outside the table are clamped to its first or last entry, and the result never
 		// drops below 0.1.
-		int num5 = Mathf.Clamp(num2 - 8, 0, table.Length - 1);
-		int num6 = Mathf.Clamp(num2 - 7, 0, table.Length - 1);
-		return Mathf.Max(0.1f, Mathf.Lerp(table[num5], table[num6], num4));
+		int fromIndex = Mathf.Clamp(hour - 8, 0, table.Length - 1);
+		int toIndex = Mathf.Clamp(hour - 7, 0, table.Length - 1);
+		return Mathf.Max(0.1f, Mathf.Lerp(table[fromIndex], table[toIndex], t));
 	}
 
 	public static float GetCarSpawnFrequency()
