@@ -364,8 +364,8 @@ public class People : MonoBehaviour
 		{
 			ActorDefinition actorDefinition = new ActorDefinition();
 			// Names, models, materials and attachments are lowercased, so lookups must use
-			// lowercase keys; a null name, model or material in the data throws here. Duplicate names overwrite
-			// earlier rows but still add their weight to totalRandom.
+			// lowercase keys; a null name, model or material in the data throws here. Duplicate
+			// names overwrite earlier rows but still add their weight to totalRandom.
 			actorDefinition.name = row.NAME.ToLower();
 			actorDefinition.model = row.MODEL.ToLower();
 			actorDefinition.material = row.MATERIAL.ToLower();
