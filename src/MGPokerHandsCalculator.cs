@@ -406,10 +406,7 @@ public class MGPokerHandsCalculator
             return MGPoker.FinalGameResult.Loss;
         }
         
-        int cmp = new[] { playerResult.value3 - opponentResult.value3, playerResult.value4 - opponentResult.value4, playerResult.value5 - opponentResult.value5 }.FirstOrDefault(d => d != 0);
-        if (cmp != 0)
-            return cmp > 0 ? MGPoker.FinalGameResult.Win : MGPoker.FinalGameResult.Loss;
-        return MGPoker.FinalGameResult.Draw;
+        return CompareLowerRanks(playerResult, opponentResult);
     }
 
     /// <summary>
@@ -498,9 +495,29 @@ public class MGPokerHandsCalculator
             return MGPoker.FinalGameResult.Loss;
         }
         
-        int cmp = new[] { playerResult.value3 - opponentResult.value3, playerResult.value4 - opponentResult.value4, playerResult.value5 - opponentResult.value5 }.FirstOrDefault(d => d != 0);
-        if (cmp != 0)
-            return cmp > 0 ? MGPoker.FinalGameResult.Win : MGPoker.FinalGameResult.Loss;
+        return CompareLowerRanks(playerResult, opponentResult);
+    }
+
+    /// <summary>
+    /// Ranks three to five, highest first, for the hands that store all five; a draw only if all
+    /// of them match.
+    /// </summary>
+    private MGPoker.FinalGameResult CompareLowerRanks(MGPokerHandsCalculator.Result playerResult, MGPokerHandsCalculator.Result opponentResult)
+    {
+        int[] player = { playerResult.value3, playerResult.value4, playerResult.value5 };
+        int[] opponent = { opponentResult.value3, opponentResult.value4, opponentResult.value5 };
+        for (int i = 0; i < player.Length; i++)
+        {
+            if (player[i] > opponent[i])
+            {
+                return MGPoker.FinalGameResult.Win;
+            }
+            else if (player[i] < opponent[i])
+            {
+                return MGPoker.FinalGameResult.Loss;
+            }
+        }
+
         return MGPoker.FinalGameResult.Draw;
     }
 
