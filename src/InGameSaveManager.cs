@@ -318,11 +318,12 @@ public static class InGameSaveManager
         {
             Debug.Log("[InGameSaveManager]Add save: " + saveDesc.Title + " " + (_gSaves == null ? 0 : _gSaves.Count));
             // A missing local file is skipped, since there is nothing to upload.
-            if (!File.Exists(Application.persistentDataPath + Path.DirectorySeparatorChar + "Profiles" + Path.DirectorySeparatorChar + saveDesc.Title))
+            string localPath = Application.persistentDataPath + Path.DirectorySeparatorChar + "Profiles" + Path.DirectorySeparatorChar + saveDesc.Title;
+            if (!File.Exists(localPath))
             {
                 return;
             }
-            byte[] data = File.ReadAllBytes(Application.persistentDataPath + Path.DirectorySeparatorChar + "Profiles" + Path.DirectorySeparatorChar + saveDesc.Title);
+            byte[] data = File.ReadAllBytes(localPath);
             Debug.Log("[InGameSaveManager]Wysylam " + data.Length + " bytow");
             TelteVel.Interface.GameSave mynewSave = new TelteVel.Interface.GameSave();
             mynewSave.SaveDescription = saveDesc;
