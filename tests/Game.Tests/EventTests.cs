@@ -125,7 +125,8 @@ public partial class NpcTests
 	public void TheFirstEventInTheListIsReachedByTheScan()
 	{
 		Street(2, "r_00_quota_check");
-		foreach (int n in Enumerable.Range(0, 3)) story.events.Add(World.Live<Story>().GetStories().Find(e => e.name == "r_00_hitman"));
+		Story.Event hitman = World.Live<Story>().GetStories().Find(e => e.name == "r_00_hitman");
+		story.events.AddRange(new[] { hitman, hitman, hitman });
 		Assert.True(World.RunUntil(() => World.Log.Contains("[Story Manager] Check event: r_00_quota_check"), 60));
 		Assert.Equal(3, story.events.Count);
 	}
