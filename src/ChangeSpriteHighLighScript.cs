@@ -6,14 +6,14 @@ public class ChangeSpriteHighLighScript : MonoBehaviour
 	public Sprite highlightSprite;
 
 	/// <summary>
-	/// Destroy takes effect at the end of the frame, so the sprite state below is still applied off
-	/// TV.
+	/// Off TV the script removes itself and leaves the button's sprites as they are.
 	/// </summary>
 	private void Start()
 	{
 		if (!Game.isTvOS && !Game.IsAndroidTV)
 		{
 			Object.Destroy(this);
+			return;
 		}
 		SpriteState spriteState = GetComponent<Button>().spriteState;
 		spriteState.highlightedSprite = highlightSprite;
