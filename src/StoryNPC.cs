@@ -307,11 +307,11 @@ public class StoryNPC : InterfaceBase, ITalkable, IClickable, ISelectable
         // Mark the event done
         if (Globals.CheckFailConditions(ConditionsFail))
         {
-            Globals.Rewards(AttachedEvent.rewards);
+            Globals.Penalties(AttachedEvent.penalties);
         }
         else
         {
-            Globals.Penalties(AttachedEvent.penalties);
+            Globals.Rewards(AttachedEvent.rewards);
         }
     }
 
