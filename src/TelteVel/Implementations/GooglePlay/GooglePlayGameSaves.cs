@@ -96,8 +96,8 @@ namespace TelteVel.Implementations.GooglePlay
             }
 
             /// <summary>
-            /// Matches on type only, so any pending result of the same type completes the current
-            /// action, even one that belongs to an earlier request.
+            /// Matches on type only; results of that type left from earlier requests are dropped
+            /// when the action is dequeued.
             /// </summary>
             public bool CheckEnd(QueueOperationType type)
             {
@@ -214,8 +214,8 @@ namespace TelteVel.Implementations.GooglePlay
 
         /// <summary>
         /// Runs every frame: it starts the next queued action when idle, then consumes the first
-        /// matching callback entry. Unmatched entries stay in the list for later actions of that
-        /// type.
+        /// matching callback entry. Unmatched entries stay in the list until the next action of that
+        /// type is dequeued, which drops them.
         /// </summary>
         private IEnumerator UpdateCoroutine()
         {
@@ -225,6 +225,7 @@ namespace TelteVel.Implementations.GooglePlay
                 {
                     Debug.Log("UpdateCoroutine removed action and set currentAction");
                     currentAction = DequeueWithCounter();
+                    callbacks.RemoveAll((c) => { return c.type == currentAction.type; });
                 }
                 if (currentAction != null)
                 {
