@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.IO;
 using System.Security;
@@ -429,9 +430,8 @@ public static class InGameSaveManager
         Debug.Log("[InGameSaveManager]" + localProfile.Title + " " + localProfile.TextDescription + "<>" + cloudProfile.Title + " " + cloudProfile.TextDescription);
         if (localProfile != null && localProfile.TextDescription != null)
         {
-            // DateTime.Parse uses the current culture. This text was written by DateTime.ToString
-            // under the same culture.
-            localTime = DateTime.Parse(localProfile.TextDescription);
+            // Written and read in the invariant culture, so devices with other cultures agree.
+            localTime = DateTime.Parse(localProfile.TextDescription, CultureInfo.InvariantCulture);
         }
         else
         {
@@ -439,7 +439,7 @@ public static class InGameSaveManager
         }
         if (cloudProfile != null && cloudProfile.TextDescription != null)
         {
-            cloudTime = DateTime.Parse(cloudProfile.TextDescription);
+            cloudTime = DateTime.Parse(cloudProfile.TextDescription, CultureInfo.InvariantCulture);
         }
         else
         {
@@ -532,7 +532,7 @@ public static class InGameSaveManager
         daveTitle = profileFolder.Name + Path.DirectorySeparatorChar + "ProfileInfo.json";
         TelteVel.Interface.GameSaveDescription profileInfoN = new TelteVel.Interface.GameSaveDescription();
         profileInfoN.Title = daveTitle;
-        profileInfoN.TextDescription = GetTimeFromProfileInfo().ToString();
+        profileInfoN.TextDescription = GetTimeFromProfileInfo().ToString(CultureInfo.InvariantCulture);
         localSaves.Add(profileInfoN);
 
         List<TelteVel.Interface.GameSaveDescription> shouldBeMultipleSavesWithLast = new List<TelteVel.Interface.GameSaveDescription>();
@@ -681,7 +681,7 @@ public static class InGameSaveManager
         title = slotFolder.Name + Path.DirectorySeparatorChar + "ProfileInfo.json";
         TelteVel.Interface.GameSaveDescription profileInfoN = new TelteVel.Interface.GameSaveDescription();
         profileInfoN.Title = title;
-        profileInfoN.TextDescription = GetTimeFromProfileInfo().ToString();
+        profileInfoN.TextDescription = GetTimeFromProfileInfo().ToString(CultureInfo.InvariantCulture);
         localSaves.Add(profileInfoN);
 
         foreach (var item in localSaves)
@@ -777,7 +777,7 @@ public static class InGameSaveManager
             profileInfoN.Title = title;
             // GetTimeFromProfileInfo always reads the SLOT1 ProfileInfo, so every slot gets the
             // SLOT1 time.
-            profileInfoN.TextDescription = GetTimeFromProfileInfo().ToString();
+            profileInfoN.TextDescription = GetTimeFromProfileInfo().ToString(CultureInfo.InvariantCulture);
             localSaves.Add(profileInfoN);
         }
 
@@ -1226,7 +1226,7 @@ public static class InGameSaveManager
             title = slotFolder.Name + Path.DirectorySeparatorChar + "ProfileInfo.json";
             TelteVel.Interface.GameSaveDescription profileInfoN = new TelteVel.Interface.GameSaveDescription();
             profileInfoN.Title = title;
-            profileInfoN.TextDescription = GetTimeFromProfileInfo().ToString();
+            profileInfoN.TextDescription = GetTimeFromProfileInfo().ToString(CultureInfo.InvariantCulture);
             localSaves.Add(profileInfoN);
         }
 
@@ -1322,7 +1322,7 @@ public static class InGameSaveManager
     static TelteVel.Interface.GameSaveDescription CreateSaveDescForProfInfo()
     {
         Debug.LogError("CreateSaveDescForProfInfo");
-        return new TelteVel.Interface.GameSaveDescription() { Title = "SLOT1" + Path.DirectorySeparatorChar + "ProfileInfo.json", TextDescription = GetTimeFromProfileInfo().ToString() };
+        return new TelteVel.Interface.GameSaveDescription() { Title = "SLOT1" + Path.DirectorySeparatorChar + "ProfileInfo.json", TextDescription = GetTimeFromProfileInfo().ToString(CultureInfo.InvariantCulture) };
     }
 
     public enum CloudChangeMode

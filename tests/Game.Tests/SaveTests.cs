@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -35,8 +36,11 @@ public class SaveTests : IDisposable
 		typeof(InGameSaveManager).GetField("cloudConnectionState", Statics).SetValue(null, ConnectionState.Connected);
 	}
 
+	static readonly CultureInfo Culture = CultureInfo.CurrentCulture;
+
 	public void Dispose()
 	{
+		CultureInfo.CurrentCulture = Culture;
 		AndroidInAppPurchaseManager.Client.TestForgetPurchases();
 		Game.IsLoadSpecificDay = false;
 		InGameSaveManager.profileStruct.GameOver = false;
@@ -278,7 +282,9 @@ public class SaveTests : IDisposable
 		Assert.False(InGameSaveManager.Synchronizing);
 		Assert.Equal(local, Saves(InGameSaveManager.BeatCopInDaySavesPath).Concat(Saves(InGameSaveManager.BeatCopSavesPath)).ToArray());
 
-		// Signed in (the stand-in's local player): the first sync sends every local file up.
+		// Signed in (the stand-in's local player): the first sync sends every local file up, from a device in one culture.
+		CultureInfo.CurrentCulture = new CultureInfo("en-US");
+		InGameSaveManager.WriteToProfileInfo(false, new DateTime(2026, 3, 25, 10, 0, 0));
 		PlayerPrefs.DeleteKey("TryLogin");
 		Restart();
 		Assert.True(World.RunUntil(() => MainMenu.Instance != null && Menu == MainMenuStates.ShowTapToContinueDemo));
@@ -293,7 +299,8 @@ public class SaveTests : IDisposable
 		Assert.Contains("SLOT1__BeatCopSaves18__BeatCopSave02.json", cloud.AvailableGameSaves.Select(s => s.Title));
 		Assert.Equal(local.Length + 1, cloud.AvailableGameSaves.Count);
 
-		// The local profile is lost (a new device): the next sync finds the cloud newer and brings the files back.
+		// The local profile is lost (a new device, in another culture): the next sync finds the cloud newer and brings the files back.
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 		byte[] daySave = File.ReadAllBytes(Day("BeatCopSave02.json"));
 		Directory.Delete(InGameSaveManager.Slot1FolderPath, true);
 		InGameSaveManager.CheckCloudSaves();
