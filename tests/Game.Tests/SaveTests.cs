@@ -282,7 +282,8 @@ public class SaveTests : IDisposable
 		Assert.False(InGameSaveManager.Synchronizing);
 		Assert.Equal(local, Saves(InGameSaveManager.BeatCopInDaySavesPath).Concat(Saves(InGameSaveManager.BeatCopSavesPath)).ToArray());
 
-		// Signed in (the stand-in's local player): the first sync sends every local file up, from a device in one culture.
+		// Signed in (the stand-in's local player): the first sync sends every local file up, from a device in one culture,
+		// with a save time whose day (25) no culture could take for a month.
 		CultureInfo.CurrentCulture = new CultureInfo("en-US");
 		InGameSaveManager.WriteToProfileInfo(false, new DateTime(2026, 3, 25, 10, 0, 0));
 		PlayerPrefs.DeleteKey("TryLogin");
